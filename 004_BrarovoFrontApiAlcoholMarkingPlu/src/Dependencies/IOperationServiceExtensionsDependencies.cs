@@ -1,0 +1,13 @@
+using Brarovo.Front.Api.AlcoholMarkingPlugin.Core;
+using System;
+
+namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Dependencies
+{
+    /// <summary>
+    /// Logger only, created on first Value access.
+    /// </summary>
+    public interface IOperationServiceExtensionsDependencies
+    {
+        Lazy<ILogAlcoholMarkingPlugin> Log { get; }
+    }
+}

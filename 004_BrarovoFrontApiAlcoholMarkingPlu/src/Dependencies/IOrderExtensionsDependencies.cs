@@ -1,0 +1,16 @@
+using Brarovo.Front.Api.AlcoholMarkingPlugin.Core;
+using System;
+
+namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Dependencies
+{
+    /// <summary>
+    /// Logging and plugin operations, each created on first use.
+    /// </summary>
+    public interface IOrderExtensionsDependencies
+    {
+        Lazy<ILogAlcoholMarkingPlugin> Log { get; }
+
+        Lazy<IPluginOperations> PluginOperations { get; }
+
+    }
+}

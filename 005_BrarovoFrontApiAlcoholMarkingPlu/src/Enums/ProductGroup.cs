@@ -1,0 +1,28 @@
+namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Enums
+{
+    /// <summary>
+    /// Группы товара, отличные от алкоголя.
+    /// </summary>
+    public enum ProductGroup
+    {
+        /// <summary>
+        /// Группа молочной продукции.
+        /// </summary>
+        Milk = 8,
+
+        /// <summary>
+        /// Группа упакованных вод.
+        /// </summary>
+        Water = 13,
+
+        /// <summary>
+        /// Группа пива и пивных напитков.
+        /// </summary>
+        Beer = 15,
+
+        /// <summary>
+        /// Группа соковой продукции.
+        /// </summary>
+        SoftDrinks = 23
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+
+namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces
+{
+    public interface IOrderSaleDataEntityItem : IDbEntity
+    {
+        Guid Id { get; set; }
+        Guid OrderId { get; set; }
+        Guid ProductId { get; set; }
+        Guid MenuItemId { get; set; }
+        string ExciseStamp { get; set; }
+        DateTime? ChequeDate { get; set; }
+        int ClosedVolume { get; set; }
+        int CocktailsVolume { get; set; }
+        bool IsSentToServer { get; set; }
+        Guid? CashRegisterId { get; set; }
+        /// <summary>
+        /// Equality goes through this method rather than Equals; which fields count is decided by
+        /// the implementation.
+        /// </summary>
+        bool IsEqual(IOrderSaleDataEntityItem orderSaleDataEntityItem);
+    }
+}

@@ -1,0 +1,44 @@
+using System;
+using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Enums;
+using Brarovo.Front.Api.AlcoholMarkingPlugin.Localization;
+
+namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Extensions
+{
+    /// <summary>
+    /// Методы расширения для работы с видами продукции.
+    /// </summary>
+    public static class ProductGroupExtensions
+    {
+        /// <summary>
+        /// Возвращает название вида продукции.
+        /// </summary>
+        public static string GetUserString(this ProductGroup state)
+        {
+            string userString;
+            // Only these five groups have a display name. Any other ProductGroup value throws
+            // ArgumentOutOfRangeException instead of returning null or an empty string.
+            switch (state)
+            {
+                case ProductGroup.Beer:
+                    userString = UIResources.Beer;
+                    break;
+                case ProductGroup.NonAlcoholicBeer:
+                    userString = UIResources.NonAlcoholicBeer;
+                    break;
+                case ProductGroup.Milk:
+                    userString = UIResources.Milk;
+                    break;
+                case ProductGroup.Water:
+                    userString = UIResources.Water;
+                    break;
+                case ProductGroup.SoftDrinks:
+                    userString = UIResources.SoftDrinks;
+                    break;
+                default:
+                    throw new ArgumentOutOfRangeException(nameof(state), state, null);
+            }
+
+            return userString;
+        }
+    }
+}
