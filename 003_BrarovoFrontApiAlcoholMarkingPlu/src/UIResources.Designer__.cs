@@ -4291,5 +4291,35 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Localization
                 return ResourceManager.GetString("PurePortionsReturnBeforePaymentError", resourceCulture);
             }
         }
+        
+        public static string ErrorPeriodMinutesSyncNomenclatureValidation {
+            get {
+                return ResourceManager.GetString("ErrorPeriodMinutesSyncNomenclatureValidation", resourceCulture);
+            }
+        }
+        
+        public static string NotificationMinTimeError {
+            get {
+                return ResourceManager.GetString("NotificationMinTimeError", resourceCulture);
+            }
+        }
+        
+        public static string NotificationMaxTimeError {
+            get {
+                return ResourceManager.GetString("NotificationMaxTimeError", resourceCulture);
+            }
+        }
+        
+        public static string ConnectionWithMainTerminalRestored {
+            get {
+                return ResourceManager.GetString("ConnectionWithMainTerminalRestored", resourceCulture);
+            }
+        }
+        
+        public static string ChestnyZnakSettingsInfoSettingsTitle {
+            get {
+                return ResourceManager.GetString("ChestnyZnakSettingsInfoSettingsTitle", resourceCulture);
+            }
+        }
     }
 }

@@ -345,7 +345,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data
 
         public void BlockInventarisedVolumesAndRemoveDraftProduct(
             Guid productId,
-            IReadOnlyList<(string ExciseStamp, decimal Volume)> volumesIntoCocktails,
+            IReadOnlyList<(string itemId, decimal quantity)> volumesIntoCocktails,
             DateTime? lastOperationDate)
         {
             using (var dataContext = GetDataContext())
@@ -476,7 +476,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data
         }
 
         public void BlockStrongAlcoholClosedOrderVolumes(
-            IReadOnlyList<(string ExciseStamp, decimal Volume)> volumesIntoClosedOrder,
+            IReadOnlyList<(string exciseStamp, decimal volumeInClosedOrder)> volumesIntoClosedOrder,
             DateTime? lastOperationDate)
         {
             using (var dataContext = GetDataContext())
@@ -484,7 +484,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data
         }
 
         public void BlockStrongAlcoholCocktailVolumes(
-            IReadOnlyList<(string ExciseStamp, decimal Volume)> volumesIntoCocktails,
+            IReadOnlyList<(string exciseStamp, decimal volumeInCocktail)> volumesIntoCocktails,
             DateTime? lastOperationDate)
         {
             using (var dataContext = GetDataContext())
@@ -747,7 +747,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data
             }
         }
 
-        public void UpdateMenuItemProductInfosIsUse(IReadOnlyCollection<(Guid ProductId, bool IsUse)> productsUpdates)
+        public void UpdateMenuItemProductInfosIsUse(IReadOnlyCollection<(Guid productId, bool isUse)> productsUpdates)
         {
             using (var dataContext = GetDataContext())
             {
@@ -779,7 +779,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data
             }
         }
 
-        public void UpdateCommonMarkSalesDocumentId(List<(Guid ChequeId, Guid DocumentId)> chequesAndDocumentIds)
+        public void UpdateCommonMarkSalesDocumentId(List<(Guid saleId, Guid documentId)> chequesAndDocumentIds)
         {
             using (var dataContext = GetDataContext())
             {
@@ -1013,7 +1013,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data
             }
         }
 
-        public void UpdateOrderSaleData(IReadOnlyCollection<(Guid OrderSaleDataId, int ProductNumber, int UnitNumber)> orderSaleDataEntityItems)
+        public void UpdateOrderSaleData(IReadOnlyCollection<(Guid orderId, int closedVolume, int cocktailsVolume)> orderSaleDataEntityItems)
         {
             using (var dataContext = GetDataContext())
             {
@@ -1057,7 +1057,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data
             }
         }
 
-        public void UpdateLocalReturnVolumes(params (Guid ProductId, int Volume)[] productVolumes)
+        public void UpdateLocalReturnVolumes(params (Guid productId, int volume)[] productVolumes)
         {
             using (var dataContext = GetDataContext())
             {

@@ -188,7 +188,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data
 		{
 			if (lockEntity == null)
 			{
-				InventarisationDraftLock.Insert(new InventarisationDraftLockEntityItem(terminalId, userName, now));
+				this.Insert(new InventarisationDraftLockEntityItem(terminalId, userName, now));
 				return;
 			}
 

@@ -44,7 +44,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data
 			 {
 				 var tap = new TapKegEntityItem(name);
 
-				 KegTaps.Insert(tap);
+				 this.Insert(tap);
 			 }
 			);
 		}
@@ -372,7 +372,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data
 			 {
 				 var amount = new AmountEntityItem(value);
 
-				 Amounts.Insert(amount);
+				 this.Insert(amount);
 			 }
 			);
 		}
@@ -408,7 +408,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data
 				 var entity = new ChestnyZnakDocumentInfoEntityItem(
 					 productId, commodityMark, connectDateTime, expirationDateTime, null, volume);
 
-				 ChestnyZnakDocumentInfos.Insert(entity);
+				 this.Insert(entity);
 
 				 return entity.Id;
 			 });
@@ -430,7 +430,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data
 				 var entity = new ChestnyZnakDocumentInfoEntityItem(
 					 productId, commodityMark, connectDateTime, expirationDateTime, baseDocument, volume);
 
-				 ChestnyZnakDocumentInfos.Insert(entity);
+				 this.Insert(entity);
 
 				 return entity.Id;
 			 });
@@ -444,12 +444,12 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data
 				 // CreateWithdrawalDocument receives in markCodes. The document is linked to the
 				 // draught beer document.
 				 var entity = new ChestnyZnakWithdrawalDocumentEntityItem(creationDateTime,
-					 WithdrawalReason.SaleInRetail,
-					 ProductGroup.Beer,
+					 Interfaces.Enums.WithdrawalReason.SaleInRetail,
+					 Interfaces.Enums.ProductGroup.Beer,
 					 JsonConverter.SerializeToString(new List<string>() { commodityMark }),
 					 draughtBeerDocumentId);
 
-				 ChestnyZnakWithdrawalDocuments.Insert(entity);
+				 this.Insert(entity);
 			 }
 			);
 		}
@@ -571,7 +571,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data
 				 {
 					 foreach (var productId in addedProducts)
 					 {
-						 KegAlcoholProducts.Insert(new KegAlcoholProductEntityItem(productId));
+						 this.Insert(new KegAlcoholProductEntityItem(productId));
 					 }
 
 					 foreach (var productId in deletedProducts)
@@ -614,7 +614,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data
 
 					 foreach (var p in newProducts)
 					 {
-						 MenuItemProductInfos.Insert((MenuItemProductInfoEntityItem)p);
+						 this.Insert((MenuItemProductInfoEntityItem)p);
 					 }
 
 					 transaction.Commit();
@@ -686,7 +686,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data
 				 var newItem = new CommonMarkSaleEntityItem(
 					 gtin, productId, amount, saleDateTime, orderId, chequeNumber, cafeSessionNumber, productGroup);
 
-				 CommonMarkSales.Insert(newItem);
+				 this.Insert(newItem);
 			 }
 			);
 		}
@@ -737,14 +737,14 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data
 		{
 			ExecuteDatabaseOperation(delegate
 			 {
-				 // All five values must match, the cheque being compared as one combined
-				 // ChequeNumberAndSession value. Every matching row is deleted, so identical
+				 // All five values must match, the cheque's session being compared as its
+				 // CafeSessionNumber value. Every matching row is deleted, so identical
 				 // duplicates go together.
 				 CommonMarkSales.Where(item => item.Gtin == gtin
 				 && item.ProductId == productId
 				 && item.Amount == amount
 				 && item.OrderId == orderId
-				 && item.ChequeNumberAndSession == chequeSession).Delete();
+				 && item.CafeSessionNumber == chequeSession).Delete();
 			 }
 			);
 		}
@@ -769,7 +769,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data
 				var entity = new ChestnyZnakOsuDocumentEntityItem(
 					creationDateTime, productGroup, null);
 
-				ChestnyZnakOsuDocuments.Insert(entity);
+				this.Insert(entity);
 
 				return entity.Id;
 			});
@@ -863,7 +863,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data
 					markCodes,
 					null);
 
-				ChestnyZnakWithdrawalDocuments.Insert(entity);
+				this.Insert(entity);
 
 				return entity.Id;
 			});
@@ -1059,7 +1059,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data
 							orderId,
 							cafeSessionNumber);
 
-						PackedBeerMarkSales.Insert(newItem);
+						this.Insert(newItem);
 
 						amount--;
 					}
@@ -1097,7 +1097,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data
 						// Any row not in NoNeedToSend aborts the whole removal. Rows deleted
 						// earlier in the loop are rolled back, because the transaction is disposed
 						// without Commit.
-						if (packedBeerMarkSale.EgaisSendState != EgaisSendState.NoNeedToSend)
+						if (packedBeerMarkSale.EgaisSendState != Interfaces.Enums.EgaisSendState.NoNeedToSend)
 						{
 							// This exception type is rethrown unchanged by
 							// ExecuteDatabaseOperation(Action), so callers can tell it apart from
@@ -1106,7 +1106,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data
 								$"Packed beer sale with (ProductId = [{packedBeerMarkSale.ProductId}], SaleDateTime = [{packedBeerMarkSale.SaleDateTime}], OrderId = [{orderId}], CafeSessionNumber = [{packedBeerMarkSale.CafeSessionNumber}]) already send to egais.");
 						}
 
-						PackedBeerMarkSales.Delete(packedBeerMarkSale);
+						this.Delete(packedBeerMarkSale);
 					}
 
 					transaction.Commit();
@@ -1212,7 +1212,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data
 
 				 var newItem = new VersionDbEntityItem(migrationMaxNumber);
 
-				 VersionDb.Insert(newItem);
+				 this.Insert(newItem);
 			 }
 			);
 		}

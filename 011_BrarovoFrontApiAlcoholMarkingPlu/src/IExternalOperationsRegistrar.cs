@@ -17,7 +17,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Core
                 int timeoutMs,
                 Guid executionId),
                 TResponse> callback,
-            IReadOnlyCollection<Type>? knownTypes = null);
+            IReadOnlyCollection<Type>? jsonUnknownTypes = null);
 
         /// <inheritdoc cref="PluginExternalOperationExtension.RegisterExternalOperationMessagePack"/>
         IDisposable RegisterExternalOperation(

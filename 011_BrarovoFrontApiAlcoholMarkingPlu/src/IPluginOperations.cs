@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Brarovo.Front.Api.Data.Assortment;
-using Brarovo.Front.Api.Data.Brd;
 using Brarovo.Front.Api.Data.Device;
 using Brarovo.Front.Api.Data.Device.Results;
 using Brarovo.Front.Api.Data.Device.Tasks;

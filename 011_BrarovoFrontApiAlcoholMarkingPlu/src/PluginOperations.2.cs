@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Brarovo.Front.Api.Data.Assortment;
-using Brarovo.Front.Api.Data.Brd;
 using Brarovo.Front.Api.Data.Device;
 using Brarovo.Front.Api.Data.Device.Results;
 using Brarovo.Front.Api.Data.Device.Tasks;
@@ -21,7 +20,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Core
 	/// Forwards each call unchanged to PluginContext.Operations, apart from the two members noted
 	/// below, so plugin code can depend on IPluginOperations instead of the static host context.
 	/// </summary>
-	public class PluginOperations : IPluginOperations
+	public class PluginOperations : IPluginOperations, IExternalOperationsRegistrar
 	{
 		/// <summary>
 		/// Default arguments belong to this signature, so a null timeout is passed to the host as
@@ -108,5 +107,9 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Core
 		/// </summary>
 		public IReadOnlyCollection<(Guid productId, int volume)> GetEgaisProductPackageVolumes(string exciseStamp, string fsrarId) => PluginContext.Operations.GetEgaisProductPackageVolumes(exciseStamp, fsrarId);
 		public IProduct GetProductById(Guid productId) => PluginContext.Operations.GetProductById(productId);
+		IDisposable IExternalOperationsRegistrar.RegisterExternalOperation<TRequest, TResponse>(string serviceName, string operationName, Func<(TRequest request, string userSessionId, int timeoutMs, Guid executionId), TResponse> callback, IReadOnlyCollection<Type> jsonUnknownTypes)
+			=> PluginContext.Operations.RegisterExternalOperation<TRequest, TResponse>(serviceName, operationName, x => callback(x), jsonUnknownTypes);
+		IDisposable IExternalOperationsRegistrar.RegisterExternalOperation(string serviceName, string operationName, Func<(byte[] request, string userSessionId, int timeoutMs, Guid executionId), byte[]> callback)
+			=> PluginContext.Operations.RegisterExternalOperation(serviceName, operationName, x => callback(x));
 	}
 }

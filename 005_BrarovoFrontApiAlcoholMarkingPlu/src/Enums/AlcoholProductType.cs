@@ -1,7 +1,8 @@
 namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Enums
 {
     /// <summary>
-    /// Members have implicit positional values, so reordering them changes their numbers.
+    /// Members have implicit positional values, so reordering them changes their numbers. The
+    /// names after RetailLiquor are other names the code uses for the same types.
     /// </summary>
     public enum AlcoholProductType
     {
@@ -11,6 +12,11 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Enums
         CocktailDraughtBeer,
         PackedBeer,
         CocktailPackedBeer,
-        RetailLiquor
+        RetailLiquor,
+
+        StrongAlcohol = Liquor,
+        DraftBeer = DraughtBeer,
+        Cocktail = CocktailLiquor,
+        CocktailStrongAlcohol = CocktailLiquor
     }
 }

@@ -1,7 +1,9 @@
 namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Enums
 {
     /// <summary>
-    /// Values are positional; the user-facing text maps Empty to the same string as New.
+    /// Values are positional; the user-facing text maps Empty to the same string as New. The
+    /// names after Cancelled are the same states as named by the exchange, the storage and the
+    /// views; new states are added at the end.
     /// </summary>
     public enum ChestnyZnakDocumentInfoState
     {
@@ -11,6 +13,30 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Enums
         CheckNotOk,
         CheckOk,
         Empty,
-        Cancelled
+        Cancelled,
+        CancelErrorState,
+        ResponseMoreOneHour,
+
+        CreateState = New,
+        BeforeSend = New,
+        None = New,
+        CreateDocumentRequestMode = New,
+        CheckState = CreatedSuccessful,
+        Sent = CreatedSuccessful,
+        Sended = CreatedSuccessful,
+        ErroredState = CreatedUnsuccessful,
+        Error = CreatedUnsuccessful,
+        DocumentError = CreatedUnsuccessful,
+        RecreateDocumentRequestMode = CreatedUnsuccessful,
+        CheckFailedState = CheckNotOk,
+        ConnectionError = CheckNotOk,
+        DocumentRejected = CheckNotOk,
+        CheckOkState = CheckOk,
+        Finished = CheckOk,
+        Completed = CheckOk,
+        NoSalesHavePerformed = Empty,
+        CancelState = Cancelled,
+        ManuallyResolved = Cancelled,
+        LocalError = Cancelled
     }
 }

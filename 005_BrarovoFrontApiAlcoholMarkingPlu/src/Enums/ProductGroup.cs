@@ -21,8 +21,22 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Enums
         Beer = 15,
 
         /// <summary>
+        /// Группа безалкогольного пива.
+        /// </summary>
+        NonAlcoholicBeer = 22,
+
+        /// <summary>
         /// Группа соковой продукции.
         /// </summary>
-        SoftDrinks = 23
+        SoftDrinks = 23,
+
+        /// <summary>
+        /// Names the withdrawal screen's list gives the same four groups.
+        /// </summary>
+        Parfum = Milk,
+        Clothes = Water,
+        Wheelchairs = Beer,
+        Tyres = SoftDrinks,
+        ShoesAndSlippers = Beer
     }
 }

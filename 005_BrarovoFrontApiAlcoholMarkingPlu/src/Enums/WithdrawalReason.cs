@@ -19,6 +19,20 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Enums
         /// <summary>
         /// Розничная продажа.
         /// </summary>
-        Retail
+        Retail,
+
+        /// <summary>
+        /// Розничная продажа (пива).
+        /// </summary>
+        SaleInRetail = Retail,
+        SaleBeer = Retail,
+
+        /// <summary>
+        /// Names the withdrawal screen's list gives the same three reasons.
+        /// </summary>
+        VolumetricAccounting = Packing,
+        PivoNaRazlivVKeg = ProductionUse,
+        MeatProductsInBag = Retail,
+        Furs = Retail
     }
 }

@@ -13,7 +13,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Extensions
         /// one spare ml goes to the first product by id: 11, 10, 10.
         /// </summary>
         public static Dictionary<(Guid BaseDocumentId, Guid ProductId), int> DistributeMl(
-            IEnumerable<(Guid BaseDocumentId, Guid ProductId, decimal AmountMl)> items)
+            this IEnumerable<(Guid BaseDocumentId, Guid ProductId, decimal AmountMl)> items)
         {
             var result = new Dictionary<(Guid, Guid), int>();
             if (items == null)
@@ -59,7 +59,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Extensions
         /// Amount times litres per unit times 1000, without rounding. For example, 2 × 0.5 L gives
         /// 1000 ml.
         /// </summary>
-        public static decimal ToExactMl(decimal amount, decimal volumeLiters)
+        public static decimal ToExactMl(this decimal amount, decimal volumeLiters)
         {
             return amount * volumeLiters * 1000m;
         }

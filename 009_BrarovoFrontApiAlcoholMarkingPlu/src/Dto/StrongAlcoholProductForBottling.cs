@@ -1,11 +1,12 @@
 using System;
+using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Dto;
 
 namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Dto
 {
 	/// <summary>
 	/// Сильнодействующий алкоголь для розлива.
 	/// </summary>
-	public sealed class StrongAlcoholProductForBottling
+	public sealed class StrongAlcoholProductForBottling : IStrongAlcoholProductForBottling
 	{
 		/// <summary>
 		/// The raw product's id and name are stored under the shorter names ProductId and Name;

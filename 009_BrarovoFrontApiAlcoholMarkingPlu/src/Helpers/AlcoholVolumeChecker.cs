@@ -150,7 +150,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Helpers
                 var requiredStrongAlcoholItems = StrongAlcoholOrderVolumeCalculator.GetRequiredMl(
                     productItems,
                     strongAlcoholMenuItems,
-                    isCocktailLiquor: false);
+                    includeDeleted: false);
                 AddRemainingVolumes(remainingVolumes, requiredStrongAlcoholItems, saleData, isCocktail: false);
 
                 // This list is empty unless IsCocktailsByTechCard is set in the config.
@@ -159,7 +159,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Helpers
                     var requiredCocktailLiquorItems = StrongAlcoholOrderVolumeCalculator.GetRequiredMl(
                         productItems,
                         cocktailLiquorMenuItems,
-                        isCocktailLiquor: false);
+                        includeDeleted: false);
                     AddRemainingVolumes(remainingVolumes, requiredCocktailLiquorItems, saleData, isCocktail: true);
                 }
             }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Brarovo.Front.Api.Data.Brd;
 using Brarovo.Front.Api.Data.Orders;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces;

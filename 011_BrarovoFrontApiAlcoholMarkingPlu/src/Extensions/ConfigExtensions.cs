@@ -55,5 +55,44 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Core.Extensions
                 string.Format("{0:hh\\:mm}", allowedTimeSpanWeekSalesStrongAlcohol[now.Value.DayOfWeek].Start),
                 string.Format("{0:hh\\:mm}", allowedTimeSpanWeekSalesStrongAlcohol[now.Value.DayOfWeek].End));
         }
+            /// <summary>
+        /// The getters below read a setting through the same rule Normalize applies, so a value
+        /// out of its range never reaches the caller.
+        /// </summary>
+        public static int GetStorageDaysLimit(this Config config) =>
+            Config.ToAllowedStorageDays(config.StorageDaysLimit, Config.MinStorageDaysLimit, Config.MaxStorageDaysLimit, Config.DefaultStorageDaysLimit);
+
+        public static int GetStorageDaysLimitStrongAlcoholData(this Config config) =>
+            Config.ToAllowedStorageDays(config.StorageDaysLimitStrongAlcoholData, Config.MinStorageDaysLimitStrongAlcoholData, Config.MaxStorageDaysLimitStrongAlcoholData, Config.DefaultStorageDaysLimitStrongAlcoholData);
+
+        public static int GetPeriodMinutesChestnyZnakDataExchange(this Config config) =>
+            Config.ToAllowedOrDefault(config.PeriodMinutesChestnyZnakDataExchange, Config.MinPeriodMinutesChestnyZnakDataExchange, Config.MaxPeriodMinutesChestnyZnakDataExchange, Config.DefaultPeriodMinutesChestnyZnakDataExchange);
+
+        public static int GetSaleTimeNotificationInMinutes(this Config config) =>
+            Config.ToAllowedOrDefault(config.SaleTimeNotificationInMinutes, Config.MinSaleTimeNotificationInMinutes, Config.MaxSaleTimeNotificationInMinutes, Config.DefaultSaleTimeNotificationInMinutes);
+
+        public static int GetSaleTimeNotificationPeriodicityInMinutes(this Config config) =>
+            Config.ToAllowedOrDefault(config.SaleTimeNotificationPeriodicityInMinutes, Config.MinSaleTimeNotificationPeriodicityInMinutes, Config.MaxSaleTimeNotificationPeriodicityInMinutes, Config.DefaultSaleTimeNotificationPeriodicityInMinutes);
+
+        public static int GetPeriodMinutesSyncNomenclature(this Config config) =>
+            Config.ToAllowedOrDefault(config.PeriodMinutesSyncNomenclature, Config.MinPeriodMinutesSyncNomenclature, Config.MaxPeriodMinutesSyncNomenclature, Config.DefaultPeriodMinutesSyncNomenclature);
+
+        public static int GetWaitBeforeSyncNomenclatureMinutes(this Config config) =>
+            Config.ToAllowedOrDefault(config.WaitBeforeSyncNomenclatureMinutes, Config.MinWaitBeforeSyncNomenclatureMinutes, Config.MaxWaitBeforeSyncNomenclatureMinutes, Config.DefaultWaitBeforeSyncNomenclatureMinutes);
+
+        public static int GetNoNeedCheckExciseStampIsActiveInFrontAfterDays(this Config config) =>
+            Config.ToAllowedOrDefault(config.NoNeedCheckExciseStampIsActiveInFrontAfterDays, Config.MinNoNeedCheckExciseStampIsActiveInFrontAfterDays, Config.MaxNoNeedCheckExciseStampIsActiveInFrontAfterDays, Config.DefaultNoNeedCheckExciseStampIsActiveInFrontAfterDays);
+
+        public static int GetTimeoutMinutesSendKegBeerEgaisWriteOffActsSync(this Config config) =>
+            Config.ToAllowedOrDefault(config.TimeoutMinutesSendKegBeerEgaisWriteOffActsSync, Config.MinTimeoutMinutesSendKegBeerEgaisWriteOffActsSync, Config.MaxTimeoutMinutesSendKegBeerEgaisWriteOffActsSync, Config.DefaultTimeoutMinutesSendKegBeerEgaisWriteOffActsSync);
+
+        public static int GetVolumeNotificationPeriodicityInMinutes(this Config config) =>
+            Config.ToAllowedOrDefault(config.VolumeNotificationPeriodicityInMinutes, Config.MinVolumeNotificationPeriodicityInMinutes, Config.MaxVolumeNotificationPeriodicityInMinutes, Config.DefaultVolumeNotificationPeriodicityInMinutes);
+
+        public static int GetCocktailsToServerBatchSize(this Config config) =>
+            Config.ToAllowedOrDefault(config.CocktailsToServerBatchSize, Config.MinCocktailsToServerBatchSize, Config.MaxCocktailsToServerBatchSize, Config.DefaultCocktailsToServerBatchSize);
+
+        public static int GetCocktailsToServerBatchTimeout(this Config config) =>
+            Config.ToAllowedOrDefault(config.CocktailsToServerSendTimeoutInSec, Config.MinCocktailsToServerSendTimeoutInSec, Config.MaxCocktailsToServerSendTimeoutInSec, Config.DefaultCocktailsToServerSendTimeoutInSec);
     }
 }

@@ -52,7 +52,8 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Core.LocalConfigs
             this IConfigService configService,
             (Guid TerminalId, bool IgnoreTerminalValue) terminal,
             Func<Config, bool> apply,
-            bool checkConfigState = false)
+            bool checkConfigState = false,
+            bool logOnUnchanged = true)
         {
             if (configService == null)
                 throw new ArgumentNullException(nameof(configService));
@@ -62,7 +63,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Core.LocalConfigs
             // This service does the read, apply and save itself. The steps below are used for any
             // other implementation.
             if (configService is MainTerminalConfigService mainService)
-                return mainService.TryUpdateConfigLocked(terminal, apply, checkConfigState);
+                return mainService.TryUpdateConfigLocked(terminal, apply, checkConfigState, logOnUnchanged);
 
             // Nothing in this method locks between reading the config and saving it.
             Config config = configService.GetConfig();

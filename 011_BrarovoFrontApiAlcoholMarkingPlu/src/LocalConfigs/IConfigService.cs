@@ -1,4 +1,4 @@
-using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Enums;
+using System;
 
 namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Core.LocalConfigs
 {
@@ -9,6 +9,11 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Core.LocalConfigs
         /// </summary>
         Config GetConfig();
         
-        void SaveConfig(Config config);
+        void SaveConfig(Config config, (Guid Id, bool IsMain) terminal, bool checkConfigState = true);
+
+        /// <summary>
+        /// True while the config file could not be read and default settings are in effect.
+        /// </summary>
+        bool IsUsingDefaultInsteadOfFile();
     }
 }

@@ -1,0 +1,9 @@
+using System.Net.Http;
+
+namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Core
+{
+    public interface IHttpClientFactory
+    {
+        HttpClient CreateClient();
+    }
+}

@@ -1,0 +1,25 @@
+// Stand-in for the host SDK (Brarovo.Front.Api): code annotations the SDK carries.
+using System;
+
+namespace Brarovo.Front.Api.Attributes.JetBrains
+{
+    [AttributeUsage(AttributeTargets.All)]
+    public sealed class NotNullAttribute : Attribute
+    {
+    }
+
+    [AttributeUsage(AttributeTargets.All)]
+    public sealed class CanBeNullAttribute : Attribute
+    {
+    }
+
+    [AttributeUsage(AttributeTargets.All)]
+    public sealed class UsedImplicitlyAttribute : Attribute
+    {
+    }
+
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class PureAttribute : Attribute
+    {
+    }
+}
