@@ -4,13 +4,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Common;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core;
-using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.Notifications.ContainerFview;
-using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Constants;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Dto;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Helpers;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Dependencies.Interfaces;
-using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Interfaces.ViewModels.Windows;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Views;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Views.Common;
 using Brarovo.Front.Api.Data.Common;
@@ -20,7 +17,6 @@ using Brarovo.Front.Api.Data.Egais;
 using Brarovo.Front.Api.Data.Orders;
 using Brarovo.Front.Api.Data.View;
 using Brarovo.Front.Api.Devices;
-using Brarovo.Front.Api.PluginSettings;
 using Brarovo.Front.Api.UI;
 
 namespace Brarovo.Front.Api.AlcoholMarkingPlugin
@@ -30,7 +26,6 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
     /// </summary>
     public sealed partial class ChequeTaskProcessor : IChequeTaskProcessor
     {
-        private readonly IChequeTaskProcessorDependencies deps;
 
         #region Обработка продажи коктейлей при оплате (списание мл спиртосодержащего ингредиента)
 

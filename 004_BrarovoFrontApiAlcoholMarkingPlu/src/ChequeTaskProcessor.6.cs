@@ -1,23 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Brarovo.Front.Api.Data.Cheques;
 using Brarovo.Front.Api.Data.Egais;
 using Brarovo.Front.Api.Data.Orders;
-using Brarovo.Front.Api.Data.Reporting;
 using Brarovo.Front.Api.Devices;
-using Brarovo.Front.Api.AlcoholMarkingPlugin.Command.Result;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.Extensions;
-using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.ChestnyZnak;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Dto;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Entity;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Helpers;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Dependencies.Interfaces;
-using Brarovo.Front.Api.AlcoholMarkingPlugin.Dependencies.Interfaces.Operations;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Helpers;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Localization;
-using Brarovo.Front.Api.AlcoholMarkingPlugin.Utm.Entity.Converters;
 
 namespace Brarovo.Front.Api.AlcoholMarkingPlugin
 {

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Constants;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Dto;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Entity;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces;
@@ -18,7 +17,6 @@ using Brarovo.Front.Api.Data.Orders;
 using Brarovo.Front.Api.Devices;
 
 using ChequeTaskSale = Brarovo.Front.Api.Data.Device.Tasks.ChequeSale;
-using ChequeTaskRefundSale = Brarovo.Front.Api.Data.Device.Tasks.RefundSale;
 
 #endregion
 

@@ -6,10 +6,8 @@ using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Dto;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Helpers;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Localization;
-using Brarovo.Front.Api.AlcoholMarkingPlugin.Utm.Data;
 using Brarovo.Front.Api.Data.Orders;
 using Brarovo.Front.Api.UI;
-using Brarovo.Front.Api.V10Preview1.Attributes.JetBrains;
 
 using IMenuItemProductInfoEntityItem = Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.IMenuItemProductInfoEntityItem;
 

@@ -7,15 +7,12 @@ using Brarovo.Front.Api.AlcoholMarkingPlugin.Dependencies;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Extensions;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Extensions.FrontEntity;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Localization;
-using Brarovo.Front.Api.AlcoholMarkingPlugin.NomenclatureQueue.Common;
-using Brarovo.Front.Api.AlcoholMarkingPlugin.OrderExternalDataJson.BeerExciseStamps;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.OrderExternalDataJson.CommonMark;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.OrderExternalDataJson.DraughtBeerVersionWithLoadTTK;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.TemporaryObjects;
 using Brarovo.Front.Api.Data.Orders;
 using Brarovo.Front.Api.Data.Screens;
 using Brarovo.Front.Api.UI;
-using OrganizationJson = Brarovo.Front.Api.AlcoholMarkingPlugin.OrderExternalDataJson.DraughtBeerVersionWithLoadTTK.OrganizationJson;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.Extensions;
 
 namespace Brarovo.Front.Api.AlcoholMarkingPlugin

@@ -18,7 +18,6 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
 {
     public partial class OrdersTracker : IDisposable
     {
-        private readonly IOrdersTrackerDependencies deps;
 
         internal OrderCommonMarkInfoJson CreateOrderCommonMarkInfoJsonWithoutDeleted(
             OrderCommonMarkInfoJson orderBeerExternalData, IOrder order)

@@ -11,7 +11,6 @@ using Brarovo.Front.Api.AlcoholMarkingPlugin.OrderExternalDataJson.StrongAlcohol
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Localization;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.OpenForBottling;
 using Brarovo.Front.Api.Data.Common;
-using Brarovo.Front.Api.Operations;
 using Brarovo.Front.Api.UI;
 using Brarovo.Front.Api.Data.Orders;
 using IOrderProductItem = Brarovo.Front.Api.Data.Orders.IOrderProductItem;

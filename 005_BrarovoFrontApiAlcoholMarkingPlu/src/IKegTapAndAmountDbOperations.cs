@@ -32,7 +32,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces
         IList<IMenuItemProductInfoEntityItem> GetKegMenuItemProductInfos();
         IList<IMenuItemProductInfoEntityItem> GetPackedBeerAlcoholMenuItemProductInfos();
         void UpdateMenuItemProductInfos(IReadOnlyCollection<IMenuItemProductInfoEntityItem> newProducts);
-        void UpdateMenuItemProductInfosIsUse(IReadOnlyCollection<(Guid productId, bool isUse)> productsUpdates);
+        void UpdateMenuItemProductInfosIsUse(IReadOnlyCollection<(Guid Id, bool IsUse)> productsUpdates);
         void ChangeMenuItemProductInfoExpiration(Guid productId, int expiration);
         IList<IChestnyZnakDocumentInfoEntityItem> GetAllDocuments();
         void UpdateStateDocument(Guid documentId, ChestnyZnakDocumentInfoState newState);

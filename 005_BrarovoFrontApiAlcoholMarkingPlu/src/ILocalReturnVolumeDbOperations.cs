@@ -11,7 +11,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces
         /// Volumes are whole ints, matching CocktailsVolume on the entity. params allows any number
         /// of products.
         /// </summary>
-        void UpdateLocalReturnVolumes(params (Guid productId, int volume)[] productVolumes);
+        void UpdateLocalReturnVolumes(params (Guid ProductId, int Volume)[] productVolumes);
         void DeleteLocalReturnVolumes(params Guid[] productIds);
     }
 }

@@ -16,7 +16,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces
         /// <summary>
         /// Every filter is nullable, and the result is null when no opened date applies.
         /// </summary>
-        DateTime? GetExciseStampOpenedDate(Guid? productId, string exciseStamp, bool? isCocktailsVolume);
+        DateTime? GetExciseStampOpenedDate(Guid? productId = null, string exciseStamp = null, bool? isCocktailsVolume = null);
         void AddOpenForBottling(Guid productId, string productName, List<string> exciseStamps, string ean, DateTime openingDate, decimal volume);
         IList<IMenuItemProductInfoEntityItem> GetStrongAlcoholMenuItemProductInfos();
         /// <summary>

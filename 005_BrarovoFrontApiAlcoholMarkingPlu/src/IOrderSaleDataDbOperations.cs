@@ -9,9 +9,9 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces
         IList<IOrderSaleDataEntityItem> GetAllOrderSaleData();
         void AddOrderSaleData(IReadOnlyCollection<IOrderSaleDataEntityItem> orderSaleDataEntityItems);
         /// <summary>
-        /// Updates are keyed by order id, not by row id. Volumes are ints.
+        /// Updates are keyed by row id. Volumes are ints.
         /// </summary>
-        void UpdateOrderSaleData(IReadOnlyCollection<(Guid orderId, int closedVolume, int cocktailsVolume)> orderSaleDataEntityItems);
+        void UpdateOrderSaleData(IReadOnlyCollection<(Guid Id, int ClosedVolume, int CocktailsVolume)> orderSaleDataEntityItems);
         void RemoveOrderSaleData(IReadOnlyCollection<Guid> orderSaleDataIds);
         void SetSentToServerData(IReadOnlyCollection<Guid> entityIds);
     }

@@ -747,7 +747,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data
             }
         }
 
-        public void UpdateMenuItemProductInfosIsUse(IReadOnlyCollection<(Guid productId, bool isUse)> productsUpdates)
+        public void UpdateMenuItemProductInfosIsUse(IReadOnlyCollection<(Guid Id, bool IsUse)> productsUpdates)
         {
             using (var dataContext = GetDataContext())
             {
@@ -1013,7 +1013,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data
             }
         }
 
-        public void UpdateOrderSaleData(IReadOnlyCollection<(Guid orderId, int closedVolume, int cocktailsVolume)> orderSaleDataEntityItems)
+        public void UpdateOrderSaleData(IReadOnlyCollection<(Guid Id, int ClosedVolume, int CocktailsVolume)> orderSaleDataEntityItems)
         {
             using (var dataContext = GetDataContext())
             {
@@ -1057,7 +1057,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data
             }
         }
 
-        public void UpdateLocalReturnVolumes(params (Guid productId, int volume)[] productVolumes)
+        public void UpdateLocalReturnVolumes(params (Guid ProductId, int Volume)[] productVolumes)
         {
             using (var dataContext = GetDataContext())
             {

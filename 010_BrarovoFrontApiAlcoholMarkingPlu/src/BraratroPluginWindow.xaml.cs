@@ -9,10 +9,8 @@ using Brarovo.Front.Api.AlcoholMarkingPlugin.Views.Common.Resources.Theme;
 
 namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Views
 {
-    public class BraratroPluginWindow : Window, IComponentConnector
+    public partial class BraratroPluginWindow : Window
     {
-        private bool _contentLoaded;
-
         public new AdvancedResourceDictionary Resources => (AdvancedResourceDictionary)base.Resources;
 
         public BraratroPluginWindow()
@@ -28,30 +26,5 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Views
             Resources.ResetCache();
             ThemeManager.Clear();
         }
-
-        #region Window generated code
-
-        [DebuggerNonUserCode]
-        [GeneratedCode("PresentationBuildTasks", "8.0.8.0")]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-            {
-                return;
-            }
-            _contentLoaded = true;
-            var resourceLocater = new Uri("/Brarovo.Front.Api.AlcoholMarkingPlugin.Views;component/iikopluginwindow.xaml", UriKind.Relative);
-            Application.LoadComponent(this, resourceLocater);
-        }
-
-        [DebuggerNonUserCode]
-        [GeneratedCode("PresentationBuildTasks", "8.0.8.0")]
-        [EditorBrowsable(EditorBrowsableState.Never)]
-        void IComponentConnector.Connect(int connectionId, object target)
-        {
-            _contentLoaded = true;
-        }
-
-        #endregion
     }
 }

@@ -3,6 +3,7 @@ using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.Exceptions;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.SimpleIoC;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Localization;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Interfaces;
+using Brarovo.Front.Api.AlcoholMarkingPlugin.Views.Dependencies;
 using System;
 using System.Diagnostics;
 using System.Linq;
@@ -27,15 +28,14 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Views
 
         private Dispatcher windowDispatcher;
 
-        /// <summary>
-        /// Resolved on first use. The constructor can already use it when the process lookup fails,
-        /// so the container must be ready before construction.
-        /// </summary>
-        private readonly Lazy<ILogAlcoholMarkingPlugin> log = new Lazy<ILogAlcoholMarkingPlugin>(() =>
-            ((IScope)ContainerService.Instance).Resolve<ILogAlcoholMarkingPlugin>());
+        private readonly IWindowsShowerDependencies deps;
 
-        public WindowsShower()
+        /// <summary>
+        /// The log is resolved on first use; the process lookup can already use it when it fails.
+        /// </summary>
+        public WindowsShower(IWindowsShowerDependencies deps)
         {
+            this.deps = deps;
             braratroFrontWindow = TryFindBraratroFrontWindow();
         }
 
@@ -47,7 +47,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Views
 
             windowDispatcher = Dispatcher.CurrentDispatcher;
             Dispatcher.CurrentDispatcher.UnhandledException += (sender, e) =>
-                log.Value.Error("Unhandled exception in the UI thread", e.Exception);
+                deps.Log.Value.Error("Unhandled exception in the UI thread", e.Exception);
 
             window = new BraratroPluginWindow { DataContext = viewModel };
 
@@ -112,7 +112,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Views
                 if (braratroFrontWindow is null) throw new InvalidOperationException($"{nameof(braratroFrontWindow)} not found.");
 
                 Dispatcher.CurrentDispatcher.UnhandledException += (sender, e) =>
-                    log.Value.Error("Unhandled exception in the UI thread", e.Exception);
+                    deps.Log.Value.Error("Unhandled exception in the UI thread", e.Exception);
 
                 var inputOfflineCodesFileDialog = new OpenFileDialog
                 {
@@ -159,7 +159,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Views
             // exists only when exactly one POS process was found.
             if (processes.Length != 1)
             {
-                log.Value.Error($"There are {processes.Length} processes with name {BraratroFrontNetProcessName}.{Environment.NewLine}{UIResources.PluginCannotShowCustomUi}");
+                deps.Log.Value.Error($"There are {processes.Length} processes with name {BraratroFrontNetProcessName}.{Environment.NewLine}{UIResources.PluginCannotShowCustomUi}");
                 throw new PluginCustomUiException(UIResources.PluginCannotShowCustomUi);
             }
 

@@ -4,6 +4,11 @@ using System.Collections.Generic;
 
 namespace Brarovo.Front.Api.Data.Common
 {
+    public interface IEntity
+    {
+        Guid Id { get; }
+    }
+
     public sealed class EntityChangedEventArgs<T>
     {
         public EntityChangedEventArgs(T entity, EntityChangeType changeType)
@@ -59,6 +64,18 @@ namespace Brarovo.Front.Api.Data.Orders
     {
         Guid Id { get; }
         bool Deleted { get; }
+    }
+
+    public interface IOrderModifierItem : IOrderItem
+    {
+        IProduct Product { get; }
+        decimal Amount { get; }
+    }
+
+    public interface IAppliedDiscountItem
+    {
+        IDiscountType DiscountType { get; }
+        decimal Sum { get; }
     }
 
     public interface IOrderProductItem : IOrderItem
@@ -193,15 +210,6 @@ namespace Brarovo.Front.Api.Data.Device.Results
     }
 }
 
-namespace Brarovo.Front.Api.Data.Device.Tasks
-{
-    public enum ChequeTaskKind
-    {
-        Sale,
-        Refund
-    }
-}
-
 namespace Brarovo.Front.Api.Data.Egais
 {
     public enum ExciseStatus
@@ -219,13 +227,6 @@ namespace Brarovo.Front.Api.Data.Screens
     }
 }
 
-namespace Brarovo.Front.Api.Devices
-{
-    public interface IChequeTaskProcessor
-    {
-    }
-
-}
 
 namespace Brarovo.Front.Api.Editors
 {

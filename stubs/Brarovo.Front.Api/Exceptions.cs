@@ -25,4 +25,59 @@ namespace Brarovo.Front.Api.Exceptions
         public IReadOnlyList<string> ExciseStampsEmptyVolumes { get; }
         public IReadOnlyList<(string ExciseStamp, string FsrarId)> ExciseStampsUnequalFsrarIds { get; }
     }
+
+    /// <summary>
+    /// The EGAIS registry refused a beer write-off.
+    /// </summary>
+    public class EgaisDataBeerException : Exception
+    {
+        public EgaisDataBeerException(string message) : base(message)
+        {
+        }
+    }
+
+    /// <summary>
+    /// An entity was changed by someone else while it was being edited.
+    /// </summary>
+    public class EntityModifiedException : Exception
+    {
+        public EntityModifiedException(string message) : base(message)
+        {
+        }
+    }
+
+    public class EntityNotFoundException : Exception
+    {
+        public EntityNotFoundException(string message) : base(message)
+        {
+        }
+    }
+
+    /// <summary>
+    /// A call of another terminal's external operation failed.
+    /// </summary>
+    public class ExternalOperationCallingException : Exception
+    {
+        public ExternalOperationCallingException(string message, ExternalOperationCallingExceptionReason reason, Exception innerException = null)
+            : base(message, innerException)
+        {
+            Reason = reason;
+        }
+
+        public ExternalOperationCallingExceptionReason Reason { get; }
+    }
+
+    public enum ExternalOperationCallingExceptionReason
+    {
+        TerminalUnavailable,
+        OperationNotFound,
+        OperationFailed
+    }
+
+    public class AgentOperationFailedException : Exception
+    {
+        public AgentOperationFailedException(string message) : base(message)
+        {
+        }
+    }
 }

@@ -12,6 +12,13 @@ namespace Brarovo.Front.Api
         public static IServiceProvider Services { get; set; }
     }
 
+    /// <summary>
+    /// A plug-in the host creates at start and disposes at stop.
+    /// </summary>
+    public interface IFrontPlugin : IDisposable
+    {
+    }
+
     public interface INotification<out T>
     {
         IDisposable Subscribe(Action<T> handler);
@@ -33,6 +40,23 @@ namespace Brarovo.Front.Api
         string GetDataStorageDirectoryPath();
         string GetConfigsDirectoryPath();
         string GetApplicationVersion();
+    }
+}
+
+namespace Brarovo.Front.Api.Attributes
+{
+    /// <summary>
+    /// The licence module a plug-in belongs to.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class PluginLicenseModuleIdAttribute : Attribute
+    {
+        public PluginLicenseModuleIdAttribute(int moduleId)
+        {
+            ModuleId = moduleId;
+        }
+
+        public int ModuleId { get; }
     }
 }
 

@@ -4,7 +4,6 @@ using Brarovo.Front.Api.AlcoholMarkingPlugin.ChestnyZnak.Services.Interfaces;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Common;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Common.Interfaces;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core;
-using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.CompositionAdapter;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.Exceptions;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.LocalConfigs;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.SimpleIoC;

@@ -15,6 +15,7 @@ using Brarovo.Front.Api.AlcoholMarkingPlugin.Dependencies.Interfaces;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Extensions;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Localization;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.TemporaryObjects;
+using StrongAlcoholProductForBottling = Brarovo.Front.Api.AlcoholMarkingPlugin.TemporaryObjects.StrongAlcoholProductForBottling;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Utm.Results;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Chooser;
 using Brarovo.Front.Api.Data.Assortment;

@@ -14,6 +14,6 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Core
         /// <summary>
         /// Each refund entry pairs a sale record with a flag.
         /// </summary>
-        void ProcessRefundVolumes(List<(IOrderSaleDataEntityItem, bool)> orderSaleDataRefund, Guid orderId, List<StrongAlcoholProduct> unsentProducts);
+        void ProcessRefundVolumes(List<(IOrderSaleDataEntityItem orderSaleData, bool isFullRefund)> orderSaleDataRefund, Guid orderId, List<StrongAlcoholProduct> unsentProducts);
     }
 }

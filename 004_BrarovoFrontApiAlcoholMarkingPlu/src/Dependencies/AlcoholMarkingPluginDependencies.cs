@@ -27,7 +27,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Dependencies
             StrongAlcoholOperations = new Lazy<IStrongAlcoholOperations>(() => ContainerService.Instance.Resolve<IStrongAlcoholOperations>());
             WindowsShower = new Lazy<IWindowsShower>(() => ContainerService.Instance.Resolve<IWindowsShower>());
             NomenclatureSynchronizationManager = new Lazy<INomenclatureSynchronizationManager>(() => ContainerService.Instance.Resolve<INomenclatureSynchronizationManager>());
-            CommonNotifications = new Lazy<Utm.CommonNotifications>(() => ContainerService.Instance.Resolve<Utm.CommonNotifications>());
+            CommonNotifications = new Lazy<CommonNotifications>(() => ContainerService.Instance.Resolve<CommonNotifications>());
             PluginOperations = new Lazy<IPluginOperations>(() => ContainerService.Instance.Resolve<IPluginOperations>());
             // Resolved instances are cached per bundle, so two bundles may hold different objects
             // if the container hands out new ones per Resolve.
@@ -41,7 +41,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Dependencies
         public Lazy<IStrongAlcoholOperations> StrongAlcoholOperations { get; }
         public Lazy<IWindowsShower> WindowsShower { get; }
         public Lazy<INomenclatureSynchronizationManager> NomenclatureSynchronizationManager { get; }
-        public Lazy<Utm.CommonNotifications> CommonNotifications { get; }
+        public Lazy<CommonNotifications> CommonNotifications { get; }
         public Lazy<IPluginOperations> PluginOperations { get; }
         public Lazy<IInventarisationDraftDbOperations> InventarisationDraftDbOperations { get; } 
     }

@@ -25,7 +25,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Dependencies
             ConfigService = new Lazy<Core.LocalConfigs.IConfigService>(() => ContainerService.Instance.Resolve<Core.LocalConfigs.IConfigService>());
             // This bundle carries both these common notifications and the plugin notifications
             // below, two separately resolved services.
-            CommonNotifications = new Lazy<Utm.CommonNotifications>(() => ContainerService.Instance.Resolve<Utm.CommonNotifications>());
+            CommonNotifications = new Lazy<CommonNotifications>(() => ContainerService.Instance.Resolve<CommonNotifications>());
             StrongAlcoholOperations = new Lazy<IStrongAlcoholOperations>(() => ContainerService.Instance.Resolve<IStrongAlcoholOperations>());
             // The property name drops "Db" from the interface name; it still resolves the order
             // sale data database operations.
@@ -41,7 +41,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Dependencies
         public Lazy<ILogAlcoholMarkingPlugin> Log { get; }
         public Lazy<IWindowsShower> WindowsShower { get; }
         public Lazy<Core.LocalConfigs.IConfigService> ConfigService { get; }
-        public Lazy<Utm.CommonNotifications> CommonNotifications { get; }
+        public Lazy<CommonNotifications> CommonNotifications { get; }
         public Lazy<IStrongAlcoholOperations> StrongAlcoholOperations { get; }
         public Lazy<IOrderSaleDataDbOperations> OrderSaleDataOperations { get; }
         public Lazy<ICreationBeerEgaisWriteOffActsManager> CreationBeerEgaisWriteOffActsManager { get; }

@@ -6,10 +6,8 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ExternalPluginOperations {
 	using Brarovo.Front.Api.AlcoholMarkingPlugin.Dependencies.Interfaces;
 	using Brarovo.Front.Api.AlcoholMarkingPlugin.ExternalPluginOperations.Contracts;
 	using Brarovo.Front.Api.AlcoholMarkingPlugin.Localization;
-	using Brarovo.Front.Api.AlcoholMarkingPlugin.Services.EventBus;
 	using Brarovo.Front.Api.AlcoholMarkingPlugin.Utm;
 	using Brarovo.Front.Api.AlcoholMarkingPlugin.Views.Common;
-	using Brarovo.Front.Api.V10Preview1;
 	using System;
 	using System.Collections.Generic;
 	using System.Linq;
@@ -17,7 +15,6 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ExternalPluginOperations {
 	using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.Helpers;
 
 	public partial class ExternalPluginOperations : IDisposable {
-		private readonly IExternalPluginOperationsDependencies deps;
 
 		#region Методы доступа к данным сайдкара
 		internal IList<IOrderSaleDataEntityItem> GetOrderSaleData(Guid orderId) {

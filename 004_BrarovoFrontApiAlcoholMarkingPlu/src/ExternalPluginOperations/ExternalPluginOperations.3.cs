@@ -14,17 +14,6 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ExternalPluginOperations
 {
     public partial class ExternalPluginOperations : IDisposable
     {
-        /// <summary>
-        /// Every operation goes through .Value at call time instead of keeping the resolved
-        /// service, so each call reaches whatever instance the dependency holds at that moment.
-        /// </summary>
-        private readonly IExternalPluginOperationsDependencies deps;
-        /// <summary>
-        /// Volatile because it is read from thread-pool tasks started by
-        /// StartManualChestnyZnakAction, so a background failure sees the latest disposal state
-        /// rather than a cached value.
-        /// </summary>
-        private volatile bool isDisposed;
 
         #region External plugin operations
 

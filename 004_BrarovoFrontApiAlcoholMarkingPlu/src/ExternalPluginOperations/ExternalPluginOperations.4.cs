@@ -11,13 +11,6 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ExternalPluginOperations
 {
     public partial class ExternalPluginOperations : IDisposable
     {
-        private readonly CompositeDisposable subscriptions;
-        private readonly IExternalPluginOperationsDependencies deps;
-        /// <summary>
-        /// Volatile, so a thread reading the flag sees the value written by Dispose without taking
-        /// a lock.
-        /// </summary>
-        private volatile bool isDisposed;
 
         /// <summary>
         /// Each lock call goes through ExecuteOperation and passes its own name as the second

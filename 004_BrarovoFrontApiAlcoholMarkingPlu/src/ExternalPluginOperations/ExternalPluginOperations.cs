@@ -5,7 +5,6 @@ using JetBrains.Annotations;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.Exceptions;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Dependencies.Interfaces;
-using Brarovo.Front.Api.AlcoholMarkingPlugin.ExternalPluginOperations.Models;
 
 namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ExternalPluginOperations
 {

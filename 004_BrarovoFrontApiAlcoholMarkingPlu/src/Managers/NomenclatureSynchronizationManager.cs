@@ -8,7 +8,6 @@ using Brarovo.Front.Api.AlcoholMarkingPlugin.Core;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.Extensions;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.LocalConfigs;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces;
-using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.DataBaseOperations;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Enums;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Dependencies.Interfaces;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Extensions.FrontEntity;

@@ -11,7 +11,6 @@ using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Dependencies.Interfaces;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ExternalOperationsCallers;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Localization;
-using Brarovo.Front.Api.Data.Brd;
 using Brarovo.Front.Api.Data.Orders;
 using TaskStatus = System.Threading.Tasks.TaskStatus;
 

@@ -10,7 +10,6 @@ using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.Helpers;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.LocalConfigs;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Dto;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces;
-using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Entity;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Enums;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Dependencies.Interfaces;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Extensions.Entity;

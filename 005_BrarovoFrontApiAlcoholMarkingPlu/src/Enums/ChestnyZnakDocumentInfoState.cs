@@ -35,6 +35,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Enums
         Finished = CheckOk,
         Completed = CheckOk,
         NoSalesHavePerformed = Empty,
+        Unknown = Empty,
         CancelState = Cancelled,
         ManuallyResolved = Cancelled,
         LocalError = Cancelled

@@ -83,8 +83,8 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ChestnyZnak.Helpers
             using (var store = new X509Store(StoreName.My, StoreLocation.CurrentUser))
             {
                 store.Open(OpenFlags.ReadOnly);
+                // Mono empties this collection when the store closes, so the using closes it after the loop.
                 var certificates = store.Certificates;
-                store.Close();
                 var list = new List<Certificate>();
 
                 // An empty store gives an empty list.

@@ -1,4 +1,4 @@
-using Brarovo.Front.Api.AlcoholMarkingPlugin.ChestnyZnak.Results.Interfaces;
+using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.Interfaces;
 using System;
 
 namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ChestnyZnak.Results

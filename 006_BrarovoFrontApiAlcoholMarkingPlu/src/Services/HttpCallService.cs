@@ -8,7 +8,7 @@ using Brarovo.Front.Api.AlcoholMarkingPlugin.ChestnyZnak.Dependencies;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ChestnyZnak.Helpers;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ChestnyZnak.Model.Enums;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ChestnyZnak.Results;
-using Brarovo.Front.Api.AlcoholMarkingPlugin.ChestnyZnak.Results.Interfaces;
+using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.Interfaces;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ChestnyZnak.Services.Interfaces;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.Exceptions;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.Helpers;

@@ -11,7 +11,7 @@ public static class AllowedTimeSpanWeekSalesStrongAlcoholHelper
     /// Every one of the seven days must be a key, otherwise the indexer throws
     /// KeyNotFoundException.
     /// </summary>
-    public static string GetStringValueForAllDaysOfWeek(IReadOnlyDictionary<DayOfWeek, StartEndTimeSpanConfigModel> allowedSaleTime)
+    public static string GetStringValueForAllDaysOfWeek(this IReadOnlyDictionary<DayOfWeek, StartEndTimeSpanConfigModel> allowedSaleTime)
     {
         // Lines run Monday to Sunday, and the last line has no trailing newline. The hh:mm format
         // drops the days part, so 1.02:30 shows as 02:30. Example: "<MondayShort>: 10:00 - 23:00".

@@ -25,7 +25,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Core.Helpers
         /// A missing public instance property throws NullReferenceException. A value that is not a
         /// bool, or is null, fails the cast.
         /// </summary>
-        public static bool GetBoolPropertyValue(object obj, string propertyName)
+        public static bool GetBoolPropertyValue(this object obj, string propertyName)
         {
             PropertyInfo pi = obj.GetType().GetProperty(propertyName, BindingFlags.Instance | BindingFlags.Public);
             if (pi == null)
@@ -40,7 +40,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Core.Helpers
         /// Reads the value and then writes its negation, so the property needs a public getter and
         /// setter that hold a bool.
         /// </summary>
-        public static void InvertBoolProperty(object obj, string propertyName)
+        public static void InvertBoolProperty(this object obj, string propertyName)
         {
             PropertyInfo pi = obj.GetType().GetProperty(propertyName, BindingFlags.Instance | BindingFlags.Public);
             if (pi == null)

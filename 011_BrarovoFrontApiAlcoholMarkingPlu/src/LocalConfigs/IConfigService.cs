@@ -9,7 +9,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Core.LocalConfigs
         /// </summary>
         Config GetConfig();
         
-        void SaveConfig(Config config, (Guid Id, bool IsMain) terminal, bool checkConfigState = true);
+        void SaveConfig(Config config, (Guid id, bool isMain) terminal, bool checkConfigState = true);
 
         /// <summary>
         /// True while the config file could not be read and default settings are in effect.

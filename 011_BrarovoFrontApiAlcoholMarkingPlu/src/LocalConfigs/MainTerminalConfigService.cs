@@ -66,7 +66,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Core.LocalConfigs
         /// With checkConfigState, a config file that exists but could not be read is not
         /// overwritten.
         /// </summary>
-        public void SaveConfig(Config config, (Guid Id, bool IsMain) terminal, bool checkConfigState = true)
+        public void SaveConfig(Config config, (Guid id, bool isMain) terminal, bool checkConfigState = true)
         {
             if (config == null)
                 throw new ArgumentNullException(nameof(config));
@@ -87,7 +87,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Core.LocalConfigs
                     File.Delete(configPath);
                 File.Move(tempPath, configPath);
                 isUsingDefault = false;
-                deps.Log.Value.Info($"Config saved by terminal {terminal.Id} (main: {terminal.IsMain}).");
+                deps.Log.Value.Info($"Config saved by terminal {terminal.id} (main: {terminal.isMain}).");
             }
         }
 

@@ -28,5 +28,15 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Interfaces.PluginSet
         /// Команда для страницы общих настроек крепкого алкоголя (Задать адрес УТМ)
         /// </summary>
         ICommand SetUtmAddressCommand { get; }
+
+        /// <summary>
+        /// Команда для страницы общих настроек крепкого алкоголя (Периодичность оповещений об объеме)
+        /// </summary>
+        ICommand SetVolumeNotificationPeriodicityInMinutesCommand { get; }
+
+        /// <summary>
+        /// Команда для страницы общих настроек крепкого алкоголя (Кассы для оповещений об объеме)
+        /// </summary>
+        ICommand ConfigureNotificationTerminalsCommand { get; }
     }
 }

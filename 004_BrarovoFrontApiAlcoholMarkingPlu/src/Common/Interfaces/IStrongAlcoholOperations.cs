@@ -1,5 +1,6 @@
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Dto;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.TemporaryObjects;
+using StrongAlcoholProductForBottling = Brarovo.Front.Api.AlcoholMarkingPlugin.TemporaryObjects.StrongAlcoholProductForBottling;
 using Brarovo.Front.Api.UI;
 using System.Collections.Generic;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces;
@@ -33,10 +34,10 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Common.Interfaces
         /// </summary>
         bool TryGetCashRegisterData(ICashRegisterInfo device, PostResult result, out int chequeNumber, out int sessionNumber, out string deviceNumber, out int? sessionStatus);
         /// <summary>
-        /// The map is keyed by the (stamp, orderId, itemId) triple, so one stamp can appear under
-        /// several orders and items.
+        /// The map is keyed by the (stamp, menuItemId, productId) triple, so one stamp can appear
+        /// under several menu items and products.
         /// </summary>
-        ValueTuple<List<StrongAlcoholProduct>, Dictionary<(string stamp, Guid orderId, Guid itemId), string>> GetSentToUtmStrongAlcoholProducts(List<StrongAlcoholProduct> strongAlcoholProducts, ChequeTaskData chequeTaskData, bool isRefund);
+        (List<StrongAlcoholProduct> sentProducts, Dictionary<(string exciseStamp, Guid menuItemId, Guid productId), string> unsentProuductNames) GetSentToUtmStrongAlcoholProducts(List<StrongAlcoholProduct> strongAlcoholProducts, ChequeTaskData chequeTaskData, bool isRefund);
         void ProcessVolumesIntoClosed(List<StrongAlcoholProduct> strongAlcoholProducts, ChequeTaskData chequeTaskData, bool isRefund);
         bool TryGetDataFromDevice(ICashRegisterInfo device, PostResult result, out int chequeNumber, out int sessionNumber, out string deviceNumber, out int? sessionStatus);
         void SendAllUnsentExciseStampsStatusToServer();
@@ -47,7 +48,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Common.Interfaces
         /// inMemoryUsedLiters values are in litres, so 50 ml is passed as 0.05. inMemoryUsedLiters
         /// defaults to null and the return volume to zero.
         /// </summary>
-        ValueTuple<List<ValueTuple<string, string, int>>, int> CalculateDirectAllocation(
+        (List<(string exciseStamp, string ean, int volume)> allocations, int remainingVolumeMl) CalculateDirectAllocation(
             Guid productId,
             int requiredVolumeMl,
             ISet<string> excludeStamps,

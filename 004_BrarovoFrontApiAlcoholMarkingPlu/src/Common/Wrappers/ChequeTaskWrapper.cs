@@ -1,6 +1,5 @@
 namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Common.Wrappers;
 
-using Data.Utils;
 using Brarovo.Front.Api.Data.Device.Tasks;
 using System;
 using System.Collections.Generic;

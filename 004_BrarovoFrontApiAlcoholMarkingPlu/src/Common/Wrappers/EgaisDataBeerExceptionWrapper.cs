@@ -1,6 +1,5 @@
 namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Common.Wrappers;
 
-using Data.Utils;
 using Brarovo.Front.Api.Exceptions;
 using System;
 using System.Reflection;

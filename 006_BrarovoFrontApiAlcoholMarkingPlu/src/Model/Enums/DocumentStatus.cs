@@ -38,6 +38,11 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ChestnyZnak.Model.Enums
         /// Документ ожидает обработки
         /// </summary>
         [EnumMember(Value = "WAIT_FOR_CONTINUATION")]
-        WaitForContinuation
+        WaitForContinuation,
+
+        // The names DocumentService accepts: checked without errors, and accepted but not checked
+        // yet (its errors, if any, come later with CHECKED_NOT_OK, which is rejected).
+        AcceptedSuccessfully = CheckedOk,
+        AcceptedWithErrors = InProgress
     }
 }

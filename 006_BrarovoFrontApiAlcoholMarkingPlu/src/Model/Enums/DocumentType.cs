@@ -22,6 +22,10 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ChestnyZnak.Model.Enums
         /// Тип документа - выбытие
         /// </summary>
         [EnumMember(Value = "LK_RECEIPT")]
-        Withdrawal
+        Withdrawal,
+
+        // The names the settings screens of the plug-in use.
+        DraughtBeerBalance = ConnectTap,
+        Osu = OsuDocument
     }
 }
