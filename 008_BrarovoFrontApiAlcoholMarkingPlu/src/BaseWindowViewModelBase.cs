@@ -19,5 +19,10 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels
     public virtual void OnWindowLoaded()
     {
     }
+
+    /// <summary>
+    /// Closes the window once it has supplied its close action; before that it does nothing.
+    /// </summary>
+    internal void CloseWindow() => CloseBaseWindowAction?.Invoke();
   }
 }

@@ -1,6 +1,7 @@
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.SimpleIoC;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Common;
+using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Common.Navigation.Interfaces.ContentView;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Interfaces;
 
 namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels

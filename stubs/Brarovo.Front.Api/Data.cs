@@ -154,6 +154,8 @@ namespace Brarovo.Front.Api.Data.Organization
 {
     public interface IHostTerminalSettings
     {
+        Guid Id { get; }
+        bool IsMainTerminal { get; }
     }
 
     public interface ITerminal
@@ -166,6 +168,7 @@ namespace Brarovo.Front.Api.Data.Organization
     {
         Guid Id { get; }
         string Name { get; }
+        ITerminal MainTerminal { get; }
     }
 
     public interface IPointOfSale
@@ -192,6 +195,12 @@ namespace Brarovo.Front.Api.Data.Device
 
     public sealed class CardScannedEventArgs
     {
+        public CardScannedEventArgs(string data)
+        {
+            Data = data;
+        }
+
+        public string Data { get; }
     }
 
     public interface IReceiptPrinter
@@ -216,7 +225,9 @@ namespace Brarovo.Front.Api.Data.Egais
     {
         InStock,
         Unavailable,
-        PENDINGFORSALE
+        PENDINGFORSALE,
+        Opened,
+        wroten_off
     }
 }
 

@@ -6,7 +6,6 @@ using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.Common;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Enums;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Localization;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Common;
-using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Converters;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Interfaces;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Interfaces.CommonMark;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Message;

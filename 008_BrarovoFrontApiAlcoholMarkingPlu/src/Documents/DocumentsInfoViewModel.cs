@@ -70,7 +70,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Documents
 
 		public bool IsSendKegBeerEgaisWriteOffActs { get; }
 
-		public DocumentsInfoViewModel(IReadOnlyCollection<IDocumentViewModel> documents, Func<IReadOnlyCollection<IDocumentViewModel>> getDocuments, string chestnyZnakState, Func<string> getChestnyZnakState, Action<Guid[]> sendAction, Action<Guid> deleteAction, Action<Guid> recreateAction, Action<Guid[]> checkEgaisAction, bool isKegDocument = true)
+		public DocumentsInfoViewModel(IReadOnlyCollection<IDocumentViewModel> documents, Func<IReadOnlyCollection<IDocumentViewModel>> getDocuments, string chestnyZnakState, Func<string> getChestnyZnakState, Action<Guid[]> sendAction, Action<Guid> deleteAction, Action<Guid> recreateAction, Action<Guid[]> checkEgaisAction, bool isKegDocument = true, IConfigService configService = null)
 		{
 			IsKegDocument = isKegDocument;
 			// Documents never requested come first, then the rest newest request first. The same
@@ -125,9 +125,9 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Documents
 					PopupContent = null;
 				}, isKegDocument);
 			});
-			// Read once from the container's config when the window is built; changing the setting
-			// later does not affect an open window.
-			IsSendKegBeerEgaisWriteOffActs = ((IScope)ContainerService.Instance).Resolve<IConfigService>().GetConfig().IsSendKegBeerEgaisWriteOffActs;
+			// Read once from the given config service (the container's when none is given) when the
+			// window is built; changing the setting later does not affect an open window.
+			IsSendKegBeerEgaisWriteOffActs = (configService ?? ((IScope)ContainerService.Instance).Resolve<IConfigService>()).GetConfig().IsSendKegBeerEgaisWriteOffActs;
 		}
 	}
 }

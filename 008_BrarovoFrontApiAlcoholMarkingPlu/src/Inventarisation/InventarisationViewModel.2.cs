@@ -10,11 +10,8 @@ using Brarovo.Front.Api.AlcoholMarkingPlugin.Core;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.Common;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.Extensions;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.Helpers;
-using Brarovo.Front.Api.AlcoholMarkingPlugin.ChestnyZnak.Models.Base;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Operations;
-using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Model.Strong;
-using Brarovo.Front.Api.AlcoholMarkingPlugin.Utm.Model.VersionV3;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Dependencies;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Inventarisation.Data;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Inventarisation.Services;
@@ -289,7 +286,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Inventarisation
 
             DoInventarisationCommand = new Command(Guarded(nameof(DoInventarisationCommand), DoInventarisation));
 
-            ChangeProductVolumeCommand = new Views.Common.Common.CommandParameter(Guarded(nameof(ChangeProductVolumeCommand), parameter => ChangeProductVolume((IInventariseBottleVolume)parameter)));
+            ChangeProductVolumeCommand = new Command<object>(Guarded(nameof(ChangeProductVolumeCommand), parameter => ChangeProductVolume((IInventariseBottleVolume)parameter)));
 
             AddProductCommand = new Command(Guarded(nameof(AddProductCommand), () =>
             {
@@ -307,7 +304,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Inventarisation
                 SubscribeToScan();
             }));
 
-            EditProductCommand = new Views.Common.Common.CommandParameter(Guarded(nameof(EditProductCommand), parameter =>
+            EditProductCommand = new Command<object>(Guarded(nameof(EditProductCommand), parameter =>
             {
                 // Any parameter that is not an IInventariseProduct, including null, is ignored.
                 var param = parameter as IInventariseProduct;

@@ -18,12 +18,9 @@ using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Dependencies;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Interfaces;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Interfaces.Inventarisation;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Interfaces.Inventarisation.Data;
-using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Interfaces.MainMenu;
-using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Interfaces.Utm;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Inventarisation.Data;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Inventarisation.Services;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Message;
-using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Utm;
 
 namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Inventarisation
 {
@@ -94,7 +91,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Inventarisation
                         },
                         UIResources.ChooseProduct,
                         UIResources.Cancel,
-                        defaultCancel: false);
+                        noAsDefault: false);
 
 	                return;
 	            }
@@ -269,7 +266,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Inventarisation
                                     },
                                     UIResources.ChooseProduct,
                                     UIResources.Cancel,
-                                    defaultCancel: false);
+                                    noAsDefault: false);
 
                             return true;
                         }

@@ -10,7 +10,6 @@ using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Dependencies;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Localization;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Extensions;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Dto;
-using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Entities.Tables;
 
 namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Inventarisation
 {

@@ -15,52 +15,6 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Inventarisation
 {
     public sealed partial class InventarisationViewModel : WindowViewModelBase<IInventarisationViewModel>, IInventarisationViewModel
     {
-        /// <summary>
-        /// Поставщик наличия товаров для экрана инвентаризации.
-        /// </summary>
-        private readonly InventarisationProductAvailability productAvailability;
-
-        /// <summary>
-        /// Соединение с главным терминалом потеряно: запись черновика не выполняется.
-        /// </summary>
-        private bool isMainTerminalUnavailable;
-
-        /// <summary>
-        /// Состояние экрана изменено при потере соединения с главным терминалом и не записано в черновик.
-        /// </summary>
-        private bool hasDraftChangesNotSavedWithoutMainTerminal;
-
-        private readonly IInventarisationViewModelDependencies deps;
-        private CompositeDisposable subscriptions;
-        private Dispatcher uiDispatcher;
-        private bool isDisposed;
-        
-        internal string scannedEan = null;
-        internal string scannedExciseStamp = null;
-        private readonly InventarisationDraftStorage draftStorage;
-        private readonly UserInputActivityTracker userActivity;
-
-        /// <summary>
-        /// Терминал, от имени которого записывается черновик инвентаризации.
-        /// </summary>
-        private Guid lockOwnerTerminalId;
-
-        /// <summary>
-        /// Блокировка черновика потеряна: черновик на экране не записывается, чтобы не перезаписать
-        /// черновик другого терминала.
-        /// </summary>
-        private bool isLockLost;
-
-        #region Properties
-
-        public bool IsShowInventariseProducts { get; set; }
-        public ObservableCollection<IInventariseBottleVolume> BottleVolumes { get; set; }
-        public ObservableCollection<IInventariseProduct> InventariseProducts { get; set; }
-        public bool IsAddProduct { get; set; }
-
-        #endregion
-
-
         #region Methods
 
         /// <summary>
@@ -182,7 +136,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Inventarisation
 
             // A lost connection or lost lock keeps the window open. The waiting popup or the lock
             // lost message takes over from here.
-            if (writeResult != DraftWriteResult.Success)
+            if (writeResult != DraftWriteResult.Written)
             {
                 deps.Log.Value.Warn(isMainTerminalUnavailable
                     ? "The window is not closed with the 'draft saved' notification: the draft was not saved because there is no connection to the main terminal. The user can wait for the connection or finish the inventarisation from the waiting popup."

@@ -15,8 +15,6 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Inventarisation
 {
     public sealed partial class InventarisationViewModel : WindowViewModelBase<IInventarisationViewModel>, IInventarisationViewModel
     {
-        private readonly IInventarisationViewModelDependencies deps;
-
         /// <summary>
         /// Writes off the counted cocktail volumes of one product. The caller's cocktailsVolume
         /// list is changed in place: failing stamps are removed, so afterwards it holds only the
@@ -167,7 +165,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Inventarisation
         {
             // No volumes are passed, so the draft product is removed without blocking any volume.
             deps.InventarisationDraftDbOperations.Value
-                .BlockInventarisedVolumesAndRemoveDraftProduct(product.Item1, Array.Empty<(string, decimal)>());
+                .BlockInventarisedVolumesAndRemoveDraftProduct(product.Item1, Array.Empty<(string, decimal)>(), null);
         }
 
         /// <summary>

@@ -3,7 +3,6 @@ using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.Extensions;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.Helpers;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Enums;
-using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Models.Inventarisation;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Dependencies;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Inventarisation.Data;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Inventarisation.Services;

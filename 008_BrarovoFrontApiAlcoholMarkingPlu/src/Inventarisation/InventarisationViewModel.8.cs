@@ -299,7 +299,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Inventarisation
                 deps.Log.Value.Error($"Failed to check the inventarisation draft lock of terminal '{lockOwnerTerminalId}' before sending the inventarisation to EGAIS: no connection to the main terminal. The inventarisation is not sent.", e);
                 // Only the check failed here, with nothing written to the draft, so no
                 // draft-changes message is shown.
-                HandleMainTerminalConnectionLost("checking the lock before sending the inventarisation to EGAIS", withDraftChangesMessage: false, deliverLockLossAgainstUnconfirmedEntries: false);
+                HandleMainTerminalConnectionLost("checking the lock before sending the inventarisation to EGAIS", false, false);
                 return false;
             }
             catch (Exception e)

@@ -6,31 +6,22 @@ using System.Reactive.Joins;
 using System.Reactive.Threading.Tasks;
 using System.Runtime.CompilerServices;
 using System.Windows;
-using System.Windows.Controls;
 using Brarovo.Front.Api;
 using Brarovo.Front.Api.Attributes.JetBrains;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.Helpers;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Dto;
-using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.DtoChanges;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces;
-using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.MainWindow;
 using Brarovo.Front.Api.UI;
-using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Enums;
-using Brarovo.Front.Api.AlcoholMarkingPlugin.Utm.Data;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Dependencies;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Interfaces.Inventarisation;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Interfaces.Inventarisation.Data;
-using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Interfaces.Inventarisation.UI;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Inventarisation.Data;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.Extensions;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Inventarisation.Services;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Message;
-using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.ProductSelection;
-using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.UI;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Localization;
-using Brarovo.Front.Api.AlcoholMarkingPlugin.Views.Common.Converters;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Interfaces;
 using Brarovo.Front.Api.Exceptions;
 using Exception = System.Exception;
@@ -313,8 +304,8 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Inventarisation
             try
             {
                 SendWrittenOffVolumesToEgais(product,
-                    writeOff.Volumes.Select(x => (x.Volume, x.Value)).ToList(),
-                    writeOff.Volumes.Select(x => (x.Volume, x.Value)).ToList(),
+                    writeOff.Volumes.ToList(),
+                    writeOff.Volumes.ToList(),
                     writeOff.OpenForBottlingsBeforeWriteOff.ToList(), writeOff.OperationDate,
                     out var message, out var isPartialSuccess, out var canOwnWriteOff);
                 if (isPartialSuccess)
@@ -338,7 +329,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Inventarisation
                 deps.Log.Value.Error($"Failed to complete the confirmed write-off of product '{writeOff.ProductName}': "
                     + $"{e.ExceptionMessages()}", e);
                 return (writeOff.ProductName, string.Join(Environment.NewLine,
-                    BuildExciseStampsErrorMessages((UIResources.CouldNotInventariseDueToFatalError, writeOff.ProductName))),
+                    BuildExciseStampsErrorMessages(new[] { (UIResources.CouldNotInventariseDueToFatalError, writeOff.ProductName) })),
                     false, true);
             }
         }
@@ -356,7 +347,8 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Inventarisation
             var isError = false;
             if (productMessages.Any())
             {
-                resultMessages.Add(BuildInventarisationResultMessage(productMessages, out var hasError));
+                var (resultMessage, hasError) = BuildInventarisationResultMessage(productMessages);
+                resultMessages.Add(resultMessage);
                 isError |= hasError;
             }
             // A write-off that was not done or has an unknown result always makes the whole result

@@ -119,7 +119,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Inventarisation
 
 		private HashSet<Guid> draftProductIdsBeforeSending;
 
-		private (string ProductName, string CompanyName)? unconfirmedWriteOffResult;
+		private (string Level, string Message)? unconfirmedWriteOffResult;
 
 		private OkMessageViewModel unconfirmedWriteOffResultPopup;
 

@@ -25,7 +25,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Inventarisation
 
             // A write error still counts as saved for the caller. Only a lost lock or a lost
             // connection returns false.
-            return writeResult == DraftWriteResult.Success || writeResult == DraftWriteResult.Failed;
+            return writeResult == DraftWriteResult.Written || writeResult == DraftWriteResult.Failed;
         }
 
         /// <summary>

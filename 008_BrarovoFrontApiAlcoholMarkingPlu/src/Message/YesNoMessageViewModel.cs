@@ -19,7 +19,8 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Message
             string noText = null,
             bool isReverseButtons = false,
             bool isUseAlternativeStyle = false,
-            bool isUseErrorStyle = false)
+            bool isUseErrorStyle = false,
+            bool noAsDefault = false)
         {
             Title = title;
             Message = message;
@@ -34,6 +35,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Message
             IsReverseButtons = isReverseButtons;
             IsUseAlternativeStyle = isUseAlternativeStyle;
             IsUseErrorStyle = isUseErrorStyle;
+            IsNoDefault = noAsDefault;
         }
 
         public string Message { get; }
@@ -49,6 +51,9 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Message
         public bool IsUseAlternativeStyle { get; set; }
 
         public bool IsUseErrorStyle { get; set; }
+
+        /// <summary>Whether No, rather than Yes, is the window's default button.</summary>
+        public bool IsNoDefault { get; }
 
         public ICommand YesCommand { get; }
 

@@ -4,6 +4,7 @@ using Brarovo.Front.Api.AlcoholMarkingPlugin.Core;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.Common;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Enums;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Interfaces;
+using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Common.Navigation.Interfaces.ContentView;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Interfaces.PluginSettings;
 
 namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.PluginSettings

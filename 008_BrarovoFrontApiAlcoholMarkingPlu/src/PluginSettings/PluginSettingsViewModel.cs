@@ -5,6 +5,7 @@ using System.Reactive.Subjects;
 using System.Windows.Input;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.Common;
+using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.Helpers;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Enums;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Localization;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Dependencies;
@@ -179,7 +180,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.PluginSettings
             DraughtBeerSettingsCommand = new Command(() =>
             {
                 PluginButtonPressLogger.LogPressedButton(UIResources.DraughtBeer);
-                LightAlcoholViewModel = new DraughtBeerSettingsViewModel(configViewModel, BoolSettingChangingConfirmation,
+                LightAlcoholViewModel = new LightAlcohol.DraughtBeerSettingsViewModel(configViewModel, BoolSettingChangingConfirmation,
                     r => FunctionToCallAfterCloseWindow = r);
             });
 

@@ -30,6 +30,12 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Taps
           UIResources.ConfirmationDisconnectingKeg,
           result =>
           {
+            if (!result)
+            {
+              PopupContent = null;
+              return;
+            }
+
             try
             {
               disconnectingKegAction(tapViewModel.Id);
@@ -39,6 +45,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Taps
               // Set only after the disconnect action returns, so a disconnection that threw never
               // counts as a change.
               isTapChanged = true;
+              RaisePropertyChanged(nameof(CanDisconnectingKeg));
             }
             catch (Exception e)
             {
@@ -67,6 +74,11 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Taps
     public string DocumentStatus => tapViewModel.DocumentStatus;
 
     public string DocumentDescription => tapViewModel.DocumentDescription;
+
+    /// <summary>
+    /// A keg is on the tap (it has a marking code) and has not been disconnected in this window.
+    /// </summary>
+    public bool CanDisconnectingKeg => !isTapChanged && !string.IsNullOrEmpty(CommodityMark);
 
     public ICommand CloseCommand { get; }
 

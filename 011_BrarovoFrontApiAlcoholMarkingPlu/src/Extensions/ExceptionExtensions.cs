@@ -22,5 +22,12 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Core.Extensions
                 ? exception.ToString()
                 : exception + "  " + ExceptionMessages(exception.InnerException);
         }
+
+        /// <summary>
+        /// The text the host's excise-stamp check put in the exception for the user; null when it
+        /// gave none.
+        /// </summary>
+        public static string GetFrontMarkCheckUserMessage(this Brarovo.Front.Api.Exceptions.EgaisDataException exception) =>
+            string.IsNullOrWhiteSpace(exception.Message) ? null : exception.Message;
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Common;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Interfaces.Inventarisation.Data;
 
@@ -11,6 +12,11 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Inventarisation.Data
 		private string bottleName;
 
 		private int? volume;
+
+		/// <summary>
+		/// The product the bottle belongs to; Guid.Empty for a row not yet tied to a product.
+		/// </summary>
+		public Guid ProductId { get; set; }
 
 		public string BottleName
 		{

@@ -132,7 +132,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.OpenForBottling.Data
         /// Plain auto-property with no change notification. Bindings are not refreshed when it is
         /// reassigned after construction.
         /// </summary>
-        public List<(AlcoholProductType type, int count)> RequiredAlcohols { get; set; }
+        public List<(AlcoholProductType Type, int Volume)> RequiredAlcohols { get; set; }
 
         public OpenForBottling(
             Guid productId,
