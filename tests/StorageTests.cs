@@ -100,6 +100,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Tests
             public int CocktailsVolume { get; set; }
             public bool IsSentToServer { get; set; }
             public Guid? CashRegisterId { get; set; }
+            public bool IsWeightProduct => false;
             public bool IsEqual(IOrderSaleDataEntityItem other) => false;
         }
     }

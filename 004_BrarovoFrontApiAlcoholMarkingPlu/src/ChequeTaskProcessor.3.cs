@@ -131,10 +131,10 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
                     .GetCocktailLiquorMenuItemProductInfos().WhereUsedInPlugin());
             }
 
-            // Only rows of type Water or OtherAlcohol mark a dish as forbidden. The key is (menu
+            // Only strong alcohol and cocktail liquor rows mark a dish as forbidden. The key is (menu
             // item, size), with a null size for unsized items.
             var usedDishes = alcoholTypes
-                .Where(row => row.AlcoholProductType is AlcoholProductType.Water or AlcoholProductType.OtherAlcohol)
+                .Where(row => row.AlcoholProductType is AlcoholProductType.StrongAlcohol or AlcoholProductType.CocktailLiquor)
                 .Select(row => (MenuItemId: row.MenuItemId, SizeId: row.SizeId))
                 .ToHashSet();
             // Deleted items are ignored. Names are deduplicated so a dish ordered twice is listed
@@ -250,7 +250,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
                 if (isRefund)
                 {
                     var (refundProducts, refundOrderSaleData) =
-                        BuildRefundProductsFromOrderSaleData(order, chequeTask.Sales, returnCocktails: false);
+                        BuildRefundProductsFromOrderSaleData(order, chequeTask.Sales, isCocktailsVolume: false);
                     orderSaleDataToWriteOff = refundOrderSaleData;
 
                     if (!refundProducts.Any())
@@ -266,7 +266,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
 
                     // Получение акцизных марок, которые уже отправлены в УТМ
                     var (sentProducts, productsWithErrorsInTosend) =
-                        deps.StrongAlcoholOperations.Value.GetSentToUtmStrongAlcoholProducts(refundProducts, chequeTaskData, toReturn: true);
+                        deps.StrongAlcoholOperations.Value.GetSentToUtmStrongAlcoholProducts(refundProducts, chequeTaskData, isRefund: true);
                     strongAlcoholProducts = sentProducts;
 
                     // Successful returns are recorded before the error check below, so a partly
@@ -288,7 +288,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
                     var usedStrongAlcoholItems = deps.OpenForBottlingDbOperations.Value.GetStrongAlcoholMenuItemProductInfos()
                         .Where(x => x.IsUse).ToList();
                     var requiredSaleVolumes = BuildRequiredSaleVolumes(order, usedStrongAlcoholItems, chequeTask.Sales,
-                        returnCocktails: false);
+                        ignoreIsUse: false);
                     var outOrderSaleData = deps.OrderSaleDataOperations.Value.GetOrderSaleData(order.Id)
                         .Where(x => x.ClosedVolume > 0).ToList();
                     
@@ -322,7 +322,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
                             return recordedPurePortions;
                         }
                         deps.Log.Value.Info($"Pure portions already recorded ({outOrderSaleData.Count} entries); writing off only the rest: " +
-                            string.Join(", ", requiredSaleVolumes.Select(x => $"{x.MenuItemId}/{x.SizeId}: {x.Volume} ml")));
+                            string.Join(", ", requiredSaleVolumes.Select(x => $"{x.MenuItemId}/{x.OrderItemId}: {x.RequiredMl} ml")));
                     }
 
                     EnsureNonZeroSaleSums(requiredSaleVolumes, order, usedStrongAlcoholItems);

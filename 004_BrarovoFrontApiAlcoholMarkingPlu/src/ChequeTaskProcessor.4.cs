@@ -193,8 +193,8 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
             var cocktailLiquorMenu = deps.OpenForBottlingDbOperations.Value.GetCocktailLiquorMenuItemProductInfos()
                 .Where(x => x.IsUse).ToList();
             
-            var required = BuildRequiredSaleVolumes(order, menu, sales, isRefund: false);
-            var requiredCocktails = BuildRequiredSaleVolumes(order, cocktailLiquorMenu, sales, isRefund: false);
+            var required = BuildRequiredSaleVolumes(order, menu, sales, ignoreIsUse: false);
+            var requiredCocktails = BuildRequiredSaleVolumes(order, cocktailLiquorMenu, sales, ignoreIsUse: false);
             // With nothing to sell from marked bottles, no prompt is shown.
             if (!required.Any() && !requiredCocktails.Any())
             {
@@ -235,7 +235,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
             // still checked after its menu entry is switched off.
             var menu = deps.OpenForBottlingDbOperations.Value.GetStrongAlcoholMenuItemProductInfos().ToList();
             
-            var required = FilterRefundVolumesBySaleData(order, BuildRequiredSaleVolumes(order, menu, sales, isRefund: true),
+            var required = FilterRefundVolumesBySaleData(order, BuildRequiredSaleVolumes(order, menu, sales, ignoreIsUse: true),
                 writtenOffKeys, menu, "pure portions");
 
             var cocktailLiquorMenu = new List<IMenuItemProductInfoEntityItem>();
@@ -246,7 +246,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
             {
                 cocktailLiquorMenu = deps.OpenForBottlingDbOperations.Value.GetCocktailLiquorMenuItemProductInfos().ToList();
                 requiredCocktails = FilterRefundVolumesBySaleData(order,
-                    BuildRequiredSaleVolumes(order, cocktailLiquorMenu, sales, isRefund: true),
+                    BuildRequiredSaleVolumes(order, cocktailLiquorMenu, sales, ignoreIsUse: true),
                     writtenOffKeysCocktails, cocktailLiquorMenu, "cocktails");
             }
             

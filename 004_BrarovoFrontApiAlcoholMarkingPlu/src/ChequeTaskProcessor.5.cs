@@ -153,7 +153,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
             // off. Without sale data, the whole requirement is returned as is.
             var notWrittenOffVolumes = GetNotWrittenOffSaleVolumes(requiredVolumes, orderSaleData, true);
             deps.Log.Value.Info($"Cocktails of order {order.Number} are already partly written off ({orderSaleData.Count} entries in OrderSaleData); "
-                                + (notWrittenOffVolumes.Any() ? "writing off only the rest: " + string.Join(", ", notWrittenOffVolumes.Select(x => $"{x.productId}/{x.menuItemId}: {x.volume} ml")) : "nothing more to write off."));
+                                + (notWrittenOffVolumes.Any() ? "writing off only the rest: " + string.Join(", ", notWrittenOffVolumes.Select(x => $"{x.OrderItemId}/{x.MenuItemId}: {x.RequiredMl} ml")) : "nothing more to write off."));
             return notWrittenOffVolumes;
         }
 
@@ -201,7 +201,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
             var requiredVolumes = StrongAlcoholOrderVolumeCalculator
                 .GetRequiredMl(order.Items.OfType<IOrderProductItem>().Where(x => !x.Deleted || OrderValidation.IsDeletedWithWriteOff(x)).ToList(),
                     enabledRows, true)
-                .ToDictionary(x => (x.productId, x.menuItemId), x => x.volume);
+                .ToDictionary(x => (x.productId, x.menuItemId), x => x.requiredMl);
 
             // Pairs absent from this set are treated as disabled, and all their written-off volume
             // is returned.

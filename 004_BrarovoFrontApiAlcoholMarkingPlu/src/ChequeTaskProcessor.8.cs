@@ -13,6 +13,7 @@ using Brarovo.Front.Api.AlcoholMarkingPlugin.Localization;
 using Brarovo.Front.Api.Data.Common;
 using Brarovo.Front.Api.Data.Device;
 using Brarovo.Front.Api.Data.Device.Tasks;
+using Brarovo.Front.Api.Data.Egais;
 using Brarovo.Front.Api.Data.Orders;
 using Brarovo.Front.Api.Devices;
 
@@ -110,7 +111,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
 					// to the server is the one read before blocking. Keep this order.
 					var openForBottlingEntityItems = deps.OpenForBottlingDbOperations.Value.GetAllOpenForBottlingProducts().Where(x => cocktailsVolumes.Any(y => y.Item1 == x.ExciseStamp)).ToList();
 					deps.OpenForBottlingDbOperations.Value.BlockStrongAlcoholCocktailVolumes(cocktailsVolumes, chequeTime);
-					deps.StrongAlcoholOperations.Value.SendExciseStatusDataToServer(openForBottlingEntityItems, chequeTime);
+					deps.StrongAlcoholOperations.Value.SendExciseStatusDataToServer(openForBottlingEntityItems, chequeTime, default(ExciseStatus));
 				}
 			}
 			catch (Exception ex)

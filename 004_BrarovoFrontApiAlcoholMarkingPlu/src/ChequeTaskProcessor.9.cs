@@ -69,20 +69,20 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
             }
 
             var strongMenuItems = menuItemProducts
-                .Where(m => (m.AlcoholProductType == AlcoholProductType.Strong || m.AlcoholProductType == AlcoholProductType.Cocktail) &&
+                .Where(m => (m.AlcoholProductType == AlcoholProductType.StrongAlcohol || m.AlcoholProductType == AlcoholProductType.Cocktail) &&
                             (ignoreIsUse || m.IsUse))
                 .ToList();
 
             var requiredResult = StrongAlcoholOrderVolumeCalculator.GetRequiredMl(
                 order.Items.OfType<Brarovo.Front.Api.Data.Orders.IOrderProductItem>(),
                 strongMenuItems,
-                ignoreWrittenOff: false);
+                includeDeleted: false);
 
             // This is the total across all order lines of the same dish, which is the denominator
             // for each line's share.
             var stockMlByMenuItem = requiredResult
-                .GroupBy(x => x.MenuItemId)
-                .ToDictionary(g => g.Key, g => g.Sum(x => x.RequiredMl));
+                .GroupBy(x => x.menuItemId)
+                .ToDictionary(g => g.Key, g => g.Sum(x => x.requiredMl));
 
             foreach (var (orderItemId, menuItemId, requiredMl) in requiredResult)
             {
@@ -118,7 +118,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
             for (var i = 0; i < requiredList.Count; i++)
             {
                 var (originalOrderItemId, originalMenuItemId, originalRequiredMl, originalSalePart) = requiredList[i];
-                var notWrittenOffRequiredMl = notWrittenOff[i].RequiredMl;
+                var notWrittenOffRequiredMl = notWrittenOff[i].ml;
 
                 // Lines that are fully written off are dropped.
                 if (notWrittenOffRequiredMl > 0)

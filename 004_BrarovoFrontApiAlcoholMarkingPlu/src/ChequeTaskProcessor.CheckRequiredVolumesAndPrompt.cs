@@ -75,7 +75,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
                         continue;
                     }
 
-                    (Guid, int) result = deps.StrongAlcoholOperations.Value.CalculateDirectAllocation(
+                    var result = deps.StrongAlcoholOperations.Value.CalculateDirectAllocation(
                         req.product, remaining, new HashSet<string>(), false, allOpen,
                         decimal.Zero, runningAllocated);
 
@@ -111,7 +111,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
                     // Divided by 1000, so 250 becomes 0.25.
                     decimal virginLiters = virginAmount / 1000m;
 
-                    (Guid, int) result = deps.StrongAlcoholOperations.Value.CalculateDirectAllocation(
+                    var result = deps.StrongAlcoholOperations.Value.CalculateDirectAllocation(
                         req.product, remaining2, new HashSet<string>(), true, allOpen,
                         virginLiters, runningAllocated);
 

@@ -4,6 +4,7 @@ using System.Linq;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.Extensions;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.LocalConfigs;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Dependencies.Interfaces;
+using Brarovo.Front.Api.AlcoholMarkingPlugin.Extensions.Entity;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Extensions.FrontEntity;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Localization;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.OrderExternalDataJson.CommonMark;
@@ -158,21 +159,18 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
                 return;
 
             var products = deps.KegTapAndAmountDbOperations.Value.GetKegMenuItemProductInfos()
-                .Where(i => i.GetWorkingType() == WorkType.WithLoadTTK).ToList();
+                .Where(i => i.IsDish()).ToList();
 
             var beerExternalData = order.ReadOrderExternalData<OrderBeerInfoJsonVersionWithLoadTTK>();
             var orderItems = order.Items
                 .OfType<IOrderProductItem>()
-                .Where(opi => !opi.Deleted && !opi.IsPrintTimeModifier && opi.Dish.IsBeerProduct());
+                .Where(opi => !opi.Deleted && !opi.IsPrintTimeModifier && products.Any(pi => pi.MenuItemId == opi.Product.Id));
 
-            // Every live beer line (not deleted, not a print-time modifier) needs two things: a
-            // keg product info of WithLoadTTK type, and a draught beer external data entry. Both
-            // must match on ProductId and MenuItemId. An order with no beer lines passes.
+            // Every live draught beer line (not deleted, not a print-time modifier, a keg menu item
+            // loaded with its TTK) needs a draught beer external data entry of its own. An order
+            // with no such lines passes.
             if (orderItems.Any(
-                opi =>
-                    !(products.Any(pi => pi.ProductId == opi.Product.Id && pi.MenuItemId == opi.Dish.Id)
-                      && beerExternalData.Items.Any(
-                          i => i.ProductId == opi.Product.Id && i.MenuItemId == opi.Dish.Id))))
+                opi => !beerExternalData.Items.Any(i => i.OrderItemId == opi.Id)))
             {
                 deps.Log.Value.Error(UIResources.CannotFinishOperationBecauseOfDraughtBeer);
                 deps.PluginOperations.Value.AddErrorMessage(UIResources.CannotFinishOperationBecauseOfDraughtBeer,
@@ -189,20 +187,15 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
 
             var products = deps.KegTapAndAmountDbOperations.Value.GetPackedBeerAlcoholMenuItemProductInfos().ToList();
 
-            var orderBeerExternalData = order.ReadOrderExternalData<OrderCommonMarkInfoJson>(pluginName: "PackedBeerAlcoholMarkingPlugin");
+            var orderBeerExternalData = order.ReadOrderExternalData<OrderCommonMarkInfoJson>(key: "PackedBeerAlcoholMarkingPlugin");
             var orderItems = order.Items
                 .OfType<IOrderProductItem>()
-                .Where(opi => !opi.Deleted && !opi.IsPrintTimeModifier && opi.Dish.IsBeerProduct());
+                .Where(opi => !opi.Deleted && !opi.IsPrintTimeModifier && products.Any(pi => pi.MenuItemId == opi.Product.Id));
 
-            // A beer line passes only if it has both of these. It needs a packed beer product info
-            // for its product and menu item. It also needs an external data entry for the line
-            // itself, with no ModifierId, and a non-empty FiscalReassessment.
-            if (orderItems.Any(opi => !products.Any(pi => pi.ProductId == opi.Product.Id && pi.MenuItemId == opi.Dish.Id)
-                                      || !orderBeerExternalData.Items.Any(i => i.ProductId == opi.Product.Id
-                                                                               && i.ModifierId == null
-                                                                               && i.MenuItemId == opi.Dish.Id
-                                                                               && !string.IsNullOrEmpty(i.FiscalReassessment)
-                                      )))
+            // Every live packed beer line needs an external data entry for its product with a
+            // GTIN filled in.
+            if (orderItems.Any(opi => !orderBeerExternalData.Items.Any(i => i.ProductId == opi.Product.Id
+                                                                            && !string.IsNullOrEmpty(i.Gtin))))
             {
                 deps.Log.Value.Error(UIResources.CannotFinishOperationBecauseOfPackedBeer);
                 deps.PluginOperations.Value.AddErrorMessage(UIResources.CannotFinishOperationBecauseOfPackedBeer,
@@ -216,7 +209,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
             if (!deps.ConfigService.Value.GetConfig().IsUseCommonMark)
                 return;
 
-            var orderBeerExternalData = order.ReadOrderExternalData<OrderCommonMarkInfoJson>(pluginName: "CommonMarkAlcoholMarkingPlugin");
+            var orderBeerExternalData = order.ReadOrderExternalData<OrderCommonMarkInfoJson>(key: "CommonMarkAlcoholMarkingPlugin");
 
             var orderItems = order.Items
                 .OfType<IOrderProductItem>();

@@ -160,6 +160,54 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
                 .FirstOrDefault(x => orderProductItem.IsCocktailLiquor(x, rawProductId));
         }
 
+        internal List<IMenuItemProductInfoEntityItem> GetNomenclaturesCocktailLiquor(
+            IOrderProductItem orderProductItem,
+            IReadOnlyCollection<IMenuItemProductInfoEntityItem> menuItemProducts)
+        {
+            return menuItemProducts
+                .Where(x => orderProductItem.IsCocktailLiquor(x))
+                .ToList();
+        }
+
+        internal bool IsNomenclatureStrongAlcohol(
+            IOrderProductItem orderProductItem,
+            IReadOnlyCollection<IMenuItemProductInfoEntityItem> menuItemProducts)
+        {
+            return GetNomenclatureStrongAlcoholOrDefault(orderProductItem, menuItemProducts) != null;
+        }
+
+        internal bool IsNomenclatureCocktailLiquor(
+            IOrderProductItem orderProductItem,
+            IReadOnlyCollection<IMenuItemProductInfoEntityItem> menuItemProducts)
+        {
+            return GetNomenclaturesCocktailLiquor(orderProductItem, menuItemProducts).Any();
+        }
+
+        internal IMenuItemProductInfoEntityItem GetNomenclatureDraughtBeerOrDefault(
+            IOrderProductItem orderProductItem,
+            IReadOnlyCollection<IMenuItemProductInfoEntityItem> beerKegAlcoholProducts)
+        {
+            return beerKegAlcoholProducts.FirstOrDefault(mip => orderProductItem.IsDraughtBeer(mip));
+        }
+
+        /// <summary>
+        /// Without TTK loading, a product is draught beer by its own keg product entry, as in
+        /// IsNomenclatureDraughtBeer.
+        /// </summary>
+        internal IKegAlcoholProductEntityItem GetNomenclatureDraughtBeerOrDefault(
+            IOrderProductItem orderProductItem,
+            IReadOnlyCollection<IKegAlcoholProductEntityItem> beerKegAlcoholProducts)
+        {
+            return beerKegAlcoholProducts.FirstOrDefault(p => p.ProductId == orderProductItem.Product.Id);
+        }
+
+        internal ITapKegEntityItem GetTapKegOrDefault(
+            IOrderProductItem orderProductItem,
+            IReadOnlyCollection<ITapKegEntityItem> taps)
+        {
+            return taps.FirstOrDefault(t => t.ProductId == orderProductItem.Product.Id);
+        }
+
         /// <summary>
         /// Builds the return entries for a partial return: each returned product is converted to
         /// millilitres per matching nomenclature, then checked against what OrderSaleData wrote

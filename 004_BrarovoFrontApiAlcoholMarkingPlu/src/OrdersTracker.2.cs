@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Common;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.Exceptions;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.Extensions;
+using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Extensions;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Extensions.FrontEntity;
+using Brarovo.Front.Api.AlcoholMarkingPlugin.Helpers;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Localization;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.OrderExternalDataJson.DraughtBeerVersionWithLoadTTK;
 using Brarovo.Front.Api.Data.Orders;
@@ -91,15 +94,15 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
                         else
                         {
                             beerExternalData.Items.Add(new OrderItemBeerInfoJsonVersionWithLoadTTK(
-                                orderId: orderProductItem.Id,
+                                orderItemId: orderProductItem.Id,
                                 productId: orderProductItem.Product.Id,
-                                beerCode: tapKegs[0].CommodityMark,
+                                commodityMark: tapKegs[0].CommodityMark,
                                 amount: orderProductItem.Amount,
-                                licensePlate: 0,
-                                volume: menuItem.Volume,
+                                resultSum: 0,
+                                portionVolume: menuItem.Volume,
                                 sizeId: orderProductItem.Size?.Id,
-                                lastModifyTime: 0,
-                                discountSum: 0));
+                                volume: 0,
+                                literPrice: 0));
                             isNeedUpdateExternalData = true;
                         }
                     }
@@ -207,6 +210,61 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
                 deps.Log.Value.Error(
                     $"Error while CalculateDiscountAndUpdateExternalData [{contextOrder?.Id}] event: {ex.ExceptionMessages()}");
             }
+        }
+
+        /// <summary>
+        /// Replaces the order's rounding discount: the old one is removed and a new one of the
+        /// configured type takes from each draught beer line the part of its sum that does not fit
+        /// volume × litre price. Returns per line the litre price, volume, sum after rounding and
+        /// rounding discount. Throws DiscountNotFoundException when the discount is not set or not
+        /// found.
+        /// </summary>
+        internal IReadOnlyCollection<(IOrderProductItem orderItem, decimal ItemLiterPrice, decimal Volume, decimal ItemAllPrice, decimal DiscountSum)> CalculateDiscountsAndUpdateOrderDiscount(
+            IOrder contextOrder,
+            IOperationService operationService,
+            IReadOnlyCollection<IMenuItemProductInfoEntityItem> products,
+            OrderBeerInfoJsonVersionWithLoadTTK orderBeerExternalData)
+        {
+            var discountForRoundingId = deps.ConfigService.Value.GetConfig().DiscountForRoundingId;
+            var discountType = discountForRoundingId.HasValue
+                ? deps.PluginOperations.Value.TryGetDiscountTypeById(discountForRoundingId.Value)
+                : null;
+            if (discountType == null)
+                throw new DiscountNotFoundException($"Discount for rounding [{discountForRoundingId}] is not set or not found.");
+
+            var result = new List<(IOrderProductItem orderItem, decimal ItemLiterPrice, decimal Volume, decimal ItemAllPrice, decimal DiscountSum)>();
+            RetryHelper.ExecuteActionSeveralTimesWhileEntityModifiedException(() =>
+            {
+                result.Clear();
+                var order = deps.PluginOperations.Value.GetOrderById(contextOrder.Id);
+                var oldDiscounts = order.Discounts.Where(d => d.DiscountType.Id == discountType.Id).ToList();
+                var discountSums = new Dictionary<IOrderProductItem, decimal>();
+                foreach (var orderBeerExternalDataItem in orderBeerExternalData.Items)
+                {
+                    var orderItem = order.Items.OfType<IOrderProductItem>().Single(i =>
+                        i.Id == orderBeerExternalDataItem.OrderItemId);
+                    // The old rounding discount is added back, so the line is priced from its sum
+                    // before rounding.
+                    var positionSum = orderItem.ResultSum + oldDiscounts.Sum(d => d.GetDiscountSumFor(orderItem));
+                    var portionVolume = GetNomenclatureDraughtBeerOrDefault(orderItem, products)?.Volume ??
+                                        orderBeerExternalDataItem.PortionVolume;
+                    var (volume, literPrice, allPrice, remainder) =
+                        BeerPricingHelper.CalculateVolumeSumAndLiterPrice(orderItem.Amount, portionVolume, positionSum);
+                    result.Add((orderItem, literPrice, volume, allPrice, remainder));
+                    if (remainder != decimal.Zero)
+                        discountSums.Add(orderItem, remainder);
+                }
+
+                var editSession = operationService.CreateEditSession();
+                foreach (var oldDiscount in oldDiscounts)
+                    editSession.DeleteDiscount(order, oldDiscount);
+                if (discountSums.Any())
+                    editSession.AddFlexibleSumDiscount(discountType, discountSums, order);
+                if (editSession.HasChanges)
+                    operationService.SubmitChanges(editSession, operationService.GetCredentials());
+            });
+
+            return result;
         }
     }
 }

@@ -190,7 +190,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
                             isNeedUpdateExternalData,
                             orderBeerExternalData,
                             changedAmountAndOrderItems,
-                            deletedOrderItemsId));
+                            deletedOrderItemsId, Array.Empty<(Guid, Guid)>()));
                 }
             }
             catch (NotSupportedException ex)
@@ -267,7 +267,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
                             if (order.Id != x.Item1.Id)
                                 return;
 
-                            (deletedOrderItemsId, orderBeerExternalData, isNeedUpdateExternalData) = CreateDraughtBeerDeletedOrderItemsAndExternalData(x.Item1, x.Item3, products);
+                            (deletedOrderItemsId, orderBeerExternalData, isNeedUpdateExternalData) = CreateDraughtBeerDeletedOrderItemsAndExternalData(x.Item1, x.Item3, products, false);
                         });
 
                     if (!deletedOrderItemsId.Any() && !isNeedUpdateExternalData)
@@ -278,7 +278,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
                             isNeedUpdateExternalData,
                             orderBeerExternalData,
                             new List<(decimal amount, Guid orderItemId)>(),
-                            deletedOrderItemsId));
+                            deletedOrderItemsId, Array.Empty<(Guid, Guid)>()));
                 }
             }
             catch (NotSupportedException ex)

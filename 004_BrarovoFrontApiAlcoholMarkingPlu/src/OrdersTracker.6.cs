@@ -46,7 +46,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
         internal void ActualizeOrderSaleData(Guid orderId, IReadOnlyCollection<IOrderSaleDataEntityItem> returnOrderSaleData) =>
             OrderSaleDataActualizer.ActualizeOrderSaleData(orderId, returnOrderSaleData, deps.OrderSaleDataDbOperations.Value, deps.Log.Value);
 
-        internal System.Runtime.Serialization.ISerializable GetReturnOrderObject(Guid orderId) =>
+        internal object GetReturnOrderObject(Guid orderId) =>
             OrderReturnProcessor.GetReturnOrderObject(orderId, deps.PluginOperations.Value, deps.OrderSaleDataDbOperations.Value, deps.Log.Value);
 
         /// <summary>
@@ -255,7 +255,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
             // The key must match the one used when saving, so codes stored earlier are found and
             // not asked for again. Both flags start in their "nothing to do" state, and only
             // FillCommonExternalData changes them.
-            CommonExternalDataExtended commonExternalDataExtended = new CommonExternalDataExtended(order.ReadOrderExternalData<OrderCommonMarkInfoJson>(previousKey: null, isPackedBeer ? "PackedBeerAlcoholMarkingPlugin" : "CommonMarkAlcoholMarkingPlugin"), isNeedUpdateExternalData: false, isAllGtinsFilled: true);
+            CommonExternalDataExtended commonExternalDataExtended = new CommonExternalDataExtended(order.ReadOrderExternalData<OrderCommonMarkInfoJson>(orderExternalDataString: null, isPackedBeer ? "PackedBeerAlcoholMarkingPlugin" : "CommonMarkAlcoholMarkingPlugin"), isNeedUpdateExternalData: false, isAllPackedBeerFilled: true);
 
             // Deleted products and deleted modifiers are skipped. Each product is handled before
             // its own modifiers.

@@ -97,8 +97,8 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
 
                 // A new entry is created on first processing; otherwise the new stamps are
                 // appended to the existing ones.
-                if (orderExternalAlcohol == null) SetOrderItemStrongAlcoholInfoJson(blockedVolumes.Select(x => new ExciseEanVolume(x.Item3, x.Item4, x.Item2)).ToList(), nomenclatureStrongAlcohol, orderProductItem, orderStrongAlcoholExternalData);
-                else orderExternalAlcohol.ExciseEanVolumeData?.AddRange(blockedVolumes.Select(x => new ExciseEanVolume(x.Item3, x.Item4, x.Item2)));
+                if (orderExternalAlcohol == null) SetOrderItemStrongAlcoholInfoJson(blockedVolumes.Select(x => new ExciseEanVolume(x.Item2, x.Item3, x.Item4, useVolumeIntoCocktails)).ToList(), nomenclatureStrongAlcohol, orderProductItem, orderStrongAlcoholExternalData);
+                else orderExternalAlcohol.ExciseEanVolumeData?.AddRange(blockedVolumes.Select(x => new ExciseEanVolume(x.Item2, x.Item3, x.Item4, useVolumeIntoCocktails)));
                 return;
             }
 
@@ -133,8 +133,8 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
                             else productsUsedVolumes.Add(update.Key, update.Value);
                         }
 
-                        if (orderExternalAlcohol == null) SetOrderItemStrongAlcoholInfoJson(volumes.Select(x=>new ExciseEanVolume(x.Item3, x.Item4, x.Item2)).ToList(), nomenclatureStrongAlcohol, orderProductItem, orderStrongAlcoholExternalData);
-                        else orderExternalAlcohol.ExciseEanVolumeData?.AddRange(volumes.Select(x => new ExciseEanVolume(x.Item3, x.Item4, x.Item2)));
+                        if (orderExternalAlcohol == null) SetOrderItemStrongAlcoholInfoJson(volumes.Select(x=>new ExciseEanVolume(x.Item2, x.Item3, x.Item4, useVolumeIntoCocktails)).ToList(), nomenclatureStrongAlcohol, orderProductItem, orderStrongAlcoholExternalData);
+                        else orderExternalAlcohol.ExciseEanVolumeData?.AddRange(volumes.Select(x => new ExciseEanVolume(x.Item2, x.Item3, x.Item4, useVolumeIntoCocktails)));
 						volume = volume + bottleVolume;
 					}
 					else

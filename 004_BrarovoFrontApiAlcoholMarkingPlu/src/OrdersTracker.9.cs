@@ -101,7 +101,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
                     {
                         RetryHelper.ExecuteActionSeveralTimesWhileEntityModifiedException(() =>
                         {
-                            UpdateOrderExternalDataAmountAndDeletedItems<object>(removedProducts: deleteOrderItemsId);
+                            UpdateOrderExternalDataAmountAndDeletedItems<object>(false, null, Array.Empty<(decimal, Guid)>(), deleteOrderItemsId, Array.Empty<(Guid, Guid)>());
                         });
                     }
                 }
@@ -207,7 +207,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
 
         /// <summary>
         /// True when stored beer data lacks an item, has a different amount, or keeps an entry for
-        /// an item no longer in the order. Two stored entries with one ItemId make SingleOrDefault
+        /// an item no longer in the order. Two stored entries with one OrderItemId make SingleOrDefault
         /// throw.
         /// </summary>
         internal bool IsNeedFillExternalData(IOrder order, IReadOnlyCollection<ITapKegEntityItem> taps, IReadOnlyCollection<IKegAlcoholProductEntityItem> products)
@@ -218,7 +218,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
                 orderProductItem => GetNomenclatureDraughtBeerOrDefault(orderProductItem, products) != null ||
                     GetTapKegOrDefault(orderProductItem, taps) != null))
             {
-                var orderItemInfo = orderBeerInfo.Items.SingleOrDefault(itemInfo => itemInfo.ItemId == orderProductItem.Id);
+                var orderItemInfo = orderBeerInfo.Items.SingleOrDefault(itemInfo => itemInfo.OrderItemId == orderProductItem.Id);
 
                 if (orderItemInfo == null)
                     return true;
@@ -227,7 +227,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
                     return true;
             }
 
-            return orderBeerInfo.Items.Any(orderItemInfo => !order.Items.Any(orderItem => orderItem is IOrderProductItem && orderItem.Id == orderItemInfo.ItemId));
+            return orderBeerInfo.Items.Any(orderItemInfo => !order.Items.Any(orderItem => orderItem is IOrderProductItem && orderItem.Id == orderItemInfo.OrderItemId));
         }
 
         internal bool IsNeedFillExternalDataVersionWithLoadTTK(IOrder order, IReadOnlyCollection<IMenuItemProductInfoEntityItem> products)
@@ -237,7 +237,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
             foreach (IOrderProductItem orderProductItem in order.Items.OfType<IOrderProductItem>().Where(
                 orderProductItem => GetNomenclatureDraughtBeerOrDefault(orderProductItem, products) != null))
             {
-                var orderItemInfo = orderBeerInfo.Items.SingleOrDefault(itemInfo => itemInfo.ItemId == orderProductItem.Id);
+                var orderItemInfo = orderBeerInfo.Items.SingleOrDefault(itemInfo => itemInfo.OrderItemId == orderProductItem.Id);
 
                 if (orderItemInfo == null)
                     return true;
@@ -251,7 +251,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
                 }
             }
 
-            return orderBeerInfo.Items.Any(orderItemInfo => !order.Items.Any(orderItem => orderItem is IOrderProductItem && orderItem.Id == orderItemInfo.ItemId));
+            return orderBeerInfo.Items.Any(orderItemInfo => !order.Items.Any(orderItem => orderItem is IOrderProductItem && orderItem.Id == orderItemInfo.OrderItemId));
         }
     }
 }

@@ -13,6 +13,11 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces
         int ClosedVolume { get; set; }
         int CocktailsVolume { get; set; }
         bool IsSentToServer { get; set; }
+
+        /// <summary>
+        /// Portions of goods sold by weight; no record is made for such goods, so this is false.
+        /// </summary>
+        bool IsWeightProduct { get; }
         Guid? CashRegisterId { get; set; }
         /// <summary>
         /// Equality goes through this method rather than Equals; which fields count is decided by

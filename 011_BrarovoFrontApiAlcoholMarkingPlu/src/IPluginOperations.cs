@@ -146,7 +146,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Core
 		/// For beer, the input pairs a product id with an amount that may be null, and the event is
 		/// tied to an open time instead of a cheque date.
 		/// </summary>
-		void AddEgaisMarkEventForBeer(IReadOnlyCollection<(Guid productId, decimal? amount)> egaisUnsealProductData, string fsrarId, DateTime openTime, IUser user, IRestaurantSection section);
+		void AddEgaisMarkEventForBeer(IReadOnlyCollection<(Guid productId, decimal? amount)> egaisUnsealProductData, string fsrarId, DateTime openTime, IUser user, IRestaurantSection section = null);
 
 		/// <summary>
 		/// Only the requested statusFields are asked for, using the credentials passed in.

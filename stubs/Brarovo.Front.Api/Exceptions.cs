@@ -11,7 +11,7 @@ namespace Brarovo.Front.Api.Exceptions
     public class EgaisDataException : Exception
     {
         public EgaisDataException(string message, IReadOnlyList<string> exciseStamps, IReadOnlyList<string> exciseStampsAlcCodes = null,
-            IReadOnlyList<string> exciseStampsEmptyVolumes = null, IReadOnlyList<(string ExciseStamp, string FsrarId)> exciseStampsUnequalFsrarIds = null)
+            IReadOnlyList<string> exciseStampsEmptyVolumes = null, IReadOnlyList<(string exciseStamp, string fsrarId)> exciseStampsUnequalFsrarIds = null)
             : base(message)
         {
             ExciseStamps = exciseStamps;
@@ -23,17 +23,20 @@ namespace Brarovo.Front.Api.Exceptions
         public IReadOnlyList<string> ExciseStamps { get; }
         public IReadOnlyList<string> ExciseStampsAlcCodes { get; }
         public IReadOnlyList<string> ExciseStampsEmptyVolumes { get; }
-        public IReadOnlyList<(string ExciseStamp, string FsrarId)> ExciseStampsUnequalFsrarIds { get; }
+        public IReadOnlyList<(string exciseStamp, string fsrarId)> ExciseStampsUnequalFsrarIds { get; }
     }
 
     /// <summary>
-    /// The EGAIS registry refused a beer write-off.
+    /// The EGAIS registry refused a beer write-off: the products (and volumes) it refused.
     /// </summary>
     public class EgaisDataBeerException : Exception
     {
-        public EgaisDataBeerException(string message) : base(message)
+        public EgaisDataBeerException(string message, IReadOnlyList<(Guid productId, decimal? amount)> productsData = null) : base(message)
         {
+            ProductsData = productsData;
         }
+
+        public IReadOnlyList<(Guid productId, decimal? amount)> ProductsData { get; }
     }
 
     /// <summary>
@@ -71,12 +74,25 @@ namespace Brarovo.Front.Api.Exceptions
     {
         TerminalUnavailable,
         OperationNotFound,
-        OperationFailed
+        OperationFailed,
+        ExecutorNotPresent,
+        OperationNotRegistered,
+        VersionConsistencyError
     }
 
     public class AgentOperationFailedException : Exception
     {
         public AgentOperationFailedException(string message) : base(message)
+        {
+        }
+    }
+
+    /// <summary>
+    /// A user could not be authenticated (e.g. by an unknown pin).
+    /// </summary>
+    public class AuthenticationException : Exception
+    {
+        public AuthenticationException(string message) : base(message)
         {
         }
     }

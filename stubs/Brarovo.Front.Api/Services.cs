@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using Brarovo.Front.Api.Data.Assortment;
 using Brarovo.Front.Api.Data.Common;
+using Brarovo.Front.Api.Data.DataTransferObjects;
 using Brarovo.Front.Api.Data.Device;
 using Brarovo.Front.Api.Data.Device.Results;
 using Brarovo.Front.Api.Data.Egais;
@@ -62,11 +63,20 @@ namespace Brarovo.Front.Api
         IPointOfSale TryGetPointOfSaleByCookingPlaceType(ICookingPlaceType cookingPlaceType);
         PastOrder GetPastOrder(Guid orderId);
         IEditSession CreateEditSession();
+        void SubmitChanges(IEditSession editSession, ICredentials credentials);
         IDisposable AddButtonToPluginsMenu(string caption, Action<(IViewManager viewManager, IReceiptPrinter receiptPrinter)> callback);
         IDiscountType TryGetDiscountTypeById(Guid id);
         IReadOnlyList<IDiscountType> GetDiscountTypes();
         IReadOnlyCollection<int> GetEgaisProductPackageVolumes(Guid productId);
         IReadOnlyCollection<(Guid productId, int volume)> GetEgaisProductPackageVolumes(string exciseStamp, string fsrarId);
+    }
+
+    /// <summary>
+    /// The host's operations for its own plug-ins, got from PluginContext.Services.
+    /// </summary>
+    public interface IOperationServiceInternal
+    {
+        IReadOnlyCollection<AlcoholMarkingProduct> GetAlcoholMarkingPluginNomenclature();
     }
 
     public interface INotificationService

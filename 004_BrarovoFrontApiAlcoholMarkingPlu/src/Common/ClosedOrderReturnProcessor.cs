@@ -64,7 +64,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Common
                 // The volume is negated so the cheque is sent as a return, so 0.75 sold becomes
                 // -0.75.
                 var returnedProduct = new StrongAlcoholProduct(closedVolume.Key.ProductId, closedVolume.Key.MenuItemId,
-                    closedVolume.Key.ExciseStamp, null, -closedVolume.Item2);
+                    closedVolume.Key.ExciseStamp, null, -closedVolume.Item2, 0m);
                 chequeTasks.Add((currentChequeTaskData, returnedProduct));
             }
             // After the loop cashRegister holds only the last group's lookup, so this check can

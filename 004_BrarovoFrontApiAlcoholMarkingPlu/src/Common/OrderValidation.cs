@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Brarovo.Front.Api.AlcoholMarkingPlugin.Core;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Extensions.FrontEntity;
 using Brarovo.Front.Api.Data.Assortment;
@@ -44,6 +45,42 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Common
             IReadOnlyCollection<IMenuItemProductInfoEntityItem> menuItemProducts)
         {
             return menuItemProducts.FirstOrDefault(mip => product.IsStrongAlcohol(sizeId, mip));
+        }
+            /// <summary>
+        /// An order can be updated while it is New or Bill and still among the host's active
+        /// orders.
+        /// </summary>
+        internal static bool CanUpdateOrder(IOrder order, IPluginOperations pluginOperations)
+        {
+            return (order.Status == OrderStatus.New || order.Status == OrderStatus.Bill) &&
+                   pluginOperations.TryGetOrderById(order.Id) != null;
+        }
+
+        /// <summary>
+        /// The order line is draught beer when one of the keg menu item product infos matches its
+        /// product and size.
+        /// </summary>
+        internal static bool IsNomenclatureDraughtBeer(
+            IOrderProductItem orderProductItem,
+            IReadOnlyCollection<IMenuItemProductInfoEntityItem> beerKegAlcoholProducts)
+        {
+            return beerKegAlcoholProducts.Any(mip => orderProductItem.IsDraughtBeer(mip));
+        }
+
+        internal static IMenuItemProductInfoEntityItem GetNomenclatureStrongAlcoholOrDefault(
+            IOrderProductItem orderProductItem,
+            IReadOnlyCollection<IMenuItemProductInfoEntityItem> menuItemProducts)
+        {
+            return menuItemProducts.FirstOrDefault(mip => orderProductItem.IsStrongAlcohol(mip));
+        }
+
+        /// <summary>
+        /// A deleted line whose removal type writes the goods off still used up its volume.
+        /// </summary>
+        internal static bool IsDeletedWithWriteOff(IOrderProductItem orderProductItem)
+        {
+            var removalType = orderProductItem.DeletionMethod?.RemovalType;
+            return orderProductItem.Deleted && removalType != null && removalType.WriteoffType != WriteoffType.None;
         }
     }
 }

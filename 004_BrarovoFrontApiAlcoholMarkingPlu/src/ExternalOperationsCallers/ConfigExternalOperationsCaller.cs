@@ -30,7 +30,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ExternalOperationsCallers
                     Array.Empty<byte>()),
                 deps.Log.Value,
                 nameof(GetConfig),
-                skipApiExceptionLogging: true);
+                isNotifyUser: false);
         }
 
         public void SaveConfig(Config config, (Guid id, bool isMain) terminal, bool checkConfigState = true)
@@ -54,7 +54,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ExternalOperationsCallers
                 },
                 deps.Log.Value,
                 nameof(SaveConfig),
-                skipApiExceptionLogging: true);
+                isNotifyUser: false);
         }
 
         /// <summary>

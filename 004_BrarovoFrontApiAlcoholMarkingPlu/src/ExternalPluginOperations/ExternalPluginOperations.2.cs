@@ -87,7 +87,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ExternalPluginOperations
 			subscriptions.Add(registrar.RegisterExternalOperation<CreateDraughtBeerWithdrawalDocumentRequest, OperationResultDto>(
 				"AlcoholMarkingPlugin", "CreateDraughtBeerWithdrawalDocument",
 				x => ExternalOperationResultHelpers.TryExecuteGuarded(x, "CreateDraughtBeerWithdrawalDocument",
-					() => CreateDraughtBeerWithdrawalDocument(x.Item1.CommodityMark, x.Item1.CreationDateTime, x.Item1.DraughtBeerDocumentId)),
+					() => { CreateDraughtBeerWithdrawalDocument(x.Item1.CommodityMark, x.Item1.CreationDateTime, x.Item1.DraughtBeerDocumentId); }),
 				jsonUnknownTypes: null));
 
 			subscriptions.Add(registrar.RegisterExternalOperation<Guid, OperationResultDto>(

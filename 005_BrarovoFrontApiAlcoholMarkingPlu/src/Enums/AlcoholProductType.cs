@@ -16,6 +16,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Enums
 
         StrongAlcohol = Liquor,
         DraftBeer = DraughtBeer,
+        Beer = DraughtBeer,
         Cocktail = CocktailLiquor,
         CocktailStrongAlcohol = CocktailLiquor
     }

@@ -106,7 +106,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Inventarisation
                             if (pex.ExciseStampsUnequalFsrarIds != null)
                             {
                                 accumulatedFsrarMismatches.AddRange(pex.ExciseStampsUnequalFsrarIds);
-                                invalidStamps.AddRange(pex.ExciseStampsUnequalFsrarIds.Select(x => x.ExciseStamp));
+                                invalidStamps.AddRange(pex.ExciseStampsUnequalFsrarIds.Select(x => x.exciseStamp));
                             }
 
                             // Every stamp the registry rejected, for any of the four reasons, is
@@ -194,7 +194,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Inventarisation
                 }
                 if (ex.ExciseStampsUnequalFsrarIds != null && ex.ExciseStampsUnequalFsrarIds.Any())
                 {
-                    deps.Log.Value.Error($"Excise stamps unequal fsrarId: '{string.Join(",", ex.ExciseStampsUnequalFsrarIds.Select(x => x.FsrarId).Distinct())}' " +
+                    deps.Log.Value.Error($"Excise stamps unequal fsrarId: '{string.Join(",", ex.ExciseStampsUnequalFsrarIds.Select(x => x.fsrarId).Distinct())}' " +
                                          $"in braratroFront while processing AddEgaisMarkEventForCocktailsVolume.", ex);
                     hasVitalException = true;
                 }
@@ -210,7 +210,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Inventarisation
                 if (ex.ExciseStamps != null) invalidStamps.UnionWith(ex.ExciseStamps);
                 if (ex.ExciseStampsEmptyVolumes != null) invalidStamps.UnionWith(ex.ExciseStampsEmptyVolumes);
                 if (ex.ExciseStampsAlcCodes != null) invalidStamps.UnionWith(ex.ExciseStampsAlcCodes);
-                if (ex.ExciseStampsUnequalFsrarIds != null) invalidStamps.UnionWith(ex.ExciseStampsUnequalFsrarIds.Select(x => x.ExciseStamp));
+                if (ex.ExciseStampsUnequalFsrarIds != null) invalidStamps.UnionWith(ex.ExciseStampsUnequalFsrarIds.Select(x => x.exciseStamp));
                 // Processed stamps are all input stamps except the reported invalid ones. This
                 // replaces any set built up batch by batch, and repeated input stamps collapse
                 // into one entry.

@@ -19,6 +19,11 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Dto
 		public decimal? Sum { get; set; }
 
 		/// <summary>
+		/// Goods sold by weight are not taken as strong alcohol portions, so this is false.
+		/// </summary>
+		public bool IsWeightProduct => false;
+
+		/// <summary>
 		/// No argument is validated; empty Guids and null stamps are accepted.
 		/// </summary>
 		public StrongAlcoholProduct(Guid productId, Guid menuItemId, string exciseStamp, string ean, int? volume, decimal? sum)

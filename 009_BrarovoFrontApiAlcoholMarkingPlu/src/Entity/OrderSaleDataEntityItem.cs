@@ -46,6 +46,9 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Entity
         [Column(CanBeNull = false, DataType = LinqToDB.DataType.Int16)]
         public bool IsSentToServer { get; set; }
 
+        [NotColumn]
+        public bool IsWeightProduct => false;
+
         [Column(CanBeNull = true, DbType = "NVARCHAR(36) COLLATE NOCASE")]
         public Guid? CashRegisterId { get; set; }
 

@@ -45,7 +45,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Helpers
         /// <summary>
         /// Unlike CheckAlcoholVolume, this lets exceptions propagate to the caller.
         /// </summary>
-        public virtual AlcoholVolumeCheckResult CheckAlcoholVolumeOrThrow(IOrder order)
+        public virtual AlcoholVolumeCheckResult CheckAlcoholVolumeOrThrow(IOrder order = null)
         {
             var orders = GetRelevantOrders(order);
 

@@ -1,7 +1,8 @@
 using System;
+using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.Dependencies;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.SimpleIoC;
 
-namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Core.Dependencies
+namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Core.LocalConfigs
 {
 	public class MainTerminalConfigServiceDependencies : IMainTerminalConfigServiceDependencies
 	{

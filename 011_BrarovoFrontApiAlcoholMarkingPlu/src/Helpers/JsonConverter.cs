@@ -21,6 +21,14 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Core.Helpers
             return new StringContent(json, Encoding.UTF8, "application/json");
         }
 
+        /// <summary>
+        /// The JSON text as UTF-8 bytes.
+        /// </summary>
+        public static byte[] SerializeToBytes<T>(T objectToSerialize)
+        {
+            return Encoding.UTF8.GetBytes(SerializeToString(objectToSerialize));
+        }
+
         public static T DeserializeFromString<T>(string content)
         {
             return JsonConvert.DeserializeObject<T>(content);

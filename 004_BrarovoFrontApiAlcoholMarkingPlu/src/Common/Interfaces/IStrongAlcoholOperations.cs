@@ -25,7 +25,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Common.Interfaces
         /// <summary>
         /// checkOpenedDate is off unless the caller passes true.
         /// </summary>
-        string GetEnteredExciseStamp(IViewManager viewManager, string productName, int millis, int exciseStampsCount, bool? isCocktail, bool checkOpenedDate = false);
+        string GetEnteredExciseStamp(IViewManager viewManager, string productName = null, int millis = 0, int exciseStampsCount = 0, bool? isCocktail = null, bool checkOpenedDate = false);
         List<StrongAlcoholProductForBottling> GetOpenForBottlingData(IViewManager viewManager, IList<IMenuItemProductInfoEntityItem> menuItemProductInfoEntityItems);
         List<StrongAlcoholProductForBottling> GetProductsForExciseStampVolumeChange(IViewManager viewManager, IOpenForBottlingEntityItem openedBottle);
         /// <summary>

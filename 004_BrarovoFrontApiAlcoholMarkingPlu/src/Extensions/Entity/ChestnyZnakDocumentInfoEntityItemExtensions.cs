@@ -38,7 +38,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Extensions.Entity
                 ChestnyZnakDocumentId = entity.ChestnyZnakDocumentId,
                 ChestnyZnakErrorDescription = entity.ChestnyZnakErrorDescription,
                 EgaisSendState = entity.EgaisSendState,
-                EgaisSendStateString = entity.EgaisSendState.GetUserString(),
+                EgaisSendStateString = entity.EgaisSendState.GetUserString(false),
                 Volume = entity.Volume,
                 CanSend = entity.ChestnyZnakState != Data.Interfaces.Enums.ChestnyZnakDocumentInfoState.Completed,
                 WithdrawalDraughtBeerDocument = withdrawalDraughtBeerDocumentViewModel?.ToViewModel()

@@ -19,7 +19,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Extensions.Entity
         /// The document may be null when none was created for the sale yet; the state then shows a
         /// placeholder text and the date and description stay null.
         /// </summary>
-        public static ICommonMarkSaleViewModel ToViewModel(this ICommonMarkSaleEntityItem entity, IChestnyZnakOsuDocumentEntityItem document)
+        public static ICommonMarkSaleViewModel ToViewModel(this ICommonMarkSaleEntityItem entity, IChestnyZnakOsuDocumentEntityItem document, string productName)
         {
             if (entity == null)
             {
@@ -29,7 +29,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Extensions.Entity
             return new CommonMarkSaleViewModel
             {
                 Gtin = entity.Gtin,
-                ProductName = PluginContext.Operations.TryGetProductById(entity.ProductId)?.Name ?? UIResources.DishNotFound,
+                ProductName = productName,
                 Amount = entity.Amount,
                 SaleDateTime = entity.SaleDateTime,
                 CafeSessionNumber = entity.CafeSessionNumber,

@@ -16,18 +16,16 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Extensions.Entity
         /// Возвращает <see cref="IPackedBeerMarkSaleViewModel"/> на основе <see cref="IPackedBeerMarkSaleEntityItem"/>.
         /// </summary>
         /// <param name="entity">Объект <see cref="IPackedBeerMarkSaleEntityItem"/>, на основе которого будет возвращён <see cref="IPackedBeerMarkSaleViewModel"/>.</param>
-        public static IPackedBeerMarkSaleViewModel ToViewModel(this IPackedBeerMarkSaleEntityItem entity)
+        public static IPackedBeerMarkSaleViewModel ToViewModel(this IPackedBeerMarkSaleEntityItem entity, string productName)
         {
             // Throws for a null entity before any lookup runs.
             if (entity == null)
                 throw new ArgumentNullException("entity");
 
-            // If no product with this id is found, the name falls back to the localized "dish not
-            // found" text, so ProductName is never null because of a missing product.
             return new PackedBeerMarkSaleViewModel
             {
                 Id = entity.Id,
-                ProductName = PluginContext.Operations.TryGetProductById(entity.ProductId)?.Name ?? UIResources.DishNotFound,
+                ProductName = productName,
                 SaleDateTime = entity.SaleDateTime,
                 CafeSessionNumber = entity.CafeSessionNumber,
                 EgaisSendStateName = entity.EgaisSendState.GetUserString(true),

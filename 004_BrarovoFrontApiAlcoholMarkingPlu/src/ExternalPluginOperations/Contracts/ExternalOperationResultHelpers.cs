@@ -133,7 +133,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ExternalPluginOperations.Contra
             return func();
         }
 
-        public static void EnsureSuccess(OperationResultDto result, string operationName)
+        public static void EnsureSuccess(this OperationResultDto result, string operationName)
         {
             // A null result counts as a failure, because a missing reply cannot be told apart from
             // a lost one.
@@ -153,7 +153,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ExternalPluginOperations.Contra
             throw new ExternalCallException(errorMessage);
         }
 
-        public static T EnsureSuccess<T>(OperationResultDto<T> result, string operationName)
+        public static T EnsureSuccess<T>(this OperationResultDto<T> result, string operationName)
         {
             if (result == null)
             {

@@ -442,6 +442,8 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ExternalPluginOperations.Contra
         [DataMember(Order = 9)]
         public bool IsSentToServer { get; set; }
 
+        public bool IsWeightProduct => false;
+
         [DataMember(Order = 10)]
         public Guid? CashRegisterId { get; set; }
 
