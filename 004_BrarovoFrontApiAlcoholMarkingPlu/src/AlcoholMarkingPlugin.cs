@@ -333,8 +333,8 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
             exchangeManager = new ChestnyZnakExchangeManager(new ChestnyZnakExchangeManagerDependencies(), new Brarovo.Front.Api.AlcoholMarkingPlugin.ChestnyZnak.Services.ServiceFactory());
             subscriptions.Push(exchangeManager);
             subscriptions.Push(new CleanAlcoholMarkingPluginDbManager(new CleanAlcoholMarkingPluginDbManagerDependencies()));
-            // The manager is not pushed onto subscriptions, so Dispose never disposes it.
             creationBeerEgaisWriteOffActsManager = new CreationBeerEgaisWriteOffActsManager(new CreationBeerEgaisWriteOffActsManagerDependencies());
+            subscriptions.Push(creationBeerEgaisWriteOffActsManager);
         }
 
         private void CreateDefaultConfig(IHostTerminalSettings terminal)

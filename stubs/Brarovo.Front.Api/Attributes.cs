@@ -7,19 +7,4 @@ namespace Brarovo.Front.Api.Attributes.JetBrains
     public sealed class NotNullAttribute : Attribute
     {
     }
-
-    [AttributeUsage(AttributeTargets.All)]
-    public sealed class CanBeNullAttribute : Attribute
-    {
-    }
-
-    [AttributeUsage(AttributeTargets.All)]
-    public sealed class UsedImplicitlyAttribute : Attribute
-    {
-    }
-
-    [AttributeUsage(AttributeTargets.Method)]
-    public sealed class PureAttribute : Attribute
-    {
-    }
 }

@@ -72,8 +72,6 @@ namespace Brarovo.Front.Api.Exceptions
 
     public enum ExternalOperationCallingExceptionReason
     {
-        TerminalUnavailable,
-        OperationNotFound,
         OperationFailed,
         ExecutorNotPresent,
         OperationNotRegistered,

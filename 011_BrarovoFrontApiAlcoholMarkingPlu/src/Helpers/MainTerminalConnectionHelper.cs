@@ -13,7 +13,7 @@ public static class MainTerminalConnectionHelper
     {
         for (var e = exception; e != null; e = e.InnerException)
         {
-            if (e is ExternalOperationCallingException { Reason: ExternalOperationCallingExceptionReason.TerminalUnavailable })
+            if (e is ExternalOperationCallingException { Reason: ExternalOperationCallingExceptionReason.ExecutorNotPresent })
                 return true;
         }
 
