@@ -50,7 +50,7 @@ namespace Brarovo.Front.Api.Host
             Pin = pin;
         }
 
-        public Guid Id { get; } = Guid.NewGuid();
+        public Guid Id { get; set; } = Guid.NewGuid();
         public string Name { get; }
         public string Pin { get; }
     }
@@ -81,7 +81,7 @@ namespace Brarovo.Front.Api.Host
             Price = price;
         }
 
-        public Guid Id { get; } = Guid.NewGuid();
+        public Guid Id { get; set; } = Guid.NewGuid();
         public string Name { get; }
         /// <summary>The price of the product in this size; null keeps the product's price.</summary>
         public decimal? Price { get; }
@@ -144,7 +144,7 @@ namespace Brarovo.Front.Api.Host
     {
         public DiscountType(string name) => Name = name;
 
-        public Guid Id { get; } = Guid.NewGuid();
+        public Guid Id { get; set; } = Guid.NewGuid();
         public string Name { get; }
         public bool IsActive { get; set; } = true;
         public bool CanApplyManually { get; set; } = true;
@@ -160,7 +160,7 @@ namespace Brarovo.Front.Api.Host
             WriteoffType = writeoffType;
         }
 
-        public Guid Id { get; } = Guid.NewGuid();
+        public Guid Id { get; set; } = Guid.NewGuid();
         public string Name { get; }
         public WriteoffType WriteoffType { get; }
     }
@@ -179,7 +179,7 @@ namespace Brarovo.Front.Api.Host
             IsVirtual = isVirtual;
         }
 
-        public Guid Id { get; } = Guid.NewGuid();
+        public Guid Id { get; set; } = Guid.NewGuid();
         public string Name { get; }
         public string SerialNumber { get; }
         public bool IsVirtual { get; }
