@@ -204,6 +204,9 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
             subscriptions.Push(deps.PluginOperations.Value.RegisterChequeTaskProcessor(new ChequeTaskProcessor(new ChequeTaskProcessorDependencies())));
             subscriptions.Push(new CafeSessionSubscriptions(new CafeSessionSubscribtionsDependencies()));
 
+            // The sale-time check task, started here or later from the settings, ends with the
+            // plug-in.
+            subscriptions.Push(System.Reactive.Disposables.Disposable.Create(() => (deps.StrongAlcoholSaleByTimeManager.Value as IDisposable)?.Dispose()));
             // The sale-time check task starts only when enabled in config at startup. Changing the
             // setting later has no effect here.
             if (deps.ConfigService.Value.GetConfig().IsNeedStrongAlcoholSaleByTimeControl)

@@ -100,10 +100,10 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Core
 		IReadOnlyList<IProduct> GetActiveProducts();
 
 		/// <summary>
-		/// Queues stamp statuses together with their product code and date. An empty list still
+		/// Queues stamp statuses together with the FSRAR id and date. An empty list still
 		/// goes to the host unchanged.
 		/// </summary>
-		void AddEgaisMarkStatusIntoQueue(IReadOnlyList<(string productCode, string exciseStamp, ExciseStatus exciseStatus, DateTime date)> data);
+		void AddEgaisMarkStatusIntoQueue(IReadOnlyList<(string exciseStamp, string fsrarId, ExciseStatus exciseStatus, DateTime date)> data);
 
 		/// <summary>
 		/// Вызывает проверку существования готовых событий для этих экцизных марок и для клиента RMS.
@@ -163,7 +163,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Core
 		/// Every product item carries its own id, volume, code, stamp and amount. The cheque
 		/// details are shared by the whole batch.
 		/// </summary>
-		void AddEventToProcessProductDatasIntoClosed(IReadOnlyList<(Guid id, int? volume, string productCode, string exciseStamp, decimal amount)> productDatas,
+		void AddEventToProcessProductDatasIntoClosed(IReadOnlyList<(Guid id, int? volume, string exciseStamp, string ean, decimal amount)> productDatas,
 			string fsrarId, DateTime date, IUser user, string cashRegisterNumber, string shift, string chequeNumber);
 
 		/// <summary>

@@ -44,7 +44,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Core
 		/// </summary>
 		public IProduct GetProductByBarcode(string barcode) => PluginContext.Operations.GetProductByBarcode(barcode, false);
 		public IReadOnlyList<IProduct> GetActiveProducts() => PluginContext.Operations.GetActiveProducts();
-		public void AddEgaisMarkStatusIntoQueue(IReadOnlyList<(string productCode, string exciseStamp, ExciseStatus exciseStatus, DateTime date)> data) => PluginContext.Operations.AddEgaisMarkStatusIntoQueue(data);
+		public void AddEgaisMarkStatusIntoQueue(IReadOnlyList<(string exciseStamp, string fsrarId, ExciseStatus exciseStatus, DateTime date)> data) => PluginContext.Operations.AddEgaisMarkStatusIntoQueue(data);
 		/// <summary>
 		/// Returns nothing. The host is only asked to run its check for these stamps and this
 		/// fsrarId.
@@ -61,7 +61,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Core
 		public void AddEgaisMarkEventForCocktailsVolume(IReadOnlyCollection<(string actCodeOrMasterBoxExciseStamp, int? volume)> egaisUnsealProductData, string fsrarId, DateTime chequeDate, IUser user, IRestaurantSection section) => PluginContext.Operations.AddEgaisMarkEventForCocktailsVolume(egaisUnsealProductData, fsrarId, chequeDate, user, section);
 		public CashRegisterStatus GetCashRegisterStatus(ICashRegisterInfo cashRegister, IReadOnlyList<CashRegisterStatusField> statusFields, ICredentials credentials) => PluginContext.Operations.GetCashRegisterStatus(cashRegister, statusFields, credentials);
 		public ICredentials GetDefaultCredentials() => PluginContext.Operations.GetDefaultCredentials();
-		public void AddEventToProcessProductDatasIntoClosed(IReadOnlyList<(Guid id, int? volume, string productCode, string exciseStamp, decimal amount)> productDatas, string fsrarId, DateTime date, IUser user, string cashRegisterNumber, string shift, string chequeNumber)
+		public void AddEventToProcessProductDatasIntoClosed(IReadOnlyList<(Guid id, int? volume, string exciseStamp, string ean, decimal amount)> productDatas, string fsrarId, DateTime date, IUser user, string cashRegisterNumber, string shift, string chequeNumber)
 			=> PluginContext.Operations.AddEventToProcessProductDatasIntoClosed(productDatas, fsrarId, date, user, cashRegisterNumber, shift, chequeNumber);
 		public void AddWarningMessage(string message, string sender, TimeSpan? timeout = null) => PluginContext.Operations.AddWarningMessage(message, sender, timeout);
 		/// <summary>

@@ -37,7 +37,7 @@ namespace Brarovo.Front.Api
         string TryGetOrderExternalDataByKey(IOrder order, string key);
         IProduct GetProductByBarcode(string barcode, bool includeDeleted);
         IReadOnlyList<IProduct> GetActiveProducts();
-        void AddEgaisMarkStatusIntoQueue(IReadOnlyList<(string productCode, string exciseStamp, ExciseStatus exciseStatus, DateTime date)> data);
+        void AddEgaisMarkStatusIntoQueue(IReadOnlyList<(string exciseStamp, string fsrarId, ExciseStatus exciseStatus, DateTime date)> data);
         void ExistsEgaisMarkInfo(IReadOnlyList<string> exciseStamps, string fsrarId);
         IUser GetUser(ICredentials credentials);
         ICredentials AuthenticateByPin(string pin);
@@ -47,7 +47,7 @@ namespace Brarovo.Front.Api
         void AddEgaisMarkEventForCocktailsVolume(IReadOnlyCollection<(string actCodeOrMasterBoxExciseStamp, int? volume)> egaisUnsealProductData, string fsrarId, DateTime chequeDate, IUser user, IRestaurantSection section);
         void AddEgaisMarkEventForBeer(IReadOnlyCollection<(Guid productId, decimal? amount)> egaisUnsealProductData, string fsrarId, DateTime openTime, IUser user, IRestaurantSection section);
         CashRegisterStatus GetCashRegisterStatus(ICashRegisterInfo cashRegister, IReadOnlyList<CashRegisterStatusField> statusFields, ICredentials credentials);
-        void AddEventToProcessProductDatasIntoClosed(IReadOnlyList<(Guid id, int? volume, string productCode, string exciseStamp, decimal amount)> productDatas,
+        void AddEventToProcessProductDatasIntoClosed(IReadOnlyList<(Guid id, int? volume, string exciseStamp, string ean, decimal amount)> productDatas,
             string fsrarId, DateTime date, IUser user, string cashRegisterNumber, string shift, string chequeNumber);
         byte[] CallExternalOperation(int pluginModuleId, string serviceName, string operationName, byte[] request, ITerminal terminal = null);
         TResponse CallExternalOperation<TRequest, TResponse>(int pluginModuleId, string serviceName, string operationName, TRequest request, ITerminal terminal = null, IReadOnlyCollection<Type> knownTypes = null);

@@ -435,8 +435,15 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Managers
 
 		public void Dispose()
 		{
-			// The timer is null when created with startTimer false.
-			deletingEntitiesTimer?.Dispose();
+			// The timer is null when created with startTimer false. Disposing waits for a cleaning
+			// already started by the timer, so none runs after the plug-in has stopped.
+			if (deletingEntitiesTimer == null)
+				return;
+			using (var callbacksDone = new ManualResetEvent(false))
+			{
+				if (deletingEntitiesTimer.Dispose(callbacksDone))
+					callbacksDone.WaitOne();
+			}
 		}
 	}
 }

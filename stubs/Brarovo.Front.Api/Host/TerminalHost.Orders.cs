@@ -341,7 +341,8 @@ namespace Brarovo.Front.Api.Host
             {
                 ProductId = product.Id,
                 IsTaxable = true,
-                Ffd12 = code == null ? null : new Ffd12ChequeSaleData(code)
+                // The registers work to FFD 1.2: every line has its data, with the scanned code if any.
+                Ffd12 = new Ffd12ChequeSaleData(code)
             };
         }
 

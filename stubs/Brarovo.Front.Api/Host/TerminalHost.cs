@@ -191,7 +191,7 @@ namespace Brarovo.Front.Api.Host
 
         #region IOperationService: EGAIS
 
-        public void AddEgaisMarkStatusIntoQueue(IReadOnlyList<(string productCode, string exciseStamp, ExciseStatus exciseStatus, DateTime date)> data) =>
+        public void AddEgaisMarkStatusIntoQueue(IReadOnlyList<(string exciseStamp, string fsrarId, ExciseStatus exciseStatus, DateTime date)> data) =>
             Add(egaisCalls, new HostRecord(nameof(AddEgaisMarkStatusIntoQueue), null, string.Join(", ", data.Select(d => $"{d.exciseStamp}: {d.exciseStatus}")), data));
 
         public void AddEgaisMarkEventForCocktailsVolume(IReadOnlyCollection<(string actCodeOrMasterBoxExciseStamp, int? volume)> egaisUnsealProductData, string fsrarId,
@@ -202,7 +202,7 @@ namespace Brarovo.Front.Api.Host
             IRestaurantSection section) =>
             Add(egaisCalls, new HostRecord(nameof(AddEgaisMarkEventForBeer), fsrarId, string.Join(", ", egaisUnsealProductData.Select(d => $"{d.productId}: {d.amount}")), egaisUnsealProductData));
 
-        public void AddEventToProcessProductDatasIntoClosed(IReadOnlyList<(Guid id, int? volume, string productCode, string exciseStamp, decimal amount)> productDatas,
+        public void AddEventToProcessProductDatasIntoClosed(IReadOnlyList<(Guid id, int? volume, string exciseStamp, string ean, decimal amount)> productDatas,
             string fsrarId, DateTime date, IUser user, string cashRegisterNumber, string shift, string chequeNumber) =>
             Add(egaisCalls, new HostRecord(nameof(AddEventToProcessProductDatasIntoClosed), fsrarId,
                 $"register {cashRegisterNumber}, shift {shift}, cheque {chequeNumber}: " + string.Join(", ", productDatas.Select(d => $"{d.exciseStamp} {d.volume} x {d.amount}")), productDatas));
