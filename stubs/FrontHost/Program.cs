@@ -197,6 +197,9 @@ namespace FrontHost
                 Show(host.ReturnItems(current, Removal(a.ElementAtOrDefault(2)), ChequeTransferType.Put, (Item(a[0]).Id, decimal.Parse(a[1])))));
             Add("delete", "[REMOVALTYPE] — delete the current (unpaid) order", (a, r) => Done(() => host.DeleteOrder(current, Removal(a.FirstOrDefault()))));
             Add("screen", "NAME — leave for another screen", (a, r) => Done(() => host.ShowScreen(r)));
+            Add("ext", "OPERATION JSON — call an external operation the plug-in registered, as another program of the host would (JSON request, JSON answer)", (a, r) =>
+                Console.WriteLine("ok " + JsonConvert.SerializeObject(host.CallRegisteredOperation("AlcoholMarkingPlugin", a[0], t => t == typeof(string) && !r.Substring(a[0].Length).Trim().StartsWith("\"")
+                    ? r.Substring(a[0].Length).Trim() : JsonConvert.DeserializeObject(r.Substring(a[0].Length).Trim(), t)))));
             Add("scan", "DATA — a card or code read by the reader", (a, r) => Console.WriteLine("ok taken: " + host.ScanCard(r)));
             Add("login", "PIN — log a cashier in", (a, r) => Done(() => host.Login(a[0])));
             Add("logout", "— log the cashier out", (a, r) => Done(host.Logout));

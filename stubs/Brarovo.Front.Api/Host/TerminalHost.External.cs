@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Reactive.Disposables;
 using System.Runtime.Serialization;
+using System.Text;
 using Brarovo.Front.Api.Data.Organization;
 using Brarovo.Front.Api.Exceptions;
 
@@ -39,6 +40,9 @@ namespace Brarovo.Front.Api.Host
         private readonly Dictionary<(string Service, string Operation), Func<(byte[], string, int, Guid), byte[]>> externalOperations =
             new Dictionary<(string, string), Func<(byte[], string, int, Guid), byte[]>>();
 
+        private readonly ConcurrentDictionary<(string Service, string Operation), (Type Request, Type Response, IReadOnlyCollection<Type> KnownTypes)> externalOperationTypes =
+            new ConcurrentDictionary<(string, string), (Type, Type, IReadOnlyCollection<Type>)>();
+
         /// <summary>How calls reach other terminals; without one, no other terminal answers.</summary>
         public IExternalOperationTransport Transport { get; set; }
 
@@ -50,8 +54,24 @@ namespace Brarovo.Front.Api.Host
 
         /// <summary>Requests and responses travel serialized by DataContractSerializer with the known types.</summary>
         public IDisposable RegisterExternalOperation<TRequest, TResponse>(string serviceName, string operationName,
-            Func<(TRequest request, string pluginIdentifier, int moduleId, Guid terminalId), TResponse> callback, IReadOnlyCollection<Type> knownTypes = null) =>
-            RegisterExternalOperation(serviceName, operationName, x => Serialize(callback((Deserialize<TRequest>(x.request, knownTypes), x.pluginIdentifier, x.moduleId, x.terminalId)), knownTypes));
+            Func<(TRequest request, string pluginIdentifier, int moduleId, Guid terminalId), TResponse> callback, IReadOnlyCollection<Type> knownTypes = null)
+        {
+            externalOperationTypes[(serviceName, operationName)] = (typeof(TRequest), typeof(TResponse), knownTypes);
+            return RegisterExternalOperation(serviceName, operationName, x => Serialize(callback((Deserialize<TRequest>(x.request, knownTypes), x.pluginIdentifier, x.moduleId, x.terminalId)), knownTypes));
+        }
+
+        /// <summary>
+        /// Calls an operation registered on this terminal as another program of the host would:
+        /// a typed one with the request made for its request type, a raw one with the request as
+        /// UTF-8 text; the answer comes back as an object of the response type, or as text.
+        /// </summary>
+        public object CallRegisteredOperation(string serviceName, string operationName, Func<Type, object> makeRequest)
+        {
+            if (!externalOperationTypes.TryGetValue((serviceName, operationName), out var types))
+                return Encoding.UTF8.GetString(CallExternalOperation(PluginModuleId, serviceName, operationName, Encoding.UTF8.GetBytes((string)makeRequest(typeof(string)))));
+            var request = Serialize(types.Request, makeRequest(types.Request), types.KnownTypes);
+            return Deserialize(types.Response, CallExternalOperation(PluginModuleId, serviceName, operationName, request), types.KnownTypes);
+        }
 
         public IDisposable RegisterExternalOperation(string serviceName, string operationName, Func<(byte[] request, string pluginIdentifier, int moduleId, Guid terminalId), byte[]> callback)
         {
@@ -128,19 +148,23 @@ namespace Brarovo.Front.Api.Host
             }
         }
 
-        private static byte[] Serialize<T>(T value, IEnumerable<Type> knownTypes = null)
+        private static byte[] Serialize<T>(T value, IEnumerable<Type> knownTypes = null) => Serialize(typeof(T), value, knownTypes);
+
+        private static byte[] Serialize(Type type, object value, IEnumerable<Type> knownTypes)
         {
             using (var stream = new MemoryStream())
             {
-                new DataContractSerializer(typeof(T), knownTypes ?? Type.EmptyTypes).WriteObject(stream, value);
+                new DataContractSerializer(type, knownTypes ?? Type.EmptyTypes).WriteObject(stream, value);
                 return stream.ToArray();
             }
         }
 
-        private static T Deserialize<T>(byte[] data, IEnumerable<Type> knownTypes = null)
+        private static T Deserialize<T>(byte[] data, IEnumerable<Type> knownTypes = null) => (T)Deserialize(typeof(T), data, knownTypes);
+
+        private static object Deserialize(Type type, byte[] data, IEnumerable<Type> knownTypes)
         {
             using (var stream = new MemoryStream(data ?? new byte[0]))
-                return (T)new DataContractSerializer(typeof(T), knownTypes ?? Type.EmptyTypes).ReadObject(stream);
+                return new DataContractSerializer(type, knownTypes ?? Type.EmptyTypes).ReadObject(stream);
         }
 
         [DataContract]
