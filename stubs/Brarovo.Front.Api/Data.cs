@@ -120,7 +120,6 @@ namespace Brarovo.Front.Api.Data.Orders
 
     public interface IOrderProductItem : IOrderRootItem, IOrderCookingItem
     {
-        IProduct Dish { get; }
         decimal ResultSum { get; }
         DateTime? PrintTime { get; }
         bool IsPrintTimeModifier { get; }
