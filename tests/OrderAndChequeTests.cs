@@ -6,6 +6,7 @@ using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.LocalConfigs;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Extensions;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Localization;
+using Brarovo.Front.Api.Data.DataTransferObjects;
 using Brarovo.Front.Api.Data.Device.Results;
 using Brarovo.Front.Api.Data.Device.Tasks;
 using Brarovo.Front.Api.Data.Egais;
@@ -190,6 +191,80 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Tests
             Assert.True(refund.Task.IsRefund);
             Assert.Equal(new int?[] { 100, -50 }, ClosedVolumes().Select(d => d.Volume));
             Assert.Equal(new[] { 50 }, RunningTerminal.Resolve<IOrderSaleDataDbOperations>().GetAllOrderSaleData().Select(d => d.ClosedVolume));
+            Assert.Empty(terminal.Host.Messages);
+        }
+
+        /// <summary>A packed beer with the host's nomenclature row; marked ones carry their HS code.</summary>
+        private Product PackedBeer(RunningTerminal t, bool marked)
+        {
+            var beer = new Product("Pale ale 0.45", 180m) { HsCode = marked ? "2203000000" : null, IsMarked = marked };
+            t.Host.Products.Add(beer);
+            t.Host.Nomenclature.Add(new AlcoholMarkingProduct(beer.Id, "P-1", "Pale ale", beer.Id, null, 0.45m, null, null, "PACKED_BEER"));
+            return beer;
+        }
+
+        [Fact]
+        public void MarkedPackedBeer_IsLeftToItsScannedCode_AndPaid()
+        {
+            Product beer = null;
+            Start(c => c.IsUsePackedBeer = true, t => beer = PackedBeer(t, marked: true));
+            var order = terminal.Order();
+            terminal.Host.AddItem(order.Id, beer.Id, 1, null, "0104600000003010215abc\u001d93AbCd");
+
+            var cheque = Assert.Single(terminal.Host.PayOrder(order.Id));
+
+            Assert.Equal("0104600000003010215abc\u001d93AbCd", cheque.Task.Sales.Single().Ffd12.MarkingCode);
+            Assert.Empty(terminal.Host.Messages);
+        }
+
+        [Fact]
+        public void UnmarkedPackedBeer_GetsTheEnteredGtinOnTheOrderScreen_AndItsSaleCarriesIt()
+        {
+            Product beer = null;
+            Start(c => c.IsUsePackedBeer = true, t => beer = PackedBeer(t, marked: false));
+            terminal.Answer("4600000003010");
+
+            var order = terminal.Order(beer);
+            var cheque = Assert.Single(terminal.Host.PayOrder(order.Id));
+
+            Assert.StartsWith("###2000:04600000003010|||", cheque.Task.Sales.Single().Ffd12.MarkingCode);
+            Assert.Empty(terminal.Host.Messages);
+        }
+
+        [Fact]
+        public void StornoOfADraughtBeerOrder_IsRefundedWithTheKegMark()
+        {
+            Start(c =>
+            {
+                c.IsUseDraughtBeer = true;
+                c.IsDiscountUseForRounding = false;
+            });
+            ConnectKeg();
+            var order = terminal.Order(terminal.Beer);
+            terminal.Host.PayOrder(order.Id);
+
+            var refund = terminal.Host.StornoOrder(order.Id, terminal.NoWriteOff);
+
+            Assert.IsNotType<ErrorResult>(refund.Result);
+            Assert.StartsWith("###2000:04600000000001|||2108:41|||2110:4|||", refund.Task.Sales.Single().Ffd12.MarkingCode);
+            Assert.Empty(terminal.Host.Messages);
+        }
+
+        [Fact]
+        public void PartialReturnWithoutWriteOff_ReturnsThePortionToTheTransportModuleOnce()
+        {
+            Start(c => c.IsUseStrongAlcohol = true);
+            var stamp = OpenBottle();
+            var order = terminal.Order(terminal.Vodka);
+            terminal.Host.ChangeAmount(order.Id, order.LiveItems.Single().Id, 3);
+            terminal.Host.PayOrder(order.Id);
+
+            var refund = terminal.Host.ReturnItems(order.Id, terminal.NoWriteOff, ChequeTransferType.Put, (itemId: order.LiveItems.Single().Id, amount: 1m));
+
+            Assert.IsNotType<ErrorResult>(refund.Result);
+            Assert.Equal(new int?[] { 150, -50 }, ClosedVolumes().Select(d => d.Volume));
+            Assert.Equal(new[] { 100 }, RunningTerminal.Resolve<IOrderSaleDataDbOperations>().GetAllOrderSaleData().Select(d => d.ClosedVolume));
+            Assert.Equal(0.6m, Left(stamp));
             Assert.Empty(terminal.Host.Messages);
         }
 

@@ -59,6 +59,15 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
                 .Where(x => x.Value > 0)
                 .ToDictionary(x => (x.Key.Item1, x.Key.Item2), x => x.Value);
 
+            // What the storned order's records hold for its items that this refund leaves stays
+            // sold: the order tracker has returned the rest already (a partial return without
+            // write-off).
+            var stornedOrder = order.StornedOrderId == null ? null : deps.PluginOperations.Value.TryGetOrderById(order.StornedOrderId.Value);
+            var stornedOrderMl = (stornedOrder?.Items.OfType<IOrderProductItem>().Where(i => !i.Deleted) ?? Enumerable.Empty<IOrderProductItem>())
+                .SelectMany(i => openForBottlingProducts.Where(m => m.MenuItemId == i.Product.Id)
+                    .Select(m => (m.RawProductId, m.MenuItemId, i.Amount.ToExactMl(m.Volume))))
+                .DistributeMl();
+
             // The most recently opened unit is returned first.
             var exciseStamps = deps.OpenForBottlingDbOperations.Value
                 .GetAllOpenForBottlingProducts()
@@ -99,6 +108,9 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
                                         + $"has no write-off in OrderSaleData ({(isCocktailsVolume ? "cocktails" : "pure portions")}) — skipped, nothing to return.");
                     continue;
                 }
+
+                if (stornedOrderMl.TryGetValue(entry.Key, out var soldMl))
+                    remainingMl = Math.Min(remainingMl, Math.Max(0, totalCandidateMl - (soldMl - entry.Value)));
 
                 deps.Log.Value.Info($"Refund of order {order.Number}: '{productInfo?.RawProductName}' ({productId}/{menuItemId}, IsUse = {productInfo?.IsUse}) "
                                     + $"is returned by OrderSaleData ({(isCocktailsVolume ? "cocktails" : "pure portions")}): {Math.Min(remainingMl, totalCandidateMl)} of {remainingMl} ml requested, {totalCandidateMl} ml written off.");

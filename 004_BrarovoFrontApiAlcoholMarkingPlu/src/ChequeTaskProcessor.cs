@@ -164,13 +164,13 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
             var beerExternalData = order.ReadOrderExternalData<OrderBeerInfoJsonVersionWithLoadTTK>();
             var orderItems = order.Items
                 .OfType<IOrderProductItem>()
-                .Where(opi => !opi.Deleted && !opi.IsPrintTimeModifier && products.Any(pi => pi.MenuItemId == opi.Product.Id));
+                .Where(opi => !opi.Deleted && !opi.IsPrintTimeModifier && products.Any(pi => pi.MenuItemId == opi.Dish.Id));
 
             // Every live draught beer line (not deleted, not a print-time modifier, a keg menu item
-            // loaded with its TTK) needs a draught beer external data entry of its own. An order
-            // with no such lines passes.
+            // loaded with its TTK) needs a draught beer external data entry for its product. An
+            // order with no such lines passes.
             if (orderItems.Any(
-                opi => !beerExternalData.Items.Any(i => i.OrderItemId == opi.Id)))
+                opi => !beerExternalData.Items.Any(i => i.ProductId == opi.Product.Id)))
             {
                 deps.Log.Value.Error(UIResources.CannotFinishOperationBecauseOfDraughtBeer);
                 deps.PluginOperations.Value.AddErrorMessage(UIResources.CannotFinishOperationBecauseOfDraughtBeer,
@@ -190,10 +190,12 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
             var orderBeerExternalData = order.ReadOrderExternalData<OrderCommonMarkInfoJson>(key: "PackedBeerAlcoholMarkingPlugin");
             var orderItems = order.Items
                 .OfType<IOrderProductItem>()
-                .Where(opi => !opi.Deleted && !opi.IsPrintTimeModifier && products.Any(pi => pi.MenuItemId == opi.Product.Id));
+                .Where(opi => !opi.Deleted && !opi.IsPrintTimeModifier && opi.Product.OuterEconomicActivityNomenclatureCode == null
+                              && products.Any(pi => opi.Product.IsPackedBeer(opi.Size?.Id, pi)));
 
-            // Every live packed beer line needs an external data entry for its product with a
-            // GTIN filled in.
+            // Every live packed beer line that the order tracker fills (a packed beer row in use
+            // and no nomenclature code, which leaves it to the common mark) needs an external data
+            // entry for its product with a GTIN filled in.
             if (orderItems.Any(opi => !orderBeerExternalData.Items.Any(i => i.ProductId == opi.Product.Id
                                                                             && !string.IsNullOrEmpty(i.Gtin))))
             {

@@ -98,7 +98,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
         {
             var orderBeerExternalData = order.ReadOrderExternalData<OrderCommonMarkInfoJson>(null, "PackedBeerAlcoholMarkingPlugin");
 
-            foreach (var orderProductItem in order.Items.OfType<IOrderProductItem>().Where(opi => !opi.Deleted && GetNomenclaturePackedBeerOrDefault(opi.Product, opi.Size?.Id, products) != null))
+            foreach (var orderProductItem in order.Items.OfType<IOrderProductItem>().Where(opi => !opi.Deleted && opi.Product.OuterEconomicActivityNomenclatureCode == null && GetNomenclaturePackedBeerOrDefault(opi.Product, opi.Size?.Id, products) != null))
             {
                 // SingleOrDefault throws if two records share the same product id.
                 if (orderBeerExternalData.Items.SingleOrDefault(i => i.ProductId == orderProductItem.Product.Id) == null) return true;

@@ -120,6 +120,7 @@ namespace Brarovo.Front.Api.Data.Orders
 
     public interface IOrderProductItem : IOrderRootItem, IOrderCookingItem
     {
+        IProduct Dish { get; }
         decimal ResultSum { get; }
         DateTime? PrintTime { get; }
         bool IsPrintTimeModifier { get; }

@@ -4,7 +4,7 @@
 # module stand-ins on free loopback ports, points the plug-in config at them and runs FrontHost with
 # this script's standard input as its commands. When FrontHost exits the servers stop and the
 # certificate is taken out of the store again.
-# Usage: bash stubs/FrontHost/run.sh [SETTINGS.json]   (default: main.settings.json beside this script)
+# Usage: bash stubs/FrontHost/run.sh [SETTINGS.json [ConfigProperty=value ...]]   (default: main.settings.json beside this script)
 set -euo pipefail
 here="$(cd "$(dirname "$0")" && pwd)"
 root="$here/../.."
@@ -50,4 +50,4 @@ echo "run.sh: marking service stand-in on 127.0.0.1:$marking, transport module s
 
 mono "$here/$bin/FrontHost.exe" "$settings" \
     ChestnyZnakAddressV3="http://127.0.0.1:$marking/api/v3/true-api" ChestnyZnakAddressV4="http://127.0.0.1:$marking/api/v4/true-api" \
-    UtmAddress="http://127.0.0.1:$utm" certificate="$cert/cert.pem"
+    UtmAddress="http://127.0.0.1:$utm" certificate="$cert/cert.pem" "${@:2}"

@@ -54,6 +54,7 @@ namespace Brarovo.Front.Api.Host
     {
         public Guid Id { get; internal set; } = Guid.NewGuid();
         public IProduct Product { get; internal set; }
+        public IProduct Dish => Product;
         public IProductSize Size { get; internal set; }
         public decimal Amount { get; internal set; }
         public decimal Price { get; internal set; }

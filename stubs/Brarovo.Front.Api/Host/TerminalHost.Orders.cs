@@ -204,7 +204,7 @@ namespace Brarovo.Front.Api.Host
 
         /// <summary>
         /// Returns a closed order in full: OrderStorned, RemovalTypeSelected, then a storno order
-        /// (StornedOrderId = the order) is paid back with a refund cheque on the order's register.
+        /// (StornedOrderId = the order, with its external data) is paid back with a refund cheque on the order's register.
         /// </summary>
         public ChequeResult StornoOrder(Guid orderId, RemovalType removalType, ChequeTransferType transferType = ChequeTransferType.Put) => Op(() =>
         {
@@ -357,6 +357,7 @@ namespace Brarovo.Front.Api.Host
                     StornedOrderId = order.Id,
                     Tables = order.Tables,
                     OrderServiceType = order.OrderServiceType,
+                    ExternalData = order.ExternalData,
                     Items = items.Select(x => x.Item.With(i => (i.Id, i.Amount) = (Guid.NewGuid(), x.Amount))).ToList()
                 }.With(_ => { }), EntityChangeType.Added);
             return Cheque(storno, order.CashRegister as CashRegister ?? RegisterOf(null), transferType, true, false);
