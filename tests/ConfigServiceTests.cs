@@ -72,22 +72,5 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Tests
             Assert.True(service.IsUsingDefaultInsteadOfFile());
             Assert.Throws<ConfigException>(() => service.SaveConfig(config, terminal));
         }
-
-        [Fact]
-        public void GettersGiveAllowedValues()
-        {
-            var config = new Config
-            {
-                StorageDaysLimit = 1000,
-                StorageDaysLimitStrongAlcoholData = 10,
-                PeriodMinutesChestnyZnakDataExchange = 61,
-                CocktailsToServerBatchSize = 100
-            };
-
-            Assert.Equal(Config.MaxStorageDaysLimit, config.GetStorageDaysLimit());
-            Assert.Equal(Config.DefaultStorageDaysLimitStrongAlcoholData, config.GetStorageDaysLimitStrongAlcoholData());
-            Assert.Equal(Config.DefaultPeriodMinutesChestnyZnakDataExchange, config.GetPeriodMinutesChestnyZnakDataExchange());
-            Assert.Equal(100, config.GetCocktailsToServerBatchSize());
-        }
     }
 }

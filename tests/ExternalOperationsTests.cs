@@ -99,6 +99,31 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Tests
         }
 
         [Fact]
+        public void ExciseStampsMarkedSentToServer_AreReadBackSentOverTheWire()
+        {
+            Start();
+            var stamp = "S".PadRight(68, '6');
+            db.AddOpenForBottling(terminal.VodkaBottle.Id, terminal.VodkaBottle.Name, new List<string> { stamp }, "4600000000003", DateTime.Now, 0.7m);
+
+            db.UpdateExciseStampsIsSentToServer(new[] { stamp }, true);
+
+            Assert.True(db.GetAllOpenForBottlingProducts().Single().IsSentToServer);
+        }
+
+        [Fact]
+        public void PackedBeerSaleNotYetSentToEgais_IsNotRemoved()
+        {
+            Start();
+            var orderId = Guid.NewGuid();
+            var sales = RunningTerminal.Resolve<IPackedBeerMarkSaleDbOperations>();
+            sales.CreatePackedBeerMarkSales(terminal.Beer.Id, DateTime.Now, orderId, "1", 1);
+
+            Assert.ThrowsAny<Exception>(() => db.RemovePackedBeerMarksByOrderId(orderId));
+
+            Assert.Single(sales.GetAllPackedBeerMarkSales());
+        }
+
+        [Fact]
         public void OrderSaleData_IsWrittenUpdatedAndRemovedOnTheMainTerminal()
         {
             Start();

@@ -171,6 +171,19 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Tests
                 : settings.LightAlcoholViewModel;
         }
 
+        [Fact]
+        public void Withdrawal_ForTheRetailReason_OffersEveryProductGroupOfTheList()
+        {
+            Start(c => c.IsUseCommonMark = true);
+            Answer(2, null);
+
+            Settings(Choose(null, "WithdrawalCommand", Op.Withdrawal));
+
+            var groups = Popups("ShowChooserPopup")[1];
+            Assert.Equal(UIResources.SelectProductGroup, groups.Title);
+            Assert.Equal(new[] { UIResources.Parfum, UIResources.Clothes, UIResources.Wheelchairs, UIResources.Tyres }, (IEnumerable<string>)groups.Data);
+        }
+
         [Theory]
         [InlineData("LightAlcoholSettingsCommand", "SetInnCommand", Op.SetChestnyZnakInn, nameof(Config.Inn), "7707083893")]
         [InlineData("LightAlcoholSettingsCommand", "SetKppCommand", Op.SetChestnyZnakKpp, nameof(Config.Kpp), "773601001")]

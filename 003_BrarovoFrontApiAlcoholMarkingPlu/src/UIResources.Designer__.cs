@@ -4321,5 +4321,41 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Localization
                 return ResourceManager.GetString("ChestnyZnakSettingsInfoSettingsTitle", resourceCulture);
             }
         }
+        
+        public static string Parfum {
+            get {
+                return ResourceManager.GetString("Parfum", resourceCulture);
+            }
+        }
+        
+        public static string Clothes {
+            get {
+                return ResourceManager.GetString("Clothes", resourceCulture);
+            }
+        }
+        
+        public static string Wheelchairs {
+            get {
+                return ResourceManager.GetString("Wheelchairs", resourceCulture);
+            }
+        }
+        
+        public static string Tyres {
+            get {
+                return ResourceManager.GetString("Tyres", resourceCulture);
+            }
+        }
+        
+        public static string ChestnyZnakDocumentInfoStateConnectionError {
+            get {
+                return ResourceManager.GetString("ChestnyZnakDocumentInfoStateConnectionError", resourceCulture);
+            }
+        }
+        
+        public static string ChestnyZnakDocumentInfoStateManuallyResolved {
+            get {
+                return ResourceManager.GetString("ChestnyZnakDocumentInfoStateManuallyResolved", resourceCulture);
+            }
+        }
     }
 }

@@ -285,7 +285,8 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ExternalPluginOperations {
 			VolumeInClosedOrder = x.VolumeInClosedOrder,
 			IsActiveInUtm = x.IsActiveInUtm,
 			IsActiveInFront = x.IsActiveInFront,
-			LastOperationDate = x.LastOperationDate
+			LastOperationDate = x.LastOperationDate,
+			IsSentToServer = x.IsSentToServer
 		};
 
 		private static ChestnyZnakOsuDocumentDto ToDto(IChestnyZnakOsuDocumentEntityItem x) => new ChestnyZnakOsuDocumentDto {

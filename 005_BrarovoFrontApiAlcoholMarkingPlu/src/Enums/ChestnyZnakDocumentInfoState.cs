@@ -2,8 +2,8 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Enums
 {
     /// <summary>
     /// Values are positional; the user-facing text maps Empty to the same string as New. The
-    /// names after Cancelled are the same states as named by the exchange, the storage and the
-    /// views; new states are added at the end.
+    /// aliases are the same states as named by the exchange, the storage and the views; new
+    /// states are added before them.
     /// </summary>
     public enum ChestnyZnakDocumentInfoState
     {
@@ -16,6 +16,10 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Enums
         Cancelled,
         CancelErrorState,
         ResponseMoreOneHour,
+        ConnectionError,
+        DocumentRejected,
+        ManuallyResolved,
+        LocalError,
 
         CreateState = New,
         BeforeSend = New,
@@ -29,15 +33,11 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Enums
         DocumentError = CreatedUnsuccessful,
         RecreateDocumentRequestMode = CreatedUnsuccessful,
         CheckFailedState = CheckNotOk,
-        ConnectionError = CheckNotOk,
-        DocumentRejected = CheckNotOk,
         CheckOkState = CheckOk,
         Finished = CheckOk,
         Completed = CheckOk,
         NoSalesHavePerformed = Empty,
         Unknown = Empty,
-        CancelState = Cancelled,
-        ManuallyResolved = Cancelled,
-        LocalError = Cancelled
+        CancelState = Cancelled
     }
 }

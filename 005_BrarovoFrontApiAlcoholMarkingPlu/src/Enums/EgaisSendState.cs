@@ -1,7 +1,7 @@
 namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Enums
 {
     /// <summary>
-    /// Each member needs a case in GetUserString, or that method throws. The names after the four
+    /// Each member needs a case in GetUserString, or that method throws. The aliases after the
     /// states are the same states as named by the storage, the write-off manager and the views.
     /// </summary>
     public enum EgaisSendState
@@ -10,9 +10,9 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Enums
         EgaisWriteOffActCreated,
         EgaisWriteOffActNotCreated,
         CreatingEgaisWriteOffActCancelled,
+        NoNeedToSend,
 
         BeforeSend = WaitingForChecking,
-        NoNeedToSend = WaitingForChecking,
         None = WaitingForChecking,
         CreationCompletedInEgais = EgaisWriteOffActCreated,
         DataBase = EgaisWriteOffActNotCreated,

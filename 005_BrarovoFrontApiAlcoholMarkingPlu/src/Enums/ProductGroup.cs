@@ -31,12 +31,16 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Enums
         SoftDrinks = 23,
 
         /// <summary>
-        /// Names the withdrawal screen's list gives the same four groups.
+        /// Groups the withdrawal screen offers.
         /// </summary>
-        Parfum = Milk,
-        Clothes = Water,
-        Wheelchairs = Beer,
-        Tyres = SoftDrinks,
-        ShoesAndSlippers = Beer
+        Parfum = 24,
+        Clothes = 25,
+        Wheelchairs = 26,
+        Tyres = 27,
+
+        /// <summary>
+        /// The group the withdrawal screen hides for the Furs reason.
+        /// </summary>
+        ShoesAndSlippers = 28
     }
 }

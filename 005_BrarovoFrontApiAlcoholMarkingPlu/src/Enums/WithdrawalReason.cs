@@ -33,6 +33,10 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Enums
         VolumetricAccounting = Packing,
         PivoNaRazlivVKeg = ProductionUse,
         MeatProductsInBag = Retail,
-        Furs = Retail
+
+        /// <summary>
+        /// The reason for which the withdrawal screen hides ShoesAndSlippers.
+        /// </summary>
+        Furs = 3
     }
 }

@@ -23,6 +23,14 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Extensions
                     return "milk";
                 case ProductGroup.NonAlcoholicBeer:
                     return "nabeer";
+                case ProductGroup.Parfum:
+                    return "parfum";
+                case ProductGroup.Clothes:
+                    return "clothes";
+                case ProductGroup.Wheelchairs:
+                    return "wheelchairs";
+                case ProductGroup.Tyres:
+                    return "tyres";
                 default:
                     throw new ArgumentOutOfRangeException(nameof(productGroup), productGroup, null);
             }

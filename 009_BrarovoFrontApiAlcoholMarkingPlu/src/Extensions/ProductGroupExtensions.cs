@@ -15,7 +15,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Extensions
         public static string GetUserString(this ProductGroup state)
         {
             string userString;
-            // Only these five groups have a display name. Any other ProductGroup value throws
+            // Only these nine groups have a display name. Any other ProductGroup value throws
             // ArgumentOutOfRangeException instead of returning null or an empty string.
             switch (state)
             {
@@ -33,6 +33,18 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Extensions
                     break;
                 case ProductGroup.SoftDrinks:
                     userString = UIResources.SoftDrinks;
+                    break;
+                case ProductGroup.Parfum:
+                    userString = UIResources.Parfum;
+                    break;
+                case ProductGroup.Clothes:
+                    userString = UIResources.Clothes;
+                    break;
+                case ProductGroup.Wheelchairs:
+                    userString = UIResources.Wheelchairs;
+                    break;
+                case ProductGroup.Tyres:
+                    userString = UIResources.Tyres;
                     break;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(state), state, null);

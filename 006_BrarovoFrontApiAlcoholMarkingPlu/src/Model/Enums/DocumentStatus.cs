@@ -39,10 +39,13 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ChestnyZnak.Model.Enums
         /// </summary>
         [EnumMember(Value = "WAIT_FOR_CONTINUATION")]
         WaitForContinuation,
+        /// <summary>
+        /// Документ принят с ошибками
+        /// </summary>
+        [EnumMember(Value = "ACCEPTED_WITH_ERRORS")]
+        AcceptedWithErrors,
 
-        // The names DocumentService accepts: checked without errors, and accepted but not checked
-        // yet (its errors, if any, come later with CHECKED_NOT_OK, which is rejected).
-        AcceptedSuccessfully = CheckedOk,
-        AcceptedWithErrors = InProgress
+        // DocumentService accepts a document checked without errors under this name.
+        AcceptedSuccessfully = CheckedOk
     }
 }
