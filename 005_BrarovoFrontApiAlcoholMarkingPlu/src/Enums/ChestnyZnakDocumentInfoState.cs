@@ -20,6 +20,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Enums
         DocumentRejected,
         ManuallyResolved,
         LocalError,
+        RecreateDocumentRequestMode,
 
         CreateState = New,
         BeforeSend = New,
@@ -31,7 +32,6 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Enums
         ErroredState = CreatedUnsuccessful,
         Error = CreatedUnsuccessful,
         DocumentError = CreatedUnsuccessful,
-        RecreateDocumentRequestMode = CreatedUnsuccessful,
         CheckFailedState = CheckNotOk,
         CheckOkState = CheckOk,
         Finished = CheckOk,
