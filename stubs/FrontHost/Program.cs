@@ -9,6 +9,7 @@ using System.Threading;
 using System.Xml.Serialization;
 using Brarovo.Front.Api.AlcoholMarkingPlugin;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.LocalConfigs;
+using Brarovo.Front.Api.Data.DataTransferObjects;
 using Brarovo.Front.Api.Data.Device.Results;
 using Brarovo.Front.Api.Data.Device.Tasks;
 using Brarovo.Front.Api.Host;
@@ -171,7 +172,35 @@ namespace FrontHost
             Add("session", "open|close — open or close the cafe session", (a, r) => Done(() => (a[0] == "open" ? (Action)host.OpenCafeSession : host.CloseCafeSession)()));
             Add("products", "— the catalogue", (a, r) => host.Products.ForEach(p => Console.WriteLine(
                 $"  {p.Number} {p.Name} {p.Price} {p.Unit} HS {p.HsCode} {(p.IsMarked ? "marked " : "")}sizes: {string.Join(", ", p.Sizes.Select(s => $"{s.Name} {s.Price}"))}")));
-            Add("order", "— create an order (it becomes the current order)", (a, r) => Console.WriteLine($"ok order {Show(host.CreateOrder(), true)}"));
+            Add("product", "NUMBER name|number|price VALUE — change a catalogue product and tell the plug-in (ProductChanged); a new number is also the SKU of the nomenclature rows of that stock product", (a, r) =>
+            {
+                var product = host.Products.First(p => p.Number == a[0]);
+                var value = string.Join(" ", a.Skip(2));
+                if (a[1] == "name")
+                    product.Name = value;
+                else if (a[1] == "price")
+                    product.Price = decimal.Parse(value);
+                else if (a[1] == "number")
+                {
+                    product.Number = value;
+                    // The office's alcohol-marking rows name the stock product by its number (SKU).
+                    for (var i = 0; i < host.Nomenclature.Count; i++)
+                    {
+                        var n = host.Nomenclature[i];
+                        if (n.RawProductId == product.Id)
+                            host.Nomenclature[i] = new AlcoholMarkingProduct(n.RawProductId, value, n.NameOnTap, n.SaleItemId, n.SaleItemSizeId, n.LitresInPortion, n.Comment, n.ExpirationDate, n.ProductType);
+                    }
+                }
+                else
+                    throw new ArgumentException($"unknown field {a[1]}; name, number or price");
+                Done(() => host.ChangeProduct(product));
+            });
+            Add("order", "[TABLE|-] — create an order on a table (the first by default, - none); it becomes the current order", (a, r) =>
+            {
+                var tables = host.RestaurantSections.SelectMany(s => s.Tables).ToList();
+                var table = a.Length == 0 ? tables.FirstOrDefault() : a[0] == "-" ? null : tables.First(t => t.Number == int.Parse(a[0]));
+                Console.WriteLine($"ok order {Show(host.CreateOrder(table), true)}");
+            });
             Add("open", "N — open order N on the order edit screen (it becomes the current order)", (a, r) =>
             {
                 current = host.GetOrders(true).Single(o => o.Number == int.Parse(a[0])).Id;
@@ -238,7 +267,7 @@ namespace FrontHost
         {
             if (makeCurrent)
                 current = order.Id;
-            return $"{order.Number} {order.Status} sum {order.LiveItems.Sum(i => i.ResultSum)}" + string.Concat(order.LiveItems.Select((i, n) =>
+            return $"{order.Number} {order.Status}{(order.Tables.FirstOrDefault() is Table table ? $" table {table.Number} ({table.RestaurantSection.Name})" : "")} sum {order.LiveItems.Sum(i => i.ResultSum)}" + string.Concat(order.LiveItems.Select((i, n) =>
                 $"{Environment.NewLine}  {n + 1}) {i.Product.Name}{(i.Size == null ? "" : " " + i.Size.Name)} x {i.Amount} = {i.ResultSum}{(i.PrintTime == null ? "" : ", printed")}"));
         }
 

@@ -208,12 +208,17 @@ namespace Brarovo.Front.Api.Host
         public List<CookingPlaceType> CookingPlaceTypes { get; }
     }
 
+    /// <summary>
+    /// A hall of the restaurant; TableNumbers are its tables' numbers, Tables the tables.
+    /// </summary>
     public sealed class RestaurantSection : IRestaurantSection
     {
         public RestaurantSection(string name) => Name = name;
 
-        public Guid Id { get; } = Guid.NewGuid();
+        public Guid Id { get; set; } = Guid.NewGuid();
         public string Name { get; }
+        public List<int> TableNumbers { get; } = new List<int>();
+        public IEnumerable<Table> Tables => TableNumbers.Select(n => new Table(this, n));
     }
 
     public sealed class Table : ITable

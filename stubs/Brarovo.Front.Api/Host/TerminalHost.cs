@@ -67,6 +67,8 @@ namespace Brarovo.Front.Api.Host
         public List<RemovalType> RemovalTypes { get; } = new List<RemovalType>();
         public List<CashRegister> CashRegisters { get; } = new List<CashRegister>();
         public List<PointOfSale> PointsOfSale { get; } = new List<PointOfSale>();
+        /// <summary>The halls and their tables (an order on a table is in the table's section).</summary>
+        public List<RestaurantSection> RestaurantSections { get; } = new List<RestaurantSection>();
         public List<Reserve> Reserves { get; } = new List<Reserve>();
         public List<EgaisMark> EgaisMarks { get; } = new List<EgaisMark>();
 
