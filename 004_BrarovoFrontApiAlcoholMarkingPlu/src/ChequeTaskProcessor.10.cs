@@ -113,7 +113,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
                     remainingMl = Math.Min(remainingMl, Math.Max(0, totalCandidateMl - (soldMl - entry.Value)));
 
                 deps.Log.Value.Info($"Refund of order {order.Number}: '{productInfo?.RawProductName}' ({productId}/{menuItemId}, IsUse = {productInfo?.IsUse}) "
-                                    + $"is returned by OrderSaleData ({(isCocktailsVolume ? "cocktails" : "pure portions")}): {Math.Min(remainingMl, totalCandidateMl)} of {remainingMl} ml requested, {totalCandidateMl} ml written off.");
+                                    + $"is returned by OrderSaleData ({(isCocktailsVolume ? "cocktails" : "pure portions")}): {Math.Min(remainingMl, totalCandidateMl)} of {entry.Value} ml requested, {totalCandidateMl} ml written off.");
 
                 foreach (var orderSale in candidates)
                 {
