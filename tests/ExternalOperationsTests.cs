@@ -111,16 +111,21 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Tests
         }
 
         [Fact]
-        public void PackedBeerSaleNotYetSentToEgais_IsNotRemoved()
+        public void PackedBeerSales_OfAnOrderAreRemovedUntilSentToEgais()
         {
             Start();
-            var orderId = Guid.NewGuid();
+            var (unsent, other, sent) = (Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid());
             var sales = RunningTerminal.Resolve<IPackedBeerMarkSaleDbOperations>();
-            sales.CreatePackedBeerMarkSales(terminal.Beer.Id, DateTime.Now, orderId, "1", 1);
+            foreach (var orderId in new[] { unsent, other, sent })
+            {
+                sales.CreatePackedBeerMarkSales(terminal.Beer.Id, DateTime.Now, orderId, "1", 2);
+            }
+            sales.UpdateBeerMarkSaleEgaisSendState(sales.GetAllPackedBeerMarkSales().Where(s => s.OrderId == sent).Select(s => s.Id).ToList(), EgaisSendState.CreationCompletedInEgais);
 
-            Assert.ThrowsAny<Exception>(() => db.RemovePackedBeerMarksByOrderId(orderId));
+            db.RemovePackedBeerMarksByOrderId(unsent);
+            Assert.ThrowsAny<Exception>(() => db.RemovePackedBeerMarksByOrderId(sent));
 
-            Assert.Single(sales.GetAllPackedBeerMarkSales());
+            Assert.Equal(new[] { other, other, sent, sent }, sales.GetAllPackedBeerMarkSales().Select(s => s.OrderId).OrderBy(id => id == sent));
         }
 
         [Fact]

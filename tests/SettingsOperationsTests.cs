@@ -525,6 +525,31 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Tests
             Assert.Empty(Host.ViewManager.Popups);
         }
 
+        [Fact]
+        public void RejectedKegDocument_WithItsCancelledWithdrawal_IsRecreatedWithANewLinkedWithdrawal()
+        {
+            Start(c => { c.IsUseDraughtBeer = true; c.IsAutoCreateWithdrawalDraughtBeerDocumentInChestnyZnak = true; });
+            var db = Db<IKegTapAndAmountDbOperations>();
+            db.AddTap("Tap 1");
+            var keg = db.AddKegOnTap(db.GetAllKegTaps().Single().Id, Lager, MarkCode, DateTime.Now, 24, 30m);
+            db.CreateDraughtBeerWithdrawalDocument(MarkCode, DateTime.Now, keg);
+            db.UpdateStateDocument(keg, ChestnyZnakDocumentInfoState.CheckNotOk);
+            var withdrawals = Db<ICommonMarkDbOperations>();
+            withdrawals.UpdateStateWithdrawalDocument(withdrawals.GetAllWithdrawalDocuments().Single().Id, ChestnyZnakDocumentInfoState.Cancelled);
+
+            Settings(Choose(null, "ShowDraftBeerDocumentsCommand", Op.ShowDraftBeerDocuments), In<IDocumentsInfoViewModel>(window =>
+            {
+                window.ShowDocumentInfoCommand.Execute(window.Documents.Single());
+                var document = (ISingleDocumentViewModel)window.PopupContent;
+                Assert.True(document.CanRecreate);
+                document.RecreateCommand.Execute(null);
+                ((ViewModels.Interfaces.Message.IYesNoMessageViewModel)document.PopupContent).YesCommand.Execute(null);
+            }));
+
+            var recreated = db.GetAllDocuments().Single(d => d.Id != keg);
+            Assert.Equal(recreated.Id, withdrawals.GetAllWithdrawalDocuments().Single(w => w.State == ChestnyZnakDocumentInfoState.New).ConnectToTapDocumentId);
+        }
+
         [Theory]
         [InlineData(null, "OpenForBottlingCommand", Op.OpenForBottling, "OpenForBottlingViewModel")]
         [InlineData(null, "InventariseLeftOversCommand", Op.InventariseStrongAlcoholLeftOvers, "InventarisationViewModel")]

@@ -4345,17 +4345,5 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Localization
                 return ResourceManager.GetString("Tyres", resourceCulture);
             }
         }
-        
-        public static string ChestnyZnakDocumentInfoStateConnectionError {
-            get {
-                return ResourceManager.GetString("ChestnyZnakDocumentInfoStateConnectionError", resourceCulture);
-            }
-        }
-        
-        public static string ChestnyZnakDocumentInfoStateManuallyResolved {
-            get {
-                return ResourceManager.GetString("ChestnyZnakDocumentInfoStateManuallyResolved", resourceCulture);
-            }
-        }
     }
 }

@@ -16,10 +16,6 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Enums
         Cancelled,
         CancelErrorState,
         ResponseMoreOneHour,
-        ConnectionError,
-        DocumentRejected,
-        ManuallyResolved,
-        LocalError,
         RecreateDocumentRequestMode,
 
         CreateState = New,
@@ -33,11 +29,15 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Enums
         Error = CreatedUnsuccessful,
         DocumentError = CreatedUnsuccessful,
         CheckFailedState = CheckNotOk,
+        ConnectionError = CheckNotOk,
+        DocumentRejected = CheckNotOk,
         CheckOkState = CheckOk,
         Finished = CheckOk,
         Completed = CheckOk,
         NoSalesHavePerformed = Empty,
         Unknown = Empty,
-        CancelState = Cancelled
+        CancelState = Cancelled,
+        ManuallyResolved = Cancelled,
+        LocalError = Cancelled
     }
 }

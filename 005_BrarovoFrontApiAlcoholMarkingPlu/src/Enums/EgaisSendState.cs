@@ -10,9 +10,9 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Enums
         EgaisWriteOffActCreated,
         EgaisWriteOffActNotCreated,
         CreatingEgaisWriteOffActCancelled,
-        NoNeedToSend,
 
         BeforeSend = WaitingForChecking,
+        NoNeedToSend = WaitingForChecking,
         None = WaitingForChecking,
         CreationCompletedInEgais = EgaisWriteOffActCreated,
         DataBase = EgaisWriteOffActNotCreated,

@@ -29,10 +29,6 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Extensions
                     return UIResources.ChestnyZnakDocumentInfoStateNew;
                 case ChestnyZnakDocumentInfoState.Cancelled:
                     return UIResources.ChestnyZnakDocumentInfoStateCancelled;
-                case ChestnyZnakDocumentInfoState.ConnectionError:
-                    return UIResources.ChestnyZnakDocumentInfoStateConnectionError;
-                case ChestnyZnakDocumentInfoState.ManuallyResolved:
-                    return UIResources.ChestnyZnakDocumentInfoStateManuallyResolved;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(state), state, null);
             }
