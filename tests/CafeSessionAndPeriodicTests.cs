@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ChestnyZnak;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.LocalConfigs;
@@ -110,11 +112,14 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Tests
                 c.ChestnyZnakAddressV3 = markingService.Url + "api/v3/true-api";
                 c.ChestnyZnakAddressV4 = markingService.Url + "api/v4/true-api";
             });
+            // The plug-in's own exchange manager. Its background exchange makes a pass at the
+            // start; the keg is connected after that pass, so only the passes below see it.
+            var exchange = Resolve<IChestnyZnakExchangeManager>();
+            var backgroundPass = typeof(ChestnyZnakExchangeManager).GetField("lastBackgroundProcessing", BindingFlags.NonPublic | BindingFlags.Instance);
+            RunningTerminal.WaitFor(() => (backgroundPass.GetValue(exchange) as Task)?.IsCompleted == true);
             var kegs = Resolve<IKegTapAndAmountDbOperations>();
             kegs.AddTap("Tap 1");
             kegs.AddKegOnTap(kegs.GetAllKegTaps().Single().Id, terminal.BeerKeg.Id, RunningTerminal.KegMark, DateTime.Now, 48, 30m);
-            // The plug-in's own exchange manager.
-            var exchange = Resolve<IChestnyZnakExchangeManager>();
 
             exchange.SendSelectedDocuments();
             Assert.Equal(ChestnyZnakDocumentInfoState.CheckState, kegs.GetAllDocuments().Single().ChestnyZnakState);
@@ -146,7 +151,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Tests
         }
 
         [Fact]
-        public void CleanUpPass_RemovesBottlesGoneLongAgo_AndReportsThemToEgaisAsPendingForSale()
+        public void CleanUpPass_RemovesBottlesGoneLongAgo_AndReportsThemToEgaisAsPendingForSale_NotOnceDisposed()
         {
             Start(c => c.IsUseStrongAlcohol = true);
             var bottles = Resolve<IOpenForBottlingDbOperations>();
@@ -154,6 +159,11 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Tests
             bottles.UpdateExciseStampsAvailabilityInUtm(new[] { gone }, false);
             bottles.UpdateExciseStampsAvailabilityInFront(new[] { gone }, false);
             var open = OpenBottle(DateTime.Now.AddDays(-400));
+            // A pass the timer starts after the manager is disposed (Mono's timer allows it) removes nothing.
+            var stopped = new CleanAlcoholMarkingPluginDbManager(new CleanAlcoholMarkingPluginDbManagerDependencies(), false);
+            stopped.Dispose();
+            stopped.StartDeletingEntities();
+            Assert.Equal(2, bottles.GetAllOpenForBottlingProducts().Count);
 
             new CleanAlcoholMarkingPluginDbManager(new CleanAlcoholMarkingPluginDbManagerDependencies(), false).StartDeletingEntities();
 

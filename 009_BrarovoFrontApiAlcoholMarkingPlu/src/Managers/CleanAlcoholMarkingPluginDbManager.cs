@@ -22,6 +22,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Managers
 		private readonly object deletingLock = new object();
 
 		private bool isSkipForDefaultConfigLogged;
+		private bool isDisposed;
 
 		public CleanAlcoholMarkingPluginDbManager(ICleanAlcoholMarkingPluginDbManagerDependencies deps)
 			: this(deps, true)
@@ -54,6 +55,8 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Managers
 			// synchronization.
 			lock (deletingLock)
 			{
+				if (isDisposed)
+					return;
 				/*
 				 * Каждая чистка выполняется независимо от остальных: ошибка в одной из них
 				 * не должна приводить к пропуску выполнения остальных чисток. Об ошибках
@@ -435,8 +438,12 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Managers
 
 		public void Dispose()
 		{
-			// The timer is null when created with startTimer false. Disposing waits for a cleaning
-			// already started by the timer, so none runs after the plug-in has stopped.
+			// The flag, set under the lock, waits for a cleaning in progress and stops one the timer
+			// queued but had not started: Mono's Timer.Dispose(WaitHandle) does not wait for either.
+			// So none runs after the plug-in has stopped.
+			lock (deletingLock)
+				isDisposed = true;
+			// The timer is null when created with startTimer false.
 			if (deletingEntitiesTimer == null)
 				return;
 			using (var callbacksDone = new ManualResetEvent(false))
