@@ -21,13 +21,4 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Interfaces.Notificat
         
         bool? Result { get; }
     }
-
-    public interface ITerminalItemViewModel
-    {
-        string Name { get; }
-
-        bool IsEnabled { get; set; }
-        
-        bool IsInteractive { get; }
-    }
 }
