@@ -33,7 +33,8 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
         public AlcoholMarkingPlugin()
         {
             Bootstrapper.Bootstrapper.InitializeLogger();
-            Task.Run(OnPluginStarted, ctsPingMainTerminal.Token);
+            Task.Run(OnPluginStarted, ctsPingMainTerminal.Token)
+                .ContinueWith(t => log.Value.Error("Error while initialize plugin.", t.Exception), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         /// <summary>
