@@ -183,6 +183,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
 
                     // Удаляем проблемные марки из списка
                     orderSaleData.RemoveAll(x => ex.ExciseStamps?.Contains(x.ExciseStamp) == true
+                                                 || ex.ExciseStampsEmptyVolumes?.Contains(x.ExciseStamp) == true
                                                  || ex.ExciseStampsAlcCodes?.Contains(x.ExciseStamp) == true);
 
                     // В любом случае нужно вывести, почему не получилось создать акты, чтобы
