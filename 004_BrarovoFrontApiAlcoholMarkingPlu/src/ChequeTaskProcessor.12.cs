@@ -109,6 +109,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
 			{
 				foreach (var orderSaleDataEntityItem in orderSaleData
 					.Where(x => x.IsWeightProduct == true)
+					.Where(x => x.MenuItemId == strongAlcoholProduct.MenuItemId && x.ProductId == strongAlcoholProduct.ProductId)
 					.ToList())
 				{
 					var volume = isCocktailsVolume
@@ -125,7 +126,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
 						strongAlcoholProducts.Remove(strongAlcoholProduct);
 
 						strongAlcoholProductVolumeByGoodId[(orderSaleDataEntityItem.MenuItemId, orderSaleDataEntityItem.ProductId)] -= volume;
-						continue;
+						break;
 					}
 
 					// The product exceeds the running total, so the product is reduced by that
@@ -158,7 +159,9 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
 					else
 						orderSaleDataEntityItem.ClosedVolume = strongAlcoholProductVolumeByGoodId
 							[(orderSaleDataEntityItem.MenuItemId, orderSaleDataEntityItem.ProductId)];
+					strongAlcoholProductVolumeByGoodId[(orderSaleDataEntityItem.MenuItemId, orderSaleDataEntityItem.ProductId)] = 0;
 					strongAlcoholProducts.Remove(strongAlcoholProduct);
+					break;
 				}
 			}
 			#endregion
