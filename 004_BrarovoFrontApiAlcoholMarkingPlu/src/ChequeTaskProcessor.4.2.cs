@@ -36,11 +36,11 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
                 orderStrongAlcoholExternalData.Items.RemoveAll(x => removedItemsFromOrder.Any(y => y.Id == x.OrderItemId));
             }
 
-            // Items are grouped by dish and raw product, with amounts summed and all stamp volumes
-            // collected.
+            // Items are grouped by dish and raw product, with amounts summed and the stamp volumes
+            // of the requested kind collected.
             var groupedStrongAlcoholItems = orderStrongAlcoholExternalData.Items.Where(x => x.ExciseEanVolumeData.Any(y => y.IsCocktailsVolume == isCocktails))
                                                                                 .GroupBy(x => (x.MenuItemId, x.RawProductId))
-                                                                                .Select(x => (menuProductIdKey: x.Key, amount: x.Sum(y => y.Amount), orderItemExciseEanVolumeData: x.SelectMany(y => y.ExciseEanVolumeData).ToList()))
+                                                                                .Select(x => (menuProductIdKey: x.Key, amount: x.Sum(y => y.Amount), orderItemExciseEanVolumeData: x.SelectMany(y => y.ExciseEanVolumeData.Where(z => z.IsCocktailsVolume == isCocktails)).ToList()))
                                                                                 .ToList();
             // Prepaid card, credit and prepaid certificate lines are left out, and the remaining
             // lines are summed per product, so several lines of one dish count as one sale.
