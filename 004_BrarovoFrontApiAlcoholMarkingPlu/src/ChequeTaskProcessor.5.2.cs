@@ -133,6 +133,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
                         orderSaleData.Remove(data);
                         strongAlcoholProducts.Remove(strongAlcoholProduct);
                         dictionaryList[(data.MenuItemId, data.ProductId)] -= dataCorrespondingVolume;
+                        break;
                     }
                     else if (strongAlcoholProduct.Volume > dictionaryList[(data.MenuItemId, data.ProductId)])
                     {
@@ -162,7 +163,9 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
                             data.ClosedVolume = dictionaryList[(data.MenuItemId, data.ProductId)];
                         }
 
+                        dictionaryList[(data.MenuItemId, data.ProductId)] = 0;
                         strongAlcoholProducts.Remove(strongAlcoholProduct);
+                        break;
                     }
                 }
             }
