@@ -109,7 +109,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
                     ? DateTime.Now
                     : chequeTask.OperationTime;
 
-                if (chequeTask.IsRefund)
+                if (isNeedToHandleRefund)
                 {
                     var orderSaleData = orderSaleDataOperations.Value.GetOrderSaleData(order.Id);
 
