@@ -44,8 +44,9 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Common
                 // so one cheque number.
                 if (cashRegister == null || cashRegister.Id != closedVolume.Key.CashRegisterId)
                 {
-                    if (closedVolume.Key.CashRegisterId != null)
-                        cashRegister = pluginOperations.TryGetCashRegisterInfoById(closedVolume.Key.CashRegisterId.Value);
+                    cashRegister = closedVolume.Key.CashRegisterId != null
+                        ? pluginOperations.TryGetCashRegisterInfoById(closedVolume.Key.CashRegisterId.Value)
+                        : null;
                     if (cashRegister == null)
                         cashRegister = GetCashRegisterByProduct(closedVolume.Key.ProductId, pluginOperations);
                     // A group whose register cannot be found by id or by product is skipped and
@@ -67,9 +68,8 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Common
                     closedVolume.Key.ExciseStamp, null, -closedVolume.Item2, 0m);
                 chequeTasks.Add((currentChequeTaskData, returnedProduct));
             }
-            // After the loop cashRegister holds only the last group's lookup, so this check can
-            // pass while earlier groups were skipped.
-            if (cashRegister == null)
+            // The call fails only when no group found a register and so no task was collected.
+            if (!chequeTasks.Any())
                 throw new OperationCanceledException(string.Format(UIResources.CouldNotGetCashRegister));
 
             var successSentProducts = new List<(ChequeTaskData chequeTaskData, StrongAlcoholProduct returnedProduct)>();
