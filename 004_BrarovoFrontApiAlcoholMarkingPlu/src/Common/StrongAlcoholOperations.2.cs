@@ -579,11 +579,10 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Common
                                 SendExciseStatusDataToServer(sent2, DateTime.Now,
                                     ExciseStatus.NoVolume);
                         }
-                        else
+                        else if (!exceptionResult.MissingExciseStamps.Any())
                         {
                             // Any gateway error other than a volume correction for this stamp
-                            // aborts the whole batch, even after a missing-stamp error was already
-                            // recorded above.
+                            // or a missing stamp aborts the whole batch.
                             throw new OperationCanceledException(errorMessage);
                         }
 
