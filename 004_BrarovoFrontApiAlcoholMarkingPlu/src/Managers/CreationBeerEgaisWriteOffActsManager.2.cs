@@ -73,6 +73,14 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Managers
                     // Other failures are logged and the loop continues, so one bad pass does not
                     // stop future reporting.
                     this.log.Value.Error($"Exception occurred in SenderTask", ex);
+
+                    try
+                    {
+                        await Task.Delay(TimeSpan.FromMinutes(this.configService.Value.GetConfig().TimeoutMinutesSendKegBeerEgaisWriteOffActsSync), this.cts.Token);
+                    }
+                    catch (TaskCanceledException)
+                    {
+                    }
                 }
             }
         }
@@ -101,7 +109,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Managers
             // A single permit serialises the timed loop and the on-demand calls, so one document
             // or sale is never sent by two passes at once. Release happens in finally, including
             // on early return.
-            await this.semaphoreProcessEgaisBeer.WaitAsync();
+            await this.semaphoreProcessEgaisBeer.WaitAsync().ConfigureAwait(false);
 
             try
             {
@@ -132,6 +140,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Managers
                 // cancelled below. They stay NotSend and are picked up again on a later pass.
                 var processedDocuments = documents.Where(x =>
                     x.ChestnyZnakState == ChestnyZnakDocumentInfoState.CheckOk ||
+                    x.ChestnyZnakState == ChestnyZnakDocumentInfoState.CheckError ||
                     x.ChestnyZnakState == ChestnyZnakDocumentInfoState.PreScopeCodeCheckTimeOut)
                     .ToList();
 
