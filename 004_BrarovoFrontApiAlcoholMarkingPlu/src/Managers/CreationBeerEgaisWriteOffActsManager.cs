@@ -197,7 +197,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Managers
         {
             // One semaphore serialises the background cycle, manual keg checks and packed beer
             // processing, so a manual call waits for a running cycle to finish.
-            await semaphoreProcessEgaisBeer.WaitAsync();
+            await semaphoreProcessEgaisBeer.WaitAsync().ConfigureAwait(false);
             try
             {
                 // With default settings nothing is cancelled or sent. Otherwise a default "sending
@@ -546,7 +546,8 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Managers
                     {
                         // Sales are matched by product id only, because no volume is sent for
                         // bottles.
-                        var foundProduct = productsData.FirstOrDefault(i => i.Item1 == saleToSend.ProductId);
+                        var sentProductId = packedBeerProducts.FirstOrDefault(p => p.MenuItemId == saleToSend.ProductId)?.RawProductId ?? saleToSend.ProductId;
+                        var foundProduct = productsData.FirstOrDefault(i => i.Item1 == sentProductId);
                         if (foundProduct != default((Guid, decimal?)))
                         {
                             salesWithErrors.Add(saleToSend);
