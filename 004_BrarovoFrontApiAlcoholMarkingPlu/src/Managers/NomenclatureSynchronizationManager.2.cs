@@ -281,6 +281,9 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Managers
 
                     this.log.Value.Info($"End save products in DB. Count saved products: {loadedProducts.Count}.");
 
+                    isNeedUpdate = false;
+                    lastProductChangedEventTime = null;
+
                     return loadedProducts.Count;
                 }
                 finally
@@ -290,8 +293,6 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Managers
                         isNomenclatureLoading = false;
                     }
 
-                    isNeedUpdate = false;
-                    lastProductChangedEventTime = null;
                     lastSyncTime = DateTime.Now;
                 }
             }
@@ -314,6 +315,8 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Managers
         public void Dispose()
         {
             subscriptions?.Dispose();
+            cts.Cancel();
+            cts.Dispose();
         }
     }
 }
