@@ -508,6 +508,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Managers
         public void Dispose()
         {
             subscriptions.Dispose();
+            cts.Cancel();
         }
 
         // Строки БД, к которым ещё не применены настройки из номенклатуры
