@@ -30,9 +30,8 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Managers
 
         /// <summary>
         /// Each pass reads the config again, so edits to the week schedule or notification settings
-        /// apply from the next pass on. The loop ends only on cancellation or on any other
-        /// exception, which is logged; after an exception no more warnings are shown until the task
-        /// is started again.
+        /// apply from the next pass on. The loop ends only on cancellation; any other exception is
+        /// logged and the loop tries again after a short pause.
         /// </summary>
         private async Task CheckStrongAlcoholSaleTime(CancellationToken token)
         {
@@ -46,17 +45,16 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Managers
                     DateTime now = DateTime.Now;
 
                     // Outside the window the loop sleeps until the next start. Past today's end it
-                    // waits for tomorrow's date plus today's start time, so tomorrow's own
-                    // schedule entry is not consulted.
+                    // waits for tomorrow's date plus tomorrow's start time.
                     if (!config.IsStrongAlcoholSaleInterval(now))
                     {
                         TimeSpan timeOfDay = now.TimeOfDay;
-                        // The dictionary indexer throws for a day with no entry, and that
-                        // exception ends the loop.
+                        // The dictionary indexer throws for a day with no entry; that
+                        // exception is logged and the pass is tried again.
                         if (timeOfDay > allowedTimeSpanWeekSalesStrongAlcohol[now.DayOfWeek].End)
                         {
                             // ожидаем наступление времени начала
-                            await Task.Delay(now.Date.AddDays(1).Add(allowedTimeSpanWeekSalesStrongAlcohol[now.DayOfWeek].Start) - now, token);
+                            await Task.Delay(now.Date.AddDays(1).Add(allowedTimeSpanWeekSalesStrongAlcohol[now.AddDays(1).DayOfWeek].Start) - now, token);
                         }
                         else
                         {
@@ -69,8 +67,10 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Managers
                         }
                     }
 
+                    now = DateTime.Now;
+
                     // Minutes left until today's end, measured after any wait above. The day used
-                    // for the lookup is still the one read before the wait. Example: end 23:00,
+                    // for the lookup is read again after the wait. Example: end 23:00,
                     // now 22:20, 15 minutes notice gives 40 > 15, so the loop sleeps 25 minutes
                     // and then warns.
                     double timeUntilEndOfPeriapSale = (allowedTimeSpanWeekSalesStrongAlcohol[now.DayOfWeek].End - DateTime.Now.TimeOfDay).TotalMinutes;
@@ -113,7 +113,14 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Managers
                 catch (Exception ex)
                 {
                     log.Value.Error("Exception occurred in CheckStrongAlcoholSaleTime", ex);
-                    break;
+                    try
+                    {
+                        await Task.Delay(TimeSpan.FromMinutes(1), token);
+                    }
+                    catch (TaskCanceledException)
+                    {
+                        break;
+                    }
                 }
             }
         }
@@ -151,8 +158,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Managers
                 return;
             }
 
-            // The remaining time comes from the time taken before the last wait, so the figure
-            // shown can be stale by up to that wait.
+            // The remaining time comes from the time taken after the last wait.
             TimeSpan timeUntilEndOfPeriapSale = allowedTimeSpanWeekSalesStrongAlcohol[now.DayOfWeek].End - now.TimeOfDay;
             string additionalInformation = string.Format(
                 UIResources.StrongAlcoholItemsFoundInOrder,
