@@ -45,7 +45,8 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
 				$"Processing nomenclature strong alcohol -> id: {nomenclatureStrongAlcohol.Id}, menuItemId: {nomenclatureStrongAlcohol.MenuItemId}, rawProductId: {nomenclatureStrongAlcohol.RawProductId}, volume: {nomenclatureStrongAlcohol.Volume},  sizeId: {nomenclatureStrongAlcohol.SizeId}");
 
 			var orderStrongAlcoholExternalItem = orderStrongAlcoholExternalData.Items
-				.SingleOrDefault(c => nomenclatureStrongAlcohol.RawProductId == c.RawProductId
+				.SingleOrDefault(c => orderProductItem.Id == c.OrderItemId
+				                      && nomenclatureStrongAlcohol.RawProductId == c.RawProductId
 				                      && nomenclatureStrongAlcohol.MenuItemId == c.MenuItemId
 				                      && orderProductItem.Amount == c.Amount);
 
