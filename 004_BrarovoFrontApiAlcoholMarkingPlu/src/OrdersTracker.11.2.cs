@@ -96,6 +96,9 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
                         foreach (var orderProductItem in strongAlcoholProductItems.Where(x => !((IOrderRootItem)x).Deleted))
                         {
                             PluginContext.Operations.AddItemAmountIndicate(orderProductItem);
+                            // Only items not yet printed are deleted.
+                            if (!orderProductItem.PrintTime.HasValue)
+                                deleteOrderItemsId.Add(orderProductItem.Id);
                             // One popup is shown for each banned item, so the message repeats for
                             // every spirits position in the order.
                             vm.ShowOkPopup(UIResources.SaleByTime,
