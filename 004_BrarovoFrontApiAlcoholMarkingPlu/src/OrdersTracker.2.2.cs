@@ -234,7 +234,8 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
                     return;
                 }
 
-                var orderBeerExternalData = contextOrder.ReadOrderExternalData<OrderBeerInfoJsonVersionWithLoadTTK>();
+                var orderBeerExternalData = PluginContext.Operations.GetOrderById(contextOrder.Id)
+                    .ReadOrderExternalData<OrderBeerInfoJsonVersionWithLoadTTK>();
 
                 // Если пива нет в заказе
                 if (!orderBeerExternalData.Items.Any())
