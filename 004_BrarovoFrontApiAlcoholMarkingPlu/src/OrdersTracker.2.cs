@@ -144,8 +144,8 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
                 if (!deps.ConfigService.Value.GetConfig().IsDiscountUseForRounding)
                     return;
 
-                var orderBeerExternalData =
-                    contextOrder.ReadOrderExternalData<OrderBeerInfoJsonVersionWithLoadTTK>();
+                var orderBeerExternalData = deps.PluginOperations.Value.GetOrderById(contextOrder.Id)
+                    .ReadOrderExternalData<OrderBeerInfoJsonVersionWithLoadTTK>();
 
                 // With no beer lines there is nothing to round, so no discount is calculated.
                 if (!orderBeerExternalData.Items.Any())
