@@ -44,10 +44,9 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
                 // from the previous till is kept.
                 if (cashRegisterInfo is null || cashRegisterInfo.Id != key.CashRegisterId)
                 {
-                    if (key.CashRegisterId.HasValue)
-                    {
-                        cashRegisterInfo = PluginContext.Operations.TryGetCashRegisterInfoById(key.CashRegisterId.Value);
-                    }
+                    cashRegisterInfo = key.CashRegisterId.HasValue
+                        ? PluginContext.Operations.TryGetCashRegisterInfoById(key.CashRegisterId.Value)
+                        : null;
                     if (cashRegisterInfo is null)
                     {
                         cashRegisterInfo = GetCashRegisterByProduct(key.ProductId);
@@ -71,9 +70,8 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
                 var model = new StrongAlcoholProduct(key.ProductId, key.MenuItemId, key.ExciseStamp, (string)null, -sum, null);
                 transformedItems.Add((chequeData, model));
             }
-            // This check only catches the case where no till could be found for any group. If at
-            // least one till resolves, groups without one are skipped silently.
-            if (cashRegisterInfo is null)
+            // The call fails only when no group found a till and so nothing was collected.
+            if (!transformedItems.Any())
             {
                 throw new OperationCanceledException(string.Format(UIResources.CouldNotGetCashRegister));
             }
