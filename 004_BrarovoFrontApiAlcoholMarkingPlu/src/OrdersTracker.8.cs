@@ -31,9 +31,9 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
 		{
 			deps.Log.Value.Info($"Processing nomenclature strong alcohol -> id: {nomenclatureStrongAlcohol.Id}, menuItemId: {nomenclatureStrongAlcohol.MenuItemId}, rawProductId: {nomenclatureStrongAlcohol.RawProductId}, volume: {nomenclatureStrongAlcohol.Volume},  sizeId: {nomenclatureStrongAlcohol.SizeId}");
 
-			// Because Amount is part of the match, a found entry always has the item's current
-			// amount. SingleOrDefault throws if two entries match.
-			var orderExternalAlcohol = orderStrongAlcoholExternalData.Items.SingleOrDefault(x => nomenclatureStrongAlcohol.RawProductId == x.RawProductId && nomenclatureStrongAlcohol.MenuItemId == x.MenuItemId && orderProductItem.Amount == x.Amount);
+			// The order item id is part of the match, so each item finds only its own entry, whatever
+			// its recorded amount. SingleOrDefault throws if two entries match.
+			var orderExternalAlcohol = orderStrongAlcoholExternalData.Items.SingleOrDefault(x => nomenclatureStrongAlcohol.RawProductId == x.RawProductId && nomenclatureStrongAlcohol.MenuItemId == x.MenuItemId && orderProductItem.Id == x.OrderItemId);
 
 			// The item is already fully covered when its recorded stamp volumes add up to Volume *
 			// Amount. If ExciseEanVolumeData is null, the lifted comparison is false and
@@ -62,7 +62,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
 
             // Only the part not yet covered by recorded stamps is blocked. Example: 0.05 * 3 =
             // 0.15, with 0.10 recorded, leaves 0.05.
-            var remainingVol = bottleVolume - (orderExternalAlcohol?.ExciseEanVolumeData?.Sum(x => x.Volume) ?? 0);
+            var remainingVol = nomenclatureStrongAlcohol.Volume * orderProductItem.Amount - (orderExternalAlcohol?.ExciseEanVolumeData?.Sum(x => x.Volume) ?? 0);
             // Truncates toward zero to three decimals, so 0.04567 becomes 0.045. A shortfall
             // smaller than 0.001 becomes zero and counts as covered.
             bottleVolume = Math.Truncate(1000 * remainingVol)/1000;
@@ -75,9 +75,9 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
             // If the item has no entry, this is the default pair, whose Value is 0.
             var lastRV = localReturnVolumes.FirstOrDefault(x => x.Key == orderProductItem.Id);
             var exactVlm = GetAvailableVolume(nomenclatureStrongAlcohol, openForBottlingProducts, useVolumeIntoCocktails);
-            // Only totals for the same usage kind (cocktail or not) count. This copy is passed on,
+            // Only totals for this product and the same usage kind (cocktail or not) count. This copy is passed on,
             // and any changes are written back below.
-            var usdVlms = productsUsedVolumes.Where(x => x.Key.Item2 == useVolumeIntoCocktails).ToDictionary(x => x.Key, x => x.Value);
+            var usdVlms = productsUsedVolumes.Where(x => x.Key.Item1 == nomenclatureStrongAlcohol.RawProductId && x.Key.Item2 == useVolumeIntoCocktails).ToDictionary(x => x.Key, x => x.Value);
             var usdVlm = usdVlms.Sum(x => x.Value);
             // Example: 0.7 available, 0.15 required and 0.5 already used this pass gives 0.05. A
             // cocktail item also gets its own returned volume added back.
@@ -102,8 +102,8 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
                 return;
             }
 
-            // Each confirmed bottle adds bottleVolume to volume. If that is still below zero, the
-            // prompt repeats.
+            // Once the opened bottles cover the volume, it is blocked and processing ends.
+            // Otherwise the prompt repeats.
             while (volume < 0)
 			{
 				// With no view manager the user cannot be asked, so the item is rejected.
@@ -135,7 +135,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
 
                         if (orderExternalAlcohol == null) SetOrderItemStrongAlcoholInfoJson(volumes.Select(x=>new ExciseEanVolume(x.Item2, x.Item3, x.Item4, useVolumeIntoCocktails)).ToList(), nomenclatureStrongAlcohol, orderProductItem, orderStrongAlcoholExternalData);
                         else orderExternalAlcohol.ExciseEanVolumeData?.AddRange(volumes.Select(x => new ExciseEanVolume(x.Item2, x.Item3, x.Item4, useVolumeIntoCocktails)));
-						volume = volume + bottleVolume;
+						return;
 					}
 					else
 						openForBottlingProducts = deps.OpenForBottlingDbOperations.Value.GetAllOpenForBottlingProducts();
