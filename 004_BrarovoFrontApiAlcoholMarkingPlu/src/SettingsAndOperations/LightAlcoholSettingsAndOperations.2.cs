@@ -152,11 +152,11 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.SettingsAndOperations
                             }
 
                             // Reached only when the main document is not Locked or NotPaid. This
-                            // check lets the withdrawal go ahead only from Locked or NotPaid, even
-                            // though the creation step below would also accept Error; the message
-                            // lists Error among the allowed states.
+                            // check lets the withdrawal go ahead from Locked, NotPaid or Error, the
+                            // same states the creation step below accepts and the message lists.
                             if (correspondingWithdrawalDoc.State != ChestnyZnakDocumentInfoState.Locked
-                                && correspondingWithdrawalDoc.State != ChestnyZnakDocumentInfoState.NotPaid)
+                                && correspondingWithdrawalDoc.State != ChestnyZnakDocumentInfoState.NotPaid
+                                && correspondingWithdrawalDoc.State != ChestnyZnakDocumentInfoState.Error)
                             {
                                 //если не можем пересоздать приемку и соответствующий вывод в оборот - отменяем попытку пересоздания
                                 throw new Exception(
