@@ -388,8 +388,8 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.SettingsAndOperations
                 // Local time is stamped on the queued status entry.
                 var currentDate = DateTime.Now;
 
-                var containsAvailableVolume = productByExciseStamp.ContainsAvailableVolume();
-                var oldContainsAvailableVolume = oldOpenForBottlingProduct.ContainsAvailableVolume();
+                var containsAvailableVolume = oldOpenForBottlingProduct.ContainsAvailableVolume();
+                var oldContainsAvailableVolume = productByExciseStamp.ContainsAvailableVolume();
 
                 var exciseStampIsSentToServer = false;
                 // A status is queued only when ContainsAvailableVolume differs between the two
@@ -650,7 +650,8 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.SettingsAndOperations
             try
             {
                 var config = deps.ConfigService.Value.GetConfig();
-                var configTerminals = new ObservableCollection<TerminalConfigModel>(config.Terminals);
+                var configTerminals = new ObservableCollection<TerminalConfigModel>(
+                    config.Terminals ?? new List<TerminalConfigModel>());
 
                 var viewModel = new NotificationTerminalsViewModel(
                     config.IsAllTerminalsSelected,
