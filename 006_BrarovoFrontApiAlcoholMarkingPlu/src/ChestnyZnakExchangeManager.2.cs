@@ -72,7 +72,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ChestnyZnak
             serviceFactory = new ServiceFactory();
             // The background loop starts as soon as the manager is constructed, so the container
             // and config it resolves lazily must be ready by then.
-            sendingDocumentTask = Task.Factory.StartNew(SenderTask, token);
+            sendingDocumentTask = Task.Factory.StartNew(SenderTask, token).Unwrap();
         }
 
         private IDocumentService DocumentService => serviceFactory.DocumentService;
@@ -109,6 +109,8 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ChestnyZnak
                 {
                     log.Value.Error($"Exception occurred in {nameof(SenderTask)}", ex);
                 }
+            if (startSendingDocumentsTask != null)
+                await Task.WhenAny(startSendingDocumentsTask);
         }
 
         /// <summary>
