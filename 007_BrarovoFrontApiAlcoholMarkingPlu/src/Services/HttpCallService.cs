@@ -123,8 +123,8 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Utm.Services
                         foreach (var barcode in barcodes)
                         {
                             // Every matched stamp gets the same volume. A barcode listed twice
-                            // makes Add throw, and the outer catch rethrows that error unchanged.
-                            postExceptionResult.VolumeCorrectionStamps.Add(barcode, volume);
+                            // is stored once.
+                            postExceptionResult.VolumeCorrectionStamps[barcode] = volume;
                         }
                     }
 
