@@ -1076,6 +1076,12 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Inventarisation
         {
             log.Value.Info("Pressed '" + UIResources.Approve + "'");
 
+            if (SelectedProduct == null)
+            {
+                RefocusScan();
+                return;
+            }
+
             var totalVolume = BottleVolumes.Sum(x => x.Volume.GetValueOrDefault());
 
             PopupContent = new YesNoMessageViewModel(UIResources.Inventarisation,
