@@ -34,6 +34,11 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Taps
                     UIResources.ConfirmationDisconnectingKeg,
                     result =>
                     {
+                        if (!result)
+                        {
+                            PopupContent = null;
+                            return;
+                        }
                         try
                         {
                             // If this throws, isTapChanged stays false and the error text is shown
