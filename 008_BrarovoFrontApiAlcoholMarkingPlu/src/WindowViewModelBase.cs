@@ -27,8 +27,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels
       get => popupContent;
       protected set
       {
-        // Any two non-null objects of one type count as equal, so a new instance of the current
-        // content's type is ignored.
+        // Content equal to the current content is ignored.
         if (AreObjectsEqual(value, popupContent))
         {
           return;
@@ -82,7 +81,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels
         return false;
       }
 
-      return true;
+      return obj1.Equals(obj2);
     }
   }
 }
