@@ -47,10 +47,10 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Entity
         public ChestnyZnakDocumentInfoState State { get; set; }
 
         /// <summary>
-        /// Also skipped on update, so an error text set after the row is inserted will not persist
+        /// Not skipped on update, so an error text set after the row is inserted persists
         /// through an update.
         /// </summary>
-        [Column(CanBeNull = true, DbType = "NTEXT", SkipOnUpdate = true)]
+        [Column(CanBeNull = true, DbType = "NTEXT")]
         public string ErrorDescription { get; set; }
 
         [Column(CanBeNull = true, DbType = "NVARCHAR(36) COLLATE NOCASE")]
