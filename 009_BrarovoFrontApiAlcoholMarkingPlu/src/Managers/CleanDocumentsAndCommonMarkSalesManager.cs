@@ -149,10 +149,9 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Managers
 
                     #region Old OUZ documents without sales
 
-                    // Only sales in the Deleted state are read here, so an old identity-check
-                    // document stays while any Deleted sale still points at it. Sales with other
-                    // states do not keep it.
-                    var commonMarkSales = commonMarkDataContext.Value.GetCommonMarkSales().Where(s => s.State == ChestnyZnakSaleInfoState.Deleted).ToList();
+                    // Sales in every state are read here, so an old identity-check document
+                    // stays while any sale still points at it.
+                    var commonMarkSales = commonMarkDataContext.Value.GetCommonMarkSales().ToList();
                     var osuDocumentsWithoutSales =
                         commonMarkDataContext.Value.GetAllOsuDocuments().Where(d => (d.State == ChestnyZnakDocumentInfoState.IdFormatIncorrectOrNotFound ||
                                                                                      d.State == ChestnyZnakDocumentInfoState.NameAnddOrPassportNumberIncorrect ||
