@@ -135,10 +135,10 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Migrations
                 using (var transaction = target.BeginTransaction())
                 {
                     var tableDefaults = GetTableDefaults(target, tableName);
-                    // Identity columns are left out so SQLite assigns them, and source values for
-                    // those columns are not carried over.
+                    // Identity columns keep their source values when every source row has one, so
+                    // references from other tables stay valid; otherwise SQLite assigns them.
                     var targetColumns = table.Columns
-                        .Where(c => !c.IsIdentity)
+                        .Where(c => !c.IsIdentity || rows.All(r => r.TryGetValue(c.ColumnName, out object idv) && idv != null && idv != DBNull.Value))
                         .ToList();
                     var insertColumns = string.Join(", ", targetColumns.Select(c => $"[{c.ColumnName}]"));
                     var insertValues = string.Join(", ", targetColumns.Select(c => $"@{c.ColumnName}"));
