@@ -97,12 +97,18 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Migrations
                     // clashing with an existing table.
                     var tempTableName = string.Format("temp_{0}_{1:N}", tableName, Guid.NewGuid());
 
-                    db.Execute($@"ALTER TABLE {QuoteIdentifier(tableName)} RENAME TO {QuoteIdentifier(tempTableName)}");
-                    db.Execute($@"CREATE TABLE {QuoteIdentifier(tableName)} ({columnListString})");
+                    var schemaObjects = db.Query<string>($@"SELECT sql FROM sqlite_master WHERE tbl_name = '{EscapeLiteral(tableName)}' COLLATE NOCASE AND type IN ('index', 'trigger') AND sql IS NOT NULL").ToList();
+
+                    db.Execute($@"CREATE TABLE {QuoteIdentifier(tempTableName)} ({columnListString})");
                     // Columns are listed explicitly and in the old order, so data lands in the
                     // same columns even though the new table is built from the edited list.
-                    db.Execute($@"INSERT INTO {QuoteIdentifier(tableName)} ({allColumnNamesString}) SELECT {allColumnNamesString} FROM {QuoteIdentifier(tempTableName)}");
-                    db.Execute($@"DROP TABLE {QuoteIdentifier(tempTableName)}");
+                    db.Execute($@"INSERT INTO {QuoteIdentifier(tempTableName)} ({allColumnNamesString}) SELECT {allColumnNamesString} FROM {QuoteIdentifier(tableName)}");
+                    db.Execute($@"DROP TABLE {QuoteIdentifier(tableName)}");
+                    db.Execute($@"ALTER TABLE {QuoteIdentifier(tempTableName)} RENAME TO {QuoteIdentifier(tableName)}");
+                    foreach (var schemaSql in schemaObjects)
+                    {
+                        db.Execute(schemaSql);
+                    }
 
                     transaction.Commit();
 
