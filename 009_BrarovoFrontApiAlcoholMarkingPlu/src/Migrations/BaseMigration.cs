@@ -94,21 +94,38 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Migrations
                         createList.Add($"{QuoteIdentifier(name)} {type}{primaryKey}{notNull}{defaultValue}");
                     }
 
-                    var createString = string.Join(", ", createList);
+                    var schemaSql = connection.Query<string>(
+                        "SELECT sql FROM sqlite_master WHERE tbl_name = @tableName AND type IN ('index', 'trigger') AND sql IS NOT NULL",
+                        new DataParameter("@tableName", tableName)).ToList();
+                    var uniqueIndexes = connection.Query<dynamic>($"PRAGMA index_list({QuoteLiteral(tableName)})")
+                        .Where(i => (string)i.origin == "u")
+                        .Select(i => (string)i.name)
+                        .ToList();
+                    var uniqueColumns = uniqueIndexes
+                        .Select(n => string.Join(", ", connection.Query<dynamic>($"PRAGMA index_info({QuoteLiteral(n)})")
+                            .ToList()
+                            .Select(c => QuoteIdentifier((string)c.name))))
+                        .ToList();
+                    var createString = string.Join(", ", createList.Concat(uniqueColumns.Select(c => $"UNIQUE ({c})")));
                     var fieldList = string.Join(", ", insertList);
                     // The "N" format gives 32 hex digits with no hyphens, for example
                     // "temp_Orders_" followed by those digits, so the name never matches an
                     // existing table.
                     var tempTable = $"temp_{tableName}_{Guid.NewGuid():N}";
                     
-                    // The order matters: the rename frees the original name for the new table, the
-                    // copy reads from the renamed one, and the drop comes last. All four steps
-                    // share the transaction, so a failure in any of them rolls back the whole
-                    // rebuild.
-                    connection.Execute($"ALTER TABLE {QuoteIdentifier(tableName)} RENAME TO {QuoteIdentifier(tempTable)}");
-                    connection.Execute($"CREATE TABLE {QuoteIdentifier(tableName)} ({createString})");
-                    connection.Execute($"INSERT INTO {QuoteIdentifier(tableName)} ({fieldList}) SELECT {fieldList} FROM {QuoteIdentifier(tempTable)}");
-                    connection.Execute($"DROP TABLE {QuoteIdentifier(tempTable)}");
+                    // The order matters: the new table is built under the temporary name and filled
+                    // from the original, the original is dropped, and the new table then takes its
+                    // name, so foreign keys in other tables keep naming it; its indexes and triggers
+                    // are recreated last. All steps share the transaction, so a failure in any of
+                    // them rolls back the whole rebuild.
+                    connection.Execute($"CREATE TABLE {QuoteIdentifier(tempTable)} ({createString})");
+                    connection.Execute($"INSERT INTO {QuoteIdentifier(tempTable)} ({fieldList}) SELECT {fieldList} FROM {QuoteIdentifier(tableName)}");
+                    connection.Execute($"DROP TABLE {QuoteIdentifier(tableName)}");
+                    connection.Execute($"ALTER TABLE {QuoteIdentifier(tempTable)} RENAME TO {QuoteIdentifier(tableName)}");
+                    foreach (var sql in schemaSql)
+                    {
+                        connection.Execute(sql);
+                    }
                     
                     transaction.Commit();
                     connection.Execute("PRAGMA foreign_keys = ON;");
