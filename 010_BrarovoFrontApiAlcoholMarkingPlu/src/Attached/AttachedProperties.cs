@@ -321,6 +321,13 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Views.Attached
                 return;
             }
 
+            // Handlers are hooked once per label, even when both properties are set.
+            var other = e.Property == AutoTooltipProperty ? UnderlineIfTrimmedProperty : AutoTooltipProperty;
+            if ((bool) tb.GetValue(other))
+            {
+                return;
+            }
+
             // A tap toggles: if this label already has a popup, the tap closes it and is
             // swallowed.
             tb.PreviewMouseLeftButtonUp += (_, args) =>
@@ -337,7 +344,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Views.Attached
                 // example, ActualWidth 120 against DesiredSize 180 means the text is cut off and
                 // the popup shows.
                 tb.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
-                if (tb.ActualWidth < tb.DesiredSize.Width)
+                if (tb.ActualWidth < tb.DesiredSize.Width - tb.Margin.Left - tb.Margin.Right)
                 {
                     ShowTimedPopup(tb);
                 }
@@ -347,15 +354,23 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Views.Attached
             // reflects the current trim state.
             tb.SizeChanged += (_, _) => { UpdateUnderline(tb); };
 
-            DependencyPropertyDescriptor.FromProperty(TextBlock.TextProperty, typeof(TextBlock))
-                .AddValueChanged(tb, (_, _) => { UpdateUnderline(tb); });
+            EventHandler textChanged = (_, _) => { UpdateUnderline(tb); };
+            var descriptor = DependencyPropertyDescriptor.FromProperty(TextBlock.TextProperty, typeof(TextBlock));
+            descriptor.AddValueChanged(tb, textChanged);
+            tb.Unloaded += (_, _) => { descriptor.RemoveValueChanged(tb, textChanged); };
+            tb.Loaded += (_, _) =>
+            {
+                descriptor.RemoveValueChanged(tb, textChanged);
+                descriptor.AddValueChanged(tb, textChanged);
+                UpdateUnderline(tb);
+            };
         }
 
         private static void UpdateUnderline(TextBlock tb)
         {
             tb.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
             // Null clears the underline once the full text fits.
-            tb.TextDecorations = tb.DesiredSize.Width > tb.ActualWidth
+            tb.TextDecorations = tb.DesiredSize.Width - tb.Margin.Left - tb.Margin.Right > tb.ActualWidth
                 ? TextDecorations.Underline
                 : null;
         }
