@@ -80,9 +80,10 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Views.Behaviors
             if (oldValue != null)
                 oldValue.CollectionChanged -= CollectionViewChanged;
 
-            // Reads CollectionView, which already holds the new value here; a null new value would
-            // fail inside ChangeSortDescription.
-            UpdateSorting();
+            // Reads CollectionView, which already holds the new value here, so it runs only when
+            // a new value is present.
+            if (newValue != null)
+                UpdateSorting();
 
             // Subscribes after sorting so the initial sort descriptions do not trigger a second
             // pass through the handler.
