@@ -136,7 +136,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Views.Behaviors
         /// </summary>
         private void ClearCollectionView(ICollectionView collectionView)
         {
-            if (collectionView == null)
+            if (collectionView == null || GroupFilter == null)
                 return;
 
             GroupFilter.RemoveFilter(FilterFunc);
