@@ -7,7 +7,6 @@ namespace WindowsInput.Native
         BACK = 0x08,
         RETURN = 0x0D,
         SHIFT = 0x10,
-        CAPITAL = 0x14,
         SPACE = 0x20,
         VK_0 = 0x30, VK_1, VK_2, VK_3, VK_4, VK_5, VK_6, VK_7, VK_8, VK_9,
         VK_A = 0x41, VK_B, VK_C, VK_D, VK_E, VK_F, VK_G, VK_H, VK_I, VK_J, VK_K, VK_L, VK_M,

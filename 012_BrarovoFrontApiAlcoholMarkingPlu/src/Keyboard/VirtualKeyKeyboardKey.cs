@@ -22,22 +22,23 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Views.Common.Keyboard
 
         protected override void OnClick()
         {
-            // Caps lock wins over shift when both are on, because the second check overwrites the
-            // modifier, so only one modifier key is ever held around the stroke.
+            // Caps lock is sent as shift on letter keys only, so the system caps lock state is not
+            // toggled, digits and signs stay unshifted, and only one modifier key is ever held
+            // around the stroke.
             VirtualKeyCode modifier = default(VirtualKeyCode);
             var simulator = new InputSimulator();
             if (IsShifted)
             {
                 modifier = VirtualKeyCode.SHIFT;
             }
-            if (IsCapsLocked)
+            if (IsCapsLocked && VirtualKey >= VirtualKeyCode.VK_A && VirtualKey <= VirtualKeyCode.VK_Z)
             {
-                modifier = VirtualKeyCode.CAPITAL;
+                modifier = VirtualKeyCode.SHIFT;
             }
             if (modifier != default(VirtualKeyCode))
             {
                 // The modifier is pressed, the key is tapped, then the modifier is released, so
-                // shift or caps lock is not left held after the click.
+                // shift is not left held after the click.
                 simulator.Keyboard.ModifiedKeyStroke(modifier, VirtualKey);
             }
             else
