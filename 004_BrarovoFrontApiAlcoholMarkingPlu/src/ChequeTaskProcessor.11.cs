@@ -38,7 +38,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
                 orderStrongAlcoholExternalData.Items
                     .Where(x => x.ExciseEanVolumeData.Any(y => y.IsCocktailsVolume == isCocktails))
                     .GroupBy(x => (MenuItemId: x.MenuItemId, RawProductId: x.RawProductId))
-                    .Select(x => (x.Key, x.Sum(y => y.Amount), x.SelectMany(y => y.ExciseEanVolumeData).ToList()))
+                    .Select(x => (x.Key, x.Sum(y => y.Amount), x.SelectMany(y => y.ExciseEanVolumeData.Where(z => z.IsCocktailsVolume == isCocktails)).ToList()))
                     .ToList();
 
             // Sales are summed per product across all allowed transfer types. Name and transfer
