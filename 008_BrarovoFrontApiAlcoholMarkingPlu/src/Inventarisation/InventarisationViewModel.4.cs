@@ -244,6 +244,11 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Inventarisation
         {
             PluginButtonPressLogger.LogPressedButton(UIResources.Approve);
 
+            if (SelectedProduct == null)
+            {
+                return;
+            }
+
             // This is the total volume in ml, not a bottle count. The placeholder adds 0.
             var totalCount = BottleVolumes.Sum(x => x.Volume ?? 0);
 
