@@ -23,6 +23,7 @@ using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.NotificationTerminals;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.PluginSettings;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Views;
 using Brarovo.Front.Api.Data.DataTransferObjects;
+using Brarovo.Front.Api.Data.Egais;
 using Brarovo.Front.Api.Host;
 using Xunit;
 using Op = Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Enums.SettingsAndOperationsEnum;
@@ -467,6 +468,13 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Tests
             Answer(other);
             Settings(change);
             Assert.Equal(string.Format(UIResources.ExciseStampNotFound, other), Popups("ShowErrorPopup").Single().Text);
+
+            // Used up by cocktails, the bottle gets volume again: its stamp is queued as available.
+            bottles.BlockStrongAlcoholCocktailVolumes(new[] { (Stamp, 0.5m) }, DateTime.Now);
+            Answer(Stamp, 600);
+            Settings(change, In<IChooserViewModel>(chooser => chooser.SaveResultCommand.Execute(null)));
+            var queued = ((IReadOnlyList<(string, string, ExciseStatus, DateTime)>)Host.EgaisCalls.Single(c => c.Kind == "AddEgaisMarkStatusIntoQueue").Data).Single();
+            Assert.Equal((Stamp, ExciseStatus.Available), (queued.Item1, queued.Item3));
         }
 
         [Fact]

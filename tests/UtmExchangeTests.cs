@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core;
@@ -69,6 +70,17 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Tests
             // A return puts the stamp back, so it can be sold again.
             Assert.IsType<UtmOkResult>(await Sell(3, true, stampB));
             Assert.IsType<UtmOkResult>(await Sell(4, false, stampB, stampC));
+        }
+
+        [Fact]
+        public async Task ChequeSellingOneStampTwicePastItsVolume_ReportsTheVolumeLeft()
+        {
+            // A 700 ml bottle: the second 500 ml portion of the cheque finds 200 ml left.
+            server.Post("_admin/stamps", stampA + " 700\n");
+
+            var result = Assert.IsType<UtmExceptionResult>(await Sell(1, false, stampA, stampA));
+
+            Assert.Equal(new Dictionary<string, decimal> { [stampA] = 0.2m }, result.VolumeCorrectionStamps);
         }
 
         [Fact]

@@ -20,7 +20,9 @@ using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Operations;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.AllowedDateTimeWeekSalesStrongAlcohol;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Chooser;
+using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.CommonMark;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Interfaces;
+using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Interfaces.CommonMark;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Interfaces.Message;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Interfaces.OpenForBottling;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Interfaces.PluginSettings.Common;
@@ -245,6 +247,33 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Tests
             Assert.Equal(gin, product.ProductId);
             Assert.Equal(350, storage.GetInventarisationDraftBottles().Single().Volume);
             viewModel.Dispose();
+        }
+
+        [Fact]
+        public void Inventarisation_ApproveBeforeAProductIsChosen_ShowsNoError()
+        {
+            storage.AddOpenForBottling(gin, "Gin", new List<string> { Stamp }, null, DateTime.Now, 0.7m);
+            var viewModel = new InventarisationViewModel(new ViewModels.Dependencies.InventarisationViewModelDependencies());
+
+            viewModel.ApproveCommand.Execute(null);
+
+            Assert.Null(viewModel.PopupContent);
+            viewModel.Dispose();
+        }
+
+        [Fact]
+        public void CommonMarkSales_UpdateFailingAfterTheSentMessage_ShowsItsErrorOverTheMessage()
+        {
+            var viewModel = new CommonMarkSalesInfoViewModel(new ICommonMarkSaleViewModel[0],
+                () => throw new InvalidOperationException("No connection"), null, () => null, () => { });
+
+            viewModel.SendAllToChestnyZnakCommand.Execute(null);
+            var sent = (IOkMessageViewModel)viewModel.PopupContent;
+            viewModel.UpdateCommand.Execute(null);
+
+            Assert.Equal("No connection", ((IOkMessageViewModel)viewModel.PopupContent).Message);
+            viewModel.GoToPreviousContent();
+            Assert.Same(sent, viewModel.PopupContent);
         }
 
         [Fact]
