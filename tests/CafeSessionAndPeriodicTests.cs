@@ -12,10 +12,12 @@ using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Enums;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Managers;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Dependencies;
+using Brarovo.Front.Api.AlcoholMarkingPlugin.Dependencies.Interfaces;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Localization;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Managers;
 using Brarovo.Front.Api.Data.DataTransferObjects;
 using Brarovo.Front.Api.Data.Egais;
+using Brarovo.Front.Api.Exceptions;
 using Brarovo.Front.Api.Host;
 using Xunit;
 
@@ -148,6 +150,44 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Tests
             var act = Assert.Single(terminal.Host.EgaisCalls, c => c.Kind == nameof(TerminalHost.AddEgaisMarkEventForBeer));
             Assert.Equal((RunningTerminal.FsrarId, $"{terminal.BeerKeg.Id}: 30"), (act.Title, act.Text));
             Assert.Equal(EgaisSendState.CreationCompletedInEgais, kegs.GetAllDocuments().Single().EgaisSendState);
+        }
+
+        [Fact]
+        public void PackedBeerWriteOffPass_SaleTheHostRefusesByTheBottlesId_IsLeftForResending()
+        {
+            var ale = new Product("Pale ale 0.45", 180m);
+            var aleBottle = new Product("Pale ale bottle 0.45 l");
+            Start(c => c.IsUsePackedBeer = true, t =>
+            {
+                t.Host.Products.AddRange(new[] { ale, aleBottle });
+                t.Host.Nomenclature.Add(new AlcoholMarkingProduct(aleBottle.Id, "P-1", "Pale ale", ale.Id, null, 0.45m, null, null, "PACKED_BEER"));
+            });
+            var sales = Resolve<IPackedBeerMarkSaleDbOperations>();
+            sales.CreatePackedBeerMarkSales(ale.Id, DateTime.Now, Guid.NewGuid(), "1", 1);
+            // The host refuses the write-off, naming the bottle it was sent for.
+            var host = new HostDouble<IPluginOperations>();
+            host.Answers[nameof(IPluginOperations.AddEgaisMarkEventForBeer)] = _ => throw new BeerRefused(aleBottle.Id);
+            var deps = new HostDouble<ICreationBeerEgaisWriteOffActsManagerDependencies>();
+            deps.Answers["get_Log"] = _ => new Lazy<ILogAlcoholMarkingPlugin>(Resolve<ILogAlcoholMarkingPlugin>);
+            deps.Answers["get_ConfigService"] = _ => new Lazy<IConfigService>(Resolve<IConfigService>);
+            deps.Answers["get_KegTapAndAmountDbOperations"] = _ => new Lazy<IKegTapAndAmountDbOperations>(Resolve<IKegTapAndAmountDbOperations>);
+            deps.Answers["get_PackedBeerMarkSaleDbOperations"] = _ => new Lazy<IPackedBeerMarkSaleDbOperations>(() => sales);
+            deps.Answers["get_PluginOperations"] = _ => new Lazy<IPluginOperations>(() => host.Object);
+
+            new CreationBeerEgaisWriteOffActsManager(deps.Object, false).CreatePackedBeerEgaisWriteOffActs();
+
+            Assert.Contains(host.Calls, c => c.Member == nameof(IPluginOperations.AddEgaisMarkEventForBeer));
+            // Not acted: the sale is sent again on the next pass.
+            Assert.Equal(EgaisSendState.DataBase, sales.GetAllPackedBeerMarkSales().Single().EgaisSendState);
+        }
+
+        /// <summary>The host's refusal; serializable, as an exception must be to leave a HostDouble under Mono.</summary>
+        [Serializable]
+        private sealed class BeerRefused : EgaisDataBeerException
+        {
+            public BeerRefused(Guid productId) : base("No EGAIS data.", new List<(Guid, decimal?)> { (productId, null) })
+            {
+            }
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.LocalConfigs;
+using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Entity;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Extensions;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Localization;
@@ -128,6 +129,40 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Tests
             Assert.Equal(new int?[] { 50, -50 }, ClosedVolumes().Select(d => d.Volume));
             Assert.All(RunningTerminal.Resolve<IOrderSaleDataDbOperations>().GetAllOrderSaleData(), d => Assert.Equal(0, d.ClosedVolume));
             Assert.Empty(terminal.Host.Messages);
+        }
+
+        [Fact]
+        public void StornoOfAStrongAlcoholOrder_ASaleStoredWithoutItsRegister_IsReturnedOnTheRegisterOfItsProduct()
+        {
+            Start(c => c.IsUseStrongAlcohol = true);
+            var stamp = OpenBottle();
+            var order = terminal.Order(terminal.Vodka, terminal.Vodka);
+            terminal.Host.PayOrder(order.Id);
+            // One of the two portions is stored after the other, without the register it was paid on.
+            var saleData = RunningTerminal.Resolve<IOrderSaleDataDbOperations>();
+            var paid = saleData.GetOrderSaleData(order.Id).Single();
+            saleData.UpdateOrderSaleData(new[] { (paid.Id, 50, 0) });
+            saleData.AddOrderSaleData(new[]
+            {
+                new OrderSaleDataEntityItem
+                {
+                    Id = Guid.NewGuid(), OrderId = order.Id, ProductId = paid.ProductId, MenuItemId = paid.MenuItemId, ExciseStamp = stamp,
+                    ChequeDate = paid.ChequeDate, ClosedVolume = 50
+                }
+            });
+            // The bottle's product belongs to the bar, paid on a second register.
+            var bar = new CashRegister("KKT-2", "0007654321") { ChequeNumber = 10, SessionNumber = 1 };
+            var barPlace = new CookingPlaceType("Bar");
+            terminal.Host.CashRegisters.Add(bar);
+            terminal.Host.PointsOfSale.Add(new PointOfSale(bar, barPlace));
+            terminal.VodkaBottle.CookingPlaceType = barPlace;
+
+            terminal.Host.StornoOrder(order.Id, terminal.NoWriteOff);
+
+            // After the sale's record come the returns, one per register.
+            var returns = terminal.Host.EgaisCalls.Where(c => c.Kind == nameof(TerminalHost.AddEventToProcessProductDatasIntoClosed)).Skip(1);
+            Assert.Equal(new[] { $"register {terminal.Register.SerialNumber}", $"register {bar.SerialNumber}" }, returns.Select(r => r.Text.Split(',')[0]));
+            Assert.Equal(0.7m, Left(stamp));
         }
 
         // The cheque task processor.
