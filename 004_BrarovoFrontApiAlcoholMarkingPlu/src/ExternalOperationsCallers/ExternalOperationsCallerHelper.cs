@@ -161,7 +161,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ExternalOperationsCallers
         {
             var pluginOperations = Deps.PluginOperations.Value;
             // Every call goes to the main terminal of the host terminal group.
-            var response = pluginOperations.CallExternalOperation<TReq, OperationResultDto<TResp>>(21059501, "AlcoholMarkingPlugin", operationName, request, pluginOperations.GetHostTerminalsGroup().MainTerminal);
+            var response = pluginOperations.CallExternalOperation<TReq, OperationResultDto<TResp>>(AlcoholMarkingPlugin.ModuleId, "AlcoholMarkingPlugin", operationName, request, pluginOperations.GetHostTerminalsGroup().MainTerminal);
 
             return response.EnsureSuccess(operationName);
         }
@@ -172,7 +172,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ExternalOperationsCallers
         public static void CallOk<TReq>(string operationName, TReq request)
         {
             var pluginOperations = Deps.PluginOperations.Value;
-            var response = pluginOperations.CallExternalOperation<TReq, OperationResultDto>(21059501, "AlcoholMarkingPlugin", operationName, request, pluginOperations.GetHostTerminalsGroup().MainTerminal);
+            var response = pluginOperations.CallExternalOperation<TReq, OperationResultDto>(AlcoholMarkingPlugin.ModuleId, "AlcoholMarkingPlugin", operationName, request, pluginOperations.GetHostTerminalsGroup().MainTerminal);
 
             response.EnsureSuccess(operationName);
         }
@@ -185,7 +185,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ExternalOperationsCallers
             var pluginOperations = Deps.PluginOperations.Value;
             // A null request is sent as an empty array. A null response is decoded as an empty
             // string.
-            var response = pluginOperations.CallExternalOperation(21059501, "AlcoholMarkingPlugin", operationName, request ?? Array.Empty<byte>(), pluginOperations.GetHostTerminalsGroup().MainTerminal);
+            var response = pluginOperations.CallExternalOperation(AlcoholMarkingPlugin.ModuleId, "AlcoholMarkingPlugin", operationName, request ?? Array.Empty<byte>(), pluginOperations.GetHostTerminalsGroup().MainTerminal);
             try
             {
                 return JsonConverter.DeserializeFromString<TResp>(Encoding.UTF8.GetString(response ?? Array.Empty<byte>()));

@@ -10,7 +10,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ExternalPluginOperations
         // The name and the module id of this very plugin - the MyPluginModuleId property is not usable,
         //  because it goes through the external-call check itself.
         private const string OwnPluginNameBase = "Brarovo.Front.Api.AlcoholMarkingPlugin";
-        private const int OwnPluginModuleId = 21059501;
+        private const int OwnPluginModuleId = AlcoholMarkingPlugin.ModuleId;
 
         // Waiter server calls the external operations; the ids and the plugin name are the only
         //  identification of the caller available in IExternalCallerData.

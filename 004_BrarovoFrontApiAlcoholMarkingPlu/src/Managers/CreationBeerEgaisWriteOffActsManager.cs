@@ -5,6 +5,7 @@ using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.Extensions;
+using Brarovo.Front.Api.AlcoholMarkingPlugin.Core.LocalConfigs;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Enums;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Interfaces.Extensions;
@@ -139,12 +140,12 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Managers
                 if (ex.Message != lastCheckPeriodReadError)
                 {
                     lastCheckPeriodReadError = ex.Message;
-                    deps.Log.Value.Warn($"Could not read config for beer write off check period, using [{TimeSpan.FromMinutes(60).TotalMinutes}] minutes (the same error is not repeated in the log): {ex.Message}");
+                    deps.Log.Value.Warn($"Could not read config for beer write off check period, using [{TimeSpan.FromMinutes(Config.DefaultTimeoutMinutesSendKegBeerEgaisWriteOffActsSync).TotalMinutes}] minutes (the same error is not repeated in the log): {ex.Message}");
                 }
 
                 // The 60-minute fallback is returned on every failed read, while the warning is
                 // written only when the message changes.
-                return TimeSpan.FromMinutes(60);
+                return TimeSpan.FromMinutes(Config.DefaultTimeoutMinutesSendKegBeerEgaisWriteOffActsSync);
             }
         }
 
