@@ -97,8 +97,8 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
                 foreach ((Guid product, Guid menuItem, int requiredVolume, decimal virginAmount) req in cocktailRequired)
                 {
                     cocktailsVolumePerProduct.TryGetValue((req.product, req.menuItem), out int alreadyClosed);
-                    int remaining2 = isRefund ? req.requiredVolume : (req.requiredVolume - alreadyClosed);
-                    if (remaining2 <= 0)
+                    int remaining = isRefund ? req.requiredVolume : (req.requiredVolume - alreadyClosed);
+                    if (remaining <= 0)
                     {
                         continue;
                     }
@@ -112,7 +112,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
                     decimal virginLiters = virginAmount / 1000m;
 
                     var result = deps.StrongAlcoholOperations.Value.CalculateDirectAllocation(
-                        req.product, remaining2, new HashSet<string>(), true, allOpen,
+                        req.product, remaining, new HashSet<string>(), true, allOpen,
                         virginLiters, runningAllocated);
 
                     int unfilled = result.Item2;

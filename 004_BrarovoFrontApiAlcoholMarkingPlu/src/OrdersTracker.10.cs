@@ -207,12 +207,12 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
                 // All changes go into one edit session and are submitted together.
                 IEditSession editSession = operationService.CreateEditSession();
 
-                foreach (var (item1, item2) in changedAmountAndOrderItems)
+                foreach (var (amount, orderItemId) in changedAmountAndOrderItems)
                 {
                     // Single throws if an id is not in the order, so ids must come from this same
                     // order.
-                    editSession.ChangeOrderCookingItemAmount(item1,
-                        (IOrderProductItem)order.Items.Single(item => item.Id == item2), order);
+                    editSession.ChangeOrderCookingItemAmount(amount,
+                        (IOrderProductItem)order.Items.Single(item => item.Id == orderItemId), order);
                 }
 
                 foreach (var deletedOrderItemId in deletedOrderItemsId)

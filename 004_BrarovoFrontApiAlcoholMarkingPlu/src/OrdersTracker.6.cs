@@ -197,11 +197,11 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
                     deps.Log.Value.Warn($"User cancelled GTIN input on order [{order.Id}], product [{orderProductItem.Product.Name}], modifier [{orderModifierItem.Product.Name}]!");
                 }, silentCancellation: true, isPackedBeer);
 
-                OrderCommonMarkInfoJson orderCommonMarkInfoJson1 = CreateOrderCommonMarkInfoJsonWithoutDeleted(commonExternalDataExtended.OrderExternalData, actualOrder);
+                OrderCommonMarkInfoJson orderCommonMarkInfoJsonWithoutDeleted = CreateOrderCommonMarkInfoJsonWithoutDeleted(commonExternalDataExtended.OrderExternalData, actualOrder);
 
-                if (orderCommonMarkInfoJson1 != null)
+                if (orderCommonMarkInfoJsonWithoutDeleted != null)
                 {
-                    commonExternalDataExtended.OrderExternalData = orderCommonMarkInfoJson1;
+                    commonExternalDataExtended.OrderExternalData = orderCommonMarkInfoJsonWithoutDeleted;
                     commonExternalDataExtended.IsNeedUpdateExternalData = true;
                 }
 

@@ -73,23 +73,23 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
             }
 
             // If the item has no entry, this is the default pair, whose Value is 0.
-            var lastRV = localReturnVolumes.FirstOrDefault(x => x.Key == orderProductItem.Id);
-            var exactVlm = GetAvailableVolume(nomenclatureStrongAlcohol, openForBottlingProducts, useVolumeIntoCocktails);
+            var localReturnVolume = localReturnVolumes.FirstOrDefault(x => x.Key == orderProductItem.Id);
+            var availableVolume = GetAvailableVolume(nomenclatureStrongAlcohol, openForBottlingProducts, useVolumeIntoCocktails);
             // Only totals for this product and the same usage kind (cocktail or not) count. This copy is passed on,
             // and any changes are written back below.
-            var usdVlms = productsUsedVolumes.Where(x => x.Key.Item1 == nomenclatureStrongAlcohol.RawProductId && x.Key.Item2 == useVolumeIntoCocktails).ToDictionary(x => x.Key, x => x.Value);
-            var usdVlm = usdVlms.Sum(x => x.Value);
+            var usedVolumes = productsUsedVolumes.Where(x => x.Key.Item1 == nomenclatureStrongAlcohol.RawProductId && x.Key.Item2 == useVolumeIntoCocktails).ToDictionary(x => x.Key, x => x.Value);
+            var usedVolume = usedVolumes.Sum(x => x.Value);
             // Example: 0.7 available, 0.15 required and 0.5 already used this pass gives 0.05. A
             // cocktail item also gets its own returned volume added back.
-            var volume = exactVlm - bottleVolume - usdVlm + (useVolumeIntoCocktails ? lastRV.Value : decimal.Zero);
+            var volume = availableVolume - bottleVolume - usedVolume + (useVolumeIntoCocktails ? localReturnVolume.Value : decimal.Zero);
             deps.Log.Value.Info($"Available volume (Volume - VolumeInClosedOrder - CocktailsVolume): {volume}");
 
             if (volume >= 0)
             {
-                var blockedVolumes = GetBlockedStrongAlcoholVolumes(nomenclatureStrongAlcohol.RawProductId, bottleVolume, usdVlms, openForBottlingProducts, useVolumeIntoCocktails, lastRV);
+                var blockedVolumes = GetBlockedStrongAlcoholVolumes(nomenclatureStrongAlcohol.RawProductId, bottleVolume, usedVolumes, openForBottlingProducts, useVolumeIntoCocktails, localReturnVolume);
                 // Writing back lets later items in the same pass see the volume this item
                 // consumed.
-                foreach (var update in usdVlms)
+                foreach (var update in usedVolumes)
                 {
                     if (productsUsedVolumes.ContainsKey(update.Key)) productsUsedVolumes[update.Key] = update.Value;
                     else productsUsedVolumes.Add(update.Key, update.Value);
@@ -119,15 +119,15 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
 				// Cancelling the prompt aborts the whole operation.
 				if (vm.ShowOkCancelPopup(UIResources.Message,
 					string.Format(UIResources.PopNewExciseStamp,
-						Math.Abs(GetAvailableVolume(nomenclatureStrongAlcohol, openForBottlingProducts, useVolumeIntoCocktails) - (usdVlm + bottleVolume)),
+						Math.Abs(GetAvailableVolume(nomenclatureStrongAlcohol, openForBottlingProducts, useVolumeIntoCocktails) - (usedVolume + bottleVolume)),
 						orderProductItem.Product.Name)))
 				{
-					if (IsPopNewExciseStamp(vm, nomenclatureStrongAlcohol, bottleVolume, usdVlm, useVolumeIntoCocktails, orderId))
+					if (IsPopNewExciseStamp(vm, nomenclatureStrongAlcohol, bottleVolume, usedVolume, useVolumeIntoCocktails, orderId))
 					{
 						// Reloaded because the window may have opened new bottles.
 						openForBottlingProducts = deps.OpenForBottlingDbOperations.Value.GetAllOpenForBottlingProducts();
-                        var volumes = GetBlockedStrongAlcoholVolumes(nomenclatureStrongAlcohol.RawProductId, bottleVolume, usdVlms, openForBottlingProducts, useVolumeIntoCocktails, lastRV);
-                        foreach (var update in usdVlms)
+                        var volumes = GetBlockedStrongAlcoholVolumes(nomenclatureStrongAlcohol.RawProductId, bottleVolume, usedVolumes, openForBottlingProducts, useVolumeIntoCocktails, localReturnVolume);
+                        foreach (var update in usedVolumes)
                         {
                             if (productsUsedVolumes.ContainsKey(update.Key)) productsUsedVolumes[update.Key] = update.Value;
                             else productsUsedVolumes.Add(update.Key, update.Value);
@@ -156,9 +156,9 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
 			return VolumeCalculator.GetBlockedStrongAlcoholVolumes(productId, volume, usedVolumes, openForBottlingProducts, isCocktailsVolume, localReturnVolume, deps.Log.Value);
 		}
 
-		internal List<(Guid, string, string, decimal)> GetBlockedVolumes(IEnumerable<IOpenForBottlingEntityItem> openedForBottlingProducts, Guid productId, ref decimal volume, decimal usedVolume, ref KeyValuePair<Guid, decimal> lrv, bool isCocktailsVolume)
+		internal List<(Guid, string, string, decimal)> GetBlockedVolumes(IEnumerable<IOpenForBottlingEntityItem> openedForBottlingProducts, Guid productId, ref decimal volume, decimal usedVolume, ref KeyValuePair<Guid, decimal> localReturnVolume, bool isCocktailsVolume)
 		{
-			return VolumeCalculator.GetBlockedVolumes(openedForBottlingProducts, productId, ref volume, usedVolume, ref lrv, isCocktailsVolume, deps.Log.Value);
+			return VolumeCalculator.GetBlockedVolumes(openedForBottlingProducts, productId, ref volume, usedVolume, ref localReturnVolume, isCocktailsVolume, deps.Log.Value);
 		}
 
 		/// <summary>

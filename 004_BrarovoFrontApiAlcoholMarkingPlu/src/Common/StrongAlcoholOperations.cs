@@ -455,10 +455,8 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Common
 
                 foreach (var item in cocktailVolumes)
                 {
-                    var item1 = item.Key;
-                    var item2 = item.Sum;
                     deps.Log.Value.Info(
-                        $"Excise stamp: {item1}, volume: {item2}, fsrarId: {fsrarId}, chequeDate: {chequeDateTime}, user: {user.Name}, section: {restaurantSection?.Name}");
+                        $"Excise stamp: {item.Key}, volume: {item.Sum}, fsrarId: {fsrarId}, chequeDate: {chequeDateTime}, user: {user.Name}, section: {restaurantSection?.Name}");
                 }
             }
             catch (EgaisDataException ex)

@@ -382,13 +382,13 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.SettingsAndOperations
                 // which was read before it. Single throws if the stamp is missing or appears more
                 // than once. The catch below turns that into an error message, so the volume
                 // change already saved stays in place.
-                var oldOpenForBottlingProduct = deps.OpenForBottlingDbOperations.Value
+                var updatedOpenForBottlingProduct = deps.OpenForBottlingDbOperations.Value
                     .GetAllOpenForBottlingProducts().Single(x => x.ExciseStamp == productByExciseStamp.ExciseStamp);
 
                 // Local time is stamped on the queued status entry.
                 var currentDate = DateTime.Now;
 
-                var containsAvailableVolume = oldOpenForBottlingProduct.ContainsAvailableVolume();
+                var containsAvailableVolume = updatedOpenForBottlingProduct.ContainsAvailableVolume();
                 var oldContainsAvailableVolume = productByExciseStamp.ContainsAvailableVolume();
 
                 var exciseStampIsSentToServer = false;

@@ -121,12 +121,12 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Inventarisation
 	            return;
 	        }
 
-	        var config1 = deps.ConfigService.Value.GetConfig();
+	        var currentConfig = deps.ConfigService.Value.GetConfig();
 	        // Several package volumes of one product collapse to one id, e.g. (A, 500), (A, 700),
 	        // (B, 500) gives [A, B].
 	        var productIds = packages.Select(x => x.productId).Distinct().ToList();
 
-	        deps.Log.Value.Info($"Received productIds by exciseStamp: {scannedExciseStamp}, fsrarId: {config1.FsrarId}, productIds: {string.Join(", ", productIds)}");
+	        deps.Log.Value.Info($"Received productIds by exciseStamp: {scannedExciseStamp}, fsrarId: {currentConfig.FsrarId}, productIds: {string.Join(", ", productIds)}");
 
             // A single product needs no choice, even if it has several volumes.
             if (productIds.Count == 1)

@@ -46,8 +46,8 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Helpers
                 // The key has the same shape as the dictionary key. An item with no matching
                 // composition row adds nothing.
                 var key = (item.Product.Id, item.Size?.Id);
-                if (!byNomenclatureSize.TryGetValue(key, out var list2)) continue;
-                foreach (var r in list2)
+                if (!byNomenclatureSize.TryGetValue(key, out var compositionRows)) continue;
+                foreach (var r in compositionRows)
                 {
                     // One order item adds one contribution per composition row, so a dish made of
                     // two raw products feeds two pairs.
@@ -113,8 +113,8 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Data.Helpers
             foreach (var r in required ?? Enumerable.Empty<(Guid, Guid, int)>())
             {
                 var ml = r.requiredMl;
-                if (writtenOff != null && writtenOff.TryGetValue((r.productId, r.menuItemId), out var woMl))
-                    ml -= woMl;
+                if (writtenOff != null && writtenOff.TryGetValue((r.productId, r.menuItemId), out var writtenOffMl))
+                    ml -= writtenOffMl;
                 // A pair whose menu item is Guid.Empty never draws on the pool, because that key
                 // is the pool itself.
                 if (ml > 0 && r.menuItemId != Guid.Empty)
