@@ -27,7 +27,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Tests
     public sealed class OrderAndChequeTests : IDisposable
     {
         private readonly StandInServer utm = new StandInServer("UtmServer",
-            "\"" + Path.Combine(StandInServer.Root, "003_BrarovoFrontApiAlcoholMarkingPlu", "src", "UIResources.resx") + "\"");
+            "\"" + Path.Combine(StandInServer.Root, "Brarovo.Front.Api.AlcoholMarkingPlugin.Localization", "src", "UIResources.resx") + "\"");
         private RunningTerminal terminal;
 
         public void Dispose()

@@ -23,7 +23,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Tests
     public sealed class UtmExchangeTests : IDisposable
     {
         private readonly StandInServer server = new StandInServer("UtmServer",
-            "\"" + Path.Combine(StandInServer.Root, "003_BrarovoFrontApiAlcoholMarkingPlu", "src", "UIResources.resx") + "\"");
+            "\"" + Path.Combine(StandInServer.Root, "Brarovo.Front.Api.AlcoholMarkingPlugin.Localization", "src", "UIResources.resx") + "\"");
         private readonly UtmExchangeManager manager;
         private readonly string stampA = Stamp('A');
         private readonly string stampB = Stamp('B');

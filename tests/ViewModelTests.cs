@@ -104,7 +104,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Tests
 
         /// <summary>The operations 004's PluginOperationsButtons maps, read from its source.</summary>
         private static HashSet<SettingsAndOperationsEnum> MappedOperations() => new HashSet<SettingsAndOperationsEnum>(
-            Regex.Matches(File.ReadAllText(Path.Combine(StandInServer.Root, "004_BrarovoFrontApiAlcoholMarkingPlu", "src", "PluginOperationsButtons.cs")),
+            Regex.Matches(File.ReadAllText(Path.Combine(StandInServer.Root, "Brarovo.Front.Api.AlcoholMarkingPlugin", "src", "PluginOperationsButtons.cs")),
                     @"\[SettingsAndOperationsEnum\.(\w+)\] =")
                 .Cast<Match>().Select(m => (SettingsAndOperationsEnum)Enum.Parse(typeof(SettingsAndOperationsEnum), m.Groups[1].Value)));
 

@@ -45,7 +45,7 @@ free_port() { python3 -c 'import socket; s = socket.socket(); s.bind(("127.0.0.1
 marking=$(free_port)
 start_server marking 3 "$root/stubs/ChestnyZnakServer/$bin/ChestnyZnakServer.exe" "$marking"
 utm=$(free_port)
-start_server utm 4 "$root/stubs/UtmServer/$bin/UtmServer.exe" "$utm" "$root/003_BrarovoFrontApiAlcoholMarkingPlu/src/UIResources.resx"
+start_server utm 4 "$root/stubs/UtmServer/$bin/UtmServer.exe" "$utm" "$root/Brarovo.Front.Api.AlcoholMarkingPlugin.Localization/src/UIResources.resx"
 echo "run.sh: marking service stand-in on 127.0.0.1:$marking, transport module stand-in on 127.0.0.1:$utm"
 
 mono "$here/$bin/FrontHost.exe" "$settings" \
