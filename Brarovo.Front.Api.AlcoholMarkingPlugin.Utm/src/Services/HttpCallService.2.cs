@@ -99,8 +99,8 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Utm.Services
 						foreach (var barcode in utmDocument.Document.Cheque.Content.Caterings.Where(catering =>
 							responseContent.Contains(catering.Barcode)).Select(x => x.Barcode))
 						{
-							// Add throws if the same barcode occurs twice in the cheque.
-							exceptionResult.VolumeCorrectionStamps.Add(barcode, volume);
+							// A barcode that occurs twice in the cheque is stored once.
+							exceptionResult.VolumeCorrectionStamps[barcode] = volume;
 						}
 					}
 

@@ -790,7 +790,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.SettingsAndOperations
 
                 // The dialog edits a copy of the list. The config gets the new list only on
                 // confirmation.
-                var terminalList = new ObservableCollection<TerminalConfigModel>(config.Terminals);
+                var terminalList = new ObservableCollection<TerminalConfigModel>(config.Terminals ?? new List<TerminalConfigModel>());
 
                 var viewModel = new NotificationTerminalsViewModel(
                     config.IsAllTerminalsSelected,
