@@ -290,7 +290,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.SettingsAndOperations
                     }
 
                     // Decimal division keeps milliliters exact in liters, so 700 becomes 0.7.
-                    var volumeInLiters = numericResult.Number / (decimal) 1000;
+                    var volumeInLiters = numericResult.Number / 1000m;
 
                     // The used volume is cocktails plus closed orders, with null counted as 0. For
                     // example, 0.2 + 0.15 = 0.35 liters.
