@@ -360,6 +360,20 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Tests
         }
 
         [Fact]
+        public void StrongAlcoholInADeliveryOrder_IsRefused()
+        {
+            Start(c => c.IsUseStrongAlcohol = true);
+            OpenBottle();
+            terminal.Host.OpenCafeSession();
+            var order = terminal.Host.CreateOrder(isDelivery: true);
+            terminal.Host.OpenOrder(order.Id);
+            terminal.Host.AddItem(order.Id, terminal.Vodka.Id, 1);
+
+            AssertRefused(order, string.Format(UIResources.StrongAlcoholDeliveryOrderForbidden, "[" + terminal.Vodka.Name + "]"));
+            Assert.Empty(ClosedVolumes());
+        }
+
+        [Fact]
         public void BottleTheTransportModuleNoLongerKnows_IsTakenOutOfSaleAndTheChequeRefused()
         {
             Start(c => c.IsUseStrongAlcohol = true);

@@ -17,6 +17,7 @@ using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.AllowedDateTimeWeekSales
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Interfaces;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Interfaces.Chooser;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Interfaces.Documents;
+using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Interfaces.Message;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Interfaces.Taps;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.Interfaces.ProductsSelection;
 using Brarovo.Front.Api.AlcoholMarkingPlugin.ViewModels.NotificationTerminals;
@@ -525,7 +526,17 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin.Tests
             db.AddKegOnTap(db.GetAllKegTaps().Single().Id, Lager, MarkCode, DateTime.Now, 24, null);
 
             Settings(Choose(null, "ShowTapInfoCommand", Op.ShowTapInfo),
-                In<ITapsInfoViewModel>(window => Assert.Equal(("Tap 1", "Lager", MarkCode), window.Taps.Select(t => (t.Name, t.ProductName, t.CommodityMark)).Single())),
+                In<ITapsInfoViewModel>(window =>
+                {
+                    Assert.Equal(("Tap 1", "Lager", MarkCode), window.Taps.Select(t => (t.Name, t.ProductName, t.CommodityMark)).Single());
+                    // Answering No to the disconnection leaves the keg on the tap.
+                    window.ShowTapInfoCommand.Execute(window.Taps.Single());
+                    var tap = (ISingleTapViewModel)window.PopupContent;
+                    tap.DisconnectingKegCommand.Execute(null);
+                    ((IYesNoMessageViewModel)tap.PopupContent).NoCommand.Execute(null);
+                    Assert.Null(tap.PopupContent);
+                    Assert.Equal(MarkCode, db.GetAllKegTaps().Single().CommodityMark);
+                }),
                 Choose(null, "ShowDraftBeerDocumentsCommand", Op.ShowDraftBeerDocuments),
                 In<IDocumentsInfoViewModel>(window => Assert.Equal(("Lager", MarkCode), window.Documents.Select(d => (d.ProductName, d.CommodityMark)).Single())));
 

@@ -40,7 +40,7 @@ namespace Brarovo.Front.Api.AlcoholMarkingPlugin
 		private bool IsNeedFillPackedBeerExternalData(IOrder order, IReadOnlyCollection<IMenuItemProductInfoEntityItem> products)
 		{
 			var packedBeerExternalData = order.ReadOrderExternalData<OrderCommonMarkInfoJson>(null, "PackedBeerAlcoholMarkingPlugin");
-			foreach (var orderProductItem in order.Items.OfType<IOrderProductItem>().Where(x => this.IsNomenclatureStrongAlcohol(x, products)))
+			foreach (var orderProductItem in order.Items.OfType<IOrderProductItem>().Where(x => this.GetNomenclaturePackedBeerOrDefault(x.Product, x.Size?.Id, products) != null))
 				if (packedBeerExternalData.Items.SingleOrDefault(i => i.ProductId == orderProductItem.ProductId) == null)
 					return true;
 			// An order also needs refilling when the stored data still lists a product that no
